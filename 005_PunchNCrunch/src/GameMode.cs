@@ -1,0 +1,21 @@
+using System;
+
+namespace PunchNCrunch
+{
+    public enum GameMode
+    {
+        Single,
+        Challenge,
+        Groove
+    }
+
+    /// <summary>
+    /// Opponent difficulty levels.
+    /// </summary>
+    public enum SkillMode
+    {
+        Rookie,
+        Medium,
+        Profi
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+
+using Ini.Net;
+
+using Purple;
+using Purple.Math;
+using Purple.Core;
+using Purple.Input;
+using Purple.Text;
+using Purple.Graphics;
+using Purple.Graphics.Font;
+using Purple.Graphics.Utils;
+using Purple.Graphics.Texture;
+using Purple.Graphics.Geometry;
+using Purple.Graphics.Filter.ImageFilter;
+
+namespace PunchNCrunch.GameStates
+{
+    /// <summary>
+    /// Phases of a match: start, fighting, knockdown recovery, end.
+    /// </summary>
+    enum GameState
+    {
+        Start,
+        Fight,
+        Recover,
+        End
+    }
+}
