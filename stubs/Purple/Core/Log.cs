@@ -1,0 +1,29 @@
+// Stand-in for the engine library (Purple), which is not available: the engine's log.
+using System;
+
+namespace Purple
+{
+	/// <summary>The engine's log: writes each message with its level to the console's error stream.</summary>
+	public static class Log
+	{
+		public static void Error(string text)
+		{
+			Write("Error", text);
+		}
+
+		public static void Warning(string text)
+		{
+			Write("Warning", text);
+		}
+
+		public static void Spam(string text)
+		{
+			Write("Spam", text);
+		}
+
+		static void Write(string level, string text)
+		{
+			Console.Error.WriteLine(level + ": " + text);
+		}
+	}
+}
