@@ -279,11 +279,11 @@ namespace ICApplication {
             isAbortTesselating = true;
         }
         /// <summary>
-        /// Resets the cached map average, but not the cached maximum influence, which keeps its old
-        /// value until recomputed.
+        /// Resets the cached map average and maximum influence.
         /// </summary>
         public void EnableInfluenceValue(int valueIndex, float ratio) {
             averageAreaInfluence = -1;
+            maxAreaInfluence = -1;
             foreach(MapArea area in areas.Values)
                 area.EnableInfluenceValue(valueIndex, ratio);
         }

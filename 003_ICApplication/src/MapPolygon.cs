@@ -1,4 +1,3 @@
-using PurpleSharp;
 using System;
 using System.Collections;
 

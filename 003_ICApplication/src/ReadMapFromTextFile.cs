@@ -227,7 +227,7 @@ namespace ICApplication
 							activeArea.EnableInfluenceValue(v - 1, 0);
 						}
 						// Save descriptions if any
-						foreach (string s in description) activeArea.Descriptions.Add(s);
+						for (int d = 0; d < descriptionsRead; d++) activeArea.Descriptions.Add(description[d]);
 						// data is saved => read next line
 						if (isAbort) line = null;
 						line = dataReader.ReadLine();
