@@ -764,7 +764,7 @@ namespace PunchNCrunch
 				// emitters are off.
 				Int32 id = 1 << i;
 				(this.particleSystems[i].Emitters[0] as IParticleEmitter).Enabled = attackState != null &&
-																					(attackState.ParticleFilter & id) != 0;
+																					((Int32)attackState.ParticleFilter & id) != 0;
 				this.particleSystems[i].Update(deltaTime);
 			}
 		}

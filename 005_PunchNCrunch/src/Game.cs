@@ -59,7 +59,7 @@ namespace PunchNCrunch
 
             // Binding ids 1000 to 1002 identify these types in serialized data, so existing data
             // depends on them staying the same.
-            Serializer.Instance.AddBinding(typeof(PunchNCrunch.GameStates.HiscoreEntry), 1000, "HiscoreEntry");
+            Serializer.Instance.AddBinding(typeof(PunchNCrunch.HiscoreEntry), 1000, "HiscoreEntry");
             Serializer.Instance.AddBinding(typeof(AttackState), 1001, "AttackState");
             Serializer.Instance.AddBinding(typeof(Attack), 1002, "Attack");
             

@@ -15,6 +15,8 @@ using Purple.Raytracing;
 using Purple.Profiling;
 using Purple.SceneGraph;
 using PunchNCrunch.Server;
+using Action = Purple.Actions.Action;
+using Effect = Purple.Graphics.Effect;
 
 namespace PunchNCrunch
 {
@@ -484,7 +486,7 @@ namespace PunchNCrunch
 			}
 
 			ZBufferState.Apply(true, Compare.LessEqual, true);
-			CullModeState.Apply(CullMode.CCW);
+			CullModeState.Apply(CullMode.CounterClockwise);
 			TextureAddressState.Apply(0, TextureAddress.Border);
 
 			if (InputEngine.Instance.Keyboard.IsDown(Key.LeftControl) && GameData.EnableDebug)
@@ -702,7 +704,7 @@ namespace PunchNCrunch
 
 		public void SetRenderStates()
 		{
-			CullModeState.Apply(CullMode.CCW);
+			CullModeState.Apply(CullMode.CounterClockwise);
 
 			TextureFilterState.Apply(0, TextureFilter.Linear, TextureFilter.Linear, TextureFilter.Linear);
 			AlphaState.Apply(true, Blend.SourceAlpha, Blend.InverseSourceAlpha);

@@ -868,7 +868,7 @@ namespace PunchNCrunch.GameStates
 			{
 				this.gameGui.Knockdown(this.scene.Player, this.scene.Enemy);
 				action = new Action("hitGroundTime", scene.Enemy.HitGroundTime);
-				Clip clip = scene.Enemy.AnimationPlayer.FindClip("Knockdown");
+				AnimationClip clip = scene.Enemy.AnimationPlayer.FindClip("Knockdown");
 				if (state != GameState.End)
 				{
 					// The enemy count waits out the knockdown animation before it starts.
@@ -947,7 +947,7 @@ namespace PunchNCrunch.GameStates
 		{
 			// The bands leave gaps. Pressure between 0.3 and 0.35, or between 0.7 and 0.75,
 			// matches no punch type.
-			if ((punchType == PunchType.Gentle) && pressure < 0.3f && pressure > 0.01f)
+			if ((punchType == PunchType.Light) && pressure < 0.3f && pressure > 0.01f)
 			{
 				return true;
 			}

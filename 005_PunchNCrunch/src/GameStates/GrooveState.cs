@@ -103,10 +103,10 @@ namespace PunchNCrunch.GameStates
 
 			GuiManager manager = GuiManager.Instance;
 
-			for (int i = 0; i < variables.Length; i++)
+			foreach (System.Collections.DictionaryEntry de in variables)
 			{
-				if (variables[i] is IGuiElement)
-					manager.Add(variables[i] as IGuiElement);
+				if (de.Value is IGuiElement)
+					manager.Add(de.Value as IGuiElement);
 			}
 
 			messageBox = (MessageBox)Graphics.Get("MessageGroup");

@@ -329,7 +329,7 @@ namespace PunchNCrunch.GameStates
 			Purple.Graphics.States.CullModeState.Apply(CullMode.None);
 			Purple.Graphics.States.ZBufferState.Apply(false, Compare.Always, false);
 			Purple.Graphics.States.TextureFilterState.Apply(0, TextureFilter.Linear, TextureFilter.Linear, TextureFilter.Linear);
-			Purple.Graphics.States.AlphaState.Apply(true, Blend.SourceAlpha, Blend.InvSourceAlpha);
+			Purple.Graphics.States.AlphaState.Apply(true, Blend.SourceAlpha, Blend.InverseSourceAlpha);
 
 			particleSystem.Update(deltaTime);
 			Effect.Render(particleSystem.Effect, particleSystem);

@@ -18,6 +18,7 @@ using Purple.Graphics.ParticleSystem.ParticleUpdaters;
 using System.Windows.Forms;
 using Purple.AI;
 using Purple.Serialization;
+using Action = Purple.Actions.Action;
 
 namespace PunchNCrunch.GameStates
 {
