@@ -10,7 +10,7 @@ namespace PunchNCrunch
 	using Purple.AI.FSM;
 	using Purple.Graphics;
 	using Purple.Graphics.Core;
-	using Purple.Graphics.Effects;
+	using Purple.Graphics.Effect;
 	using Purple.Graphics.Geometry;
 	using Purple.Graphics.Geometry.Importer;
 	using Purple.Graphics.Particles;
@@ -535,6 +535,24 @@ namespace PunchNCrunch
 		}
 
 		/// <summary>
+		///       Creates a boxer and loads it from its folder.
+		/// </summary>
+		/// <param name = "path">
+		///       The folder of the boxer, ending with a slash.
+		/// </param>
+		public Boxer(String path)
+		{
+			this.path = path;
+			this.stateMachine = new StateMachine();
+			this.gestures = new Gestures();
+			this.attackManager = new Purple.Actions.ActionManager();
+			this.matrix = Matrix4.Identity;
+			// Selection and fight load the model and run the boxer before the first Reset, so the
+			// data must be loaded here.
+			this.Init();
+		}
+
+		/// <summary>
 		///       Loads the boxer, always call this method first.
 		/// </summary>
 		public virtual void Init()
@@ -973,6 +991,51 @@ namespace PunchNCrunch
 		}
 
 		/// <summary>
+		///       Switches to the given state and starts its clip.
+		/// </summary>
+		/// <param name = "command">
+		///       The full name of the state.
+		/// </param>
+		public void Switch(String command)
+		{
+			// Only switches the state machine has a transition for are made, e.g. a boxer lying in
+			// Knockdown does not return to Idle.
+			if (!this.stateMachine.CanSwitch(command))
+				return;
+
+			// Without the power for an attack the player is exhausted and stays where he is.
+			var attackState = this.stateMachine[command] as AttackState;
+			if (attackState != null && this.ai == null && !this.noPowerMode && this.power < attackState.Power)
+			{
+				History.ExhaustedCount[this.isPlayer ? 0 : 1]++;
+				this.Play(this.exhausted);
+				if (this.onExhausted != null)
+					this.onExhausted();
+				return;
+			}
+
+			var oldState = this.stateMachine.Current as BoxState;
+			this.stateMachine.Set(command);
+			this.dodgeTime = 0f;
+			this.defendTime = 0f;
+
+			// Plain states that only group others have no clip.
+			var state = this.stateMachine.Current as BoxState;
+			if (state != null)
+			{
+				this.AnimationPlayer.SetClip(state.ClipIndex);
+				this.AnimationPlayer.Play();
+			}
+
+			if (attackState != null)
+				this.AttackAction(attackState);
+
+			// The state that was left is handed on, e.g. to end the special attack camera.
+			if (this.returnToIdle != null && oldState != null && this.stateMachine.IsA("Idle") && !oldState.IsA(this.stateMachine["Idle"]))
+				this.returnToIdle(oldState);
+		}
+
+		/// <summary>
 		///       Invoked when an attack state is entered.
 		/// </summary>
 		/// <param name = "state">
@@ -1157,6 +1220,28 @@ namespace PunchNCrunch
 				Int32.Parse(element.GetAttribute("height")));
 
 			return rect;
+		}
+
+		/// <summary>
+		///       Prepares the boxer for a fight.
+		/// </summary>
+		/// <param name = "isPlayer">
+		///       True for the player, false for the enemy.
+		/// </param>
+		/// <param name = "hitParticleSystem">
+		///       The particle system for the hits.
+		/// </param>
+		public void InitFight(Boolean isPlayer, ParticleSystem hitParticleSystem)
+		{
+			this.isPlayer = isPlayer;
+			this.hitParticleSystem = hitParticleSystem;
+
+			// The boxers face each other 8 units apart, the player turned round on the negative
+			// side, so the hit point 4 units in front of either (see EmitHitParticle) is the origin.
+			if (isPlayer)
+				this.matrix = Matrix4.RotationY(Basic.PI) * Matrix4.Translation(0, 0, -4);
+			else
+				this.matrix = Matrix4.Translation(0, 0, 4);
 		}
 
 		/// <summary>
@@ -1444,6 +1529,38 @@ namespace PunchNCrunch
 				if (this.attackFinished != null)
 					this.attackFinished(this, attack);
 			}
+		}
+
+		/// <summary>
+		///       Invoked when an attack of the enemy hits its time.
+		/// </summary>
+		/// <param name = "enemy">
+		///       The attacking boxer.
+		/// </param>
+		/// <param name = "attack">
+		///       The attack.
+		/// </param>
+		public void HandleEnemyAttackFinished(Boxer enemy, Attack attack)
+		{
+			// Only states with a transition to the hit can be hit, so dodging or lying boxers are
+			// missed; a defending boxer blocks the attacks that can be defended.
+			if (!this.stateMachine.CanSwitch(attack.HitAnimation) || (attack.CanBeDefended && this.stateMachine.IsA("Defend")))
+				return;
+
+			// A hit that interrupts an attack is a counter punch.
+			if (this.stateMachine.IsA("Attack"))
+				History.CounterPunches[enemy.isPlayer ? 0 : 1]++;
+
+			Single damage = attack.Damage * enemy.DamageModifier;
+			if (!this.noDamageMode)
+				this.health -= damage;
+
+			this.AddScore(enemy, attack.Score * enemy.DamageModifier, true);
+			this.EmitHitParticle(enemy, attack, 0);
+			this.Switch(attack.HitAnimation);
+
+			if (this.onDamage != null)
+				this.onDamage(this, damage);
 		}
 
 		/// <summary>

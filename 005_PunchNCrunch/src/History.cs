@@ -305,6 +305,20 @@ namespace PunchNCrunch
             return 100 * misses[index] / (hits[index] + misses[index]);
         }
 
+        /// <summary>
+        /// Records the accuracy (0 to 1) of one gesture of the player at index.
+        /// </summary>
+        public static void SetAccuracy(int index, float accuracy)
+        {
+            accuracySum[index] += accuracy;
+            gestureCount[index]++;
+        }
+
+        public static void AddHectic(int index)
+        {
+            HecticCount[index]++;
+        }
+
         public static void AddCommand(int index, string command)
         {
             // Only player 0's commands re-arm DumbAttack and enter the short-term queue.

@@ -442,6 +442,34 @@ namespace PunchNCrunch.GameStates
 			game.SwitchState(new HiscoreState(this.game, scene.Player.Score, this.gameMode));
 		}
 		
+		private void startIntro_Finished(IAction action)
+		{
+			// The camera sweeps through the views while Welcome and Ready are shown. Go comes with
+			// the console fading in, and the fight starts once the console is in.
+			scheduler = new ActionScheduler("intro");
+
+			Action intro = new Action("intro", 4);
+			intro.OnSimpleUpdate += intro_OnUpdate;
+			intro.Finished += intro_Finished;
+			scheduler.Add(0, intro);
+
+			IImage[] messages = new IImage[] { imageWelcome, imageReady, imageGo };
+			for (int i = 0; i < messages.Length; i++)
+			{
+				Action fadeMessage = new Action("fadeMessage", 2, messages[i]);
+				fadeMessage.OnUpdate += fadeMessage_OnUpdate;
+				scheduler.Add(i * 2, fadeMessage);
+			}
+
+			Action fadeInConsole = new Action("fadeInConsole", 1);
+			fadeInConsole.Started += fadeInConsole_Started;
+			fadeInConsole.OnSimpleUpdate += fadeInConsole_OnUpdate;
+			fadeInConsole.Finished += fadeInConsole_Finished;
+			scheduler.Add(4, fadeInConsole);
+
+			scene.ActionManager.Add(scheduler);
+		}
+
 		private void intro_OnUpdate(float t)
 		{
             // The 0.99 factor keeps val1 below views.Length at t = 1. The neighbour indices are

@@ -250,6 +250,59 @@ namespace PunchNCrunch.GameStates
 		}
 
 		/// <summary>
+		/// Loads the screen, enters the score into the hiscore list and shows the list.
+		/// </summary>
+		public void OnInit()
+		{
+			GuiManager manager = GuiManager.Instance;
+			Graphics.Load("data/gfxHiscore.pr");
+
+			letters = new Gestures();
+			LoadGestures("data/letters.gestures");
+
+			manager.Add(Graphics.GetImage("HiscoreScreen"));
+
+			exit = Graphics.GetButton("Exit");
+			exit.Clicked += new GuiEventHandler(exit_Clicked);
+			manager.Add(exit);
+
+			internet = Graphics.GetButton("Internet");
+			internet.Clicked += new GuiEventHandler(internet_Clicked);
+			manager.Add(internet);
+
+			// The message box is drawn and fed with the mouse by this state, not by the manager.
+			messageBox = (MessageBox)Graphics.Get("MessageGroup");
+			messageBox.Visible = false;
+			messageBox.Ok.Clicked += new GuiEventHandler(messageOk_Clicked);
+			messageBox.Cancel.Clicked += new GuiEventHandler(messageCancel_Clicked);
+			messageCode = Graphics.GetImage("MessageCode");
+			messageGestures = Graphics.GetImage("MessageGestures");
+			connectingAnimation = (AnimatedImage)Graphics.Get("Connecting");
+
+			// Letters drawn with the mouse leave a line of particles.
+			particleSystem = new ParticleSystem2d(GameData.GestureParticles);
+			particleSystem.Affectors.Add(new FadeAffector());
+			particleSystem.Texture = Graphics.GetTexture("Particle");
+
+			Particle2d lineEmitterParticle = new Particle2d();
+			lineEmitterParticle.LifeTime = 1f;
+			lineEmitter = new LineEmitter(lineEmitterParticle);
+			lineEmitter.ParticleCount = GameData.GestureEmitterCount;
+			lineEmitter.TimeBased = true;
+			lineEmitter.Enabled = false;
+			particleSystem.Emitters.Add(lineEmitter);
+
+			currentEntry = new HiscoreEntry(GameData.PlayerName, score, DateTime.Now);
+			currentEntry.GameMode = gameMode;
+			currentEntry.Param1 = game.CurrentPlayer.Path;
+
+			LoadHiscore();
+			placement = AddHiscore(currentEntry);
+			InitHiscore();
+			manager.Add(textGroup);
+		}
+
+		/// <summary>
 		/// Loads the gestures.
 		/// </summary>
 		/// <param name="path">
@@ -969,6 +1022,52 @@ namespace PunchNCrunch.GameStates
                 AsyncItem item = (AsyncItem)result.AsyncState;
                 item.Result = result;
                 highscoreQueue.Enqueue(item);
+            }
+        }
+
+        /// <summary>
+        /// Called when the connection to the hiscore server is done.
+        /// </summary>
+        /// <remarks>
+        /// Takes the Triple DES key from the server's answer and lets the player enter the code.
+        /// </remarks>
+        private void connectCallback(IAsyncResult result)
+        {
+            if (result.IsCompleted)
+            {
+                XmlElement serviceData = null;
+
+                if (actionManager.Contains(connecting))
+                    actionManager.Remove(connecting);
+
+                try
+                {
+                    serviceData = LoadPacket(highscoreService.EndConnect(result));
+                }
+                catch (Exception ex)
+                {
+                    Log.Spam(ex.ToString());
+                }
+
+                if (serviceData == null)
+                {
+                    connecting_SimpleFinished();
+                    return;
+                }
+
+                if (serviceData.HasAttribute("ErrorMessage"))
+                {
+                    ConnectingFailed(serviceData.GetAttribute("ErrorMessage"), false);
+                    return;
+                }
+
+                // The typed code is appended to the text; Ok sends the score once it is complete.
+                enterCode = true;
+                enteredCode = "";
+                messageBox.Text.Text = Texts.Instance["ConnectingSucceeded"] + Environment.NewLine;
+                messageBox.Text.Update(Color.Empty);
+                messageCode.Visible = true;
+                messageGestures.Visible = true;
             }
         }
 
