@@ -206,7 +206,7 @@ namespace PunchNCrunch
 				if (pressed)
 					timeFactor = 1;
 
-			if (key == Key.Num5)
+			if (key == Key.NumPad5)
 			{
 				if (pressed)
 					ShowDamageLight(1);
@@ -224,13 +224,13 @@ namespace PunchNCrunch
 					enemy.DoCommand("Hit.Right");
 			}
 
-			if (key == Key.UpArrow)
+			if (key == Key.Up)
 			{
 				if(pressed)
 					enemy.DoCommand("Hit.Uppercut");
 			}
 
-			if (key == Key.DownArrow)
+			if (key == Key.Down)
 			{
 				if(pressed)
 					enemy.DoCommand("Hit.Low");

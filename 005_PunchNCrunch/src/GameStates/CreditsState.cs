@@ -147,9 +147,9 @@ namespace PunchNCrunch.GameStates
 		{
 			if (pressed)
 			{
-				if (key == Key.Kp_Down)
+				if (key == Key.NumPad2)
 					initialPosition += new Vector2(0, 0.1f);
-				else if (key == Key.Kp_Up)
+				else if (key == Key.NumPad8)
 					initialPosition -= new Vector2(0, 0.1f);
 			}
 		}
