@@ -1,9 +1,12 @@
 using System;
+using System.IO;
+using Purple;
 using Purple.Graphics.Gui;
 using Purple.Graphics.Core;
 using Purple.AI;
 using Purple.Math;
 using Purple.Actions;
+using Purple.Serialization;
 using Action = Purple.Actions.Action;
 
 namespace PunchNCrunch
@@ -21,6 +24,62 @@ namespace PunchNCrunch
         private ActionManager actionManager=new ActionManager();
         public ActionManager ActionManager { get { return actionManager; } }
         private Gestures gestures;
+
+        /// <summary>
+        /// One special move bubble for each special attack icon of the player, popped by the
+        /// player's own gesture of that name, then one bubble for each power-up, popped by the
+        /// gesture named after it.
+        /// </summary>
+        public Extras(Boxer player)
+        {
+            this.player = player;
+            gestures = new Gestures();
+
+            // The first frame shows the bubble, the rest is its explosion.
+            ITexture2d[] explosion = (ITexture2d[])Graphics.Get("Explosion");
+            extraTemplates = new ExtraTemplate[ExtraCount(player) + 3];
+            int index = 0;
+            for (int i = 0; i < player.Icons.Length; i++)
+            {
+                if (player.Icons[i].Name.IndexOf("Attack.Special") != -1)
+                {
+                    extraTemplates[index++] = new ExtraTemplate(ExtraType.SpecialMove,
+                        Combine(player.Icons[i].Texture, explosion), player.Gestures.FindAll(player.Icons[i].Name));
+                }
+            }
+
+            Gestures powerUps = new Gestures();
+            using (Stream stream = GameData.OpenEncrypted(Engine.Instance.FileSystem, "data/graphics/fightState/extras.gestures.enc"))
+            {
+                powerUps.AddRange((Gesture[])XmlSerializeCodec.Load(stream));
+            }
+            for (ExtraType type = ExtraType.DoubleDamage; type <= ExtraType.Invulnerable; type++)
+            {
+                extraTemplates[index++] = new ExtraTemplate(type,
+                    Combine(Graphics.GetTexture("Extra_" + type), explosion), powerUps.FindAll(type.ToString()));
+            }
+
+            for (int i = 0; i < extraTemplates.Length; i++)
+            {
+                gestures.AddRange(extraTemplates[i].Gestures);
+            }
+        }
+
+        /// <summary>
+        /// A random path from one side of the screen to the other, e.g. from (0.1, 0.3) to (0.9,
+        /// 0.7); half of the extras fly from right to left.
+        /// </summary>
+        private void CalcPath(out Vector2 from, out Vector2 to)
+        {
+            from = new Vector2(0.1f, 0.2f + (float)GameData.Random.NextDouble() * 0.6f);
+            to = new Vector2(0.9f, 0.2f + (float)GameData.Random.NextDouble() * 0.6f);
+            if (GameData.Random.Next(2) == 0)
+            {
+                Vector2 swap = from;
+                from = to;
+                to = swap;
+            }
+        }
 
         /// <summary>
         /// Counts the player's icons whose name contains "Attack.Special".

@@ -38,6 +38,62 @@ namespace PunchNCrunch {
       get { return averagePressure; }
     }
 
+    public GameGui(Game game, Boxer player, Boxer enemy) {
+      this.game = game;
+      this.player = player;
+      this.enemy = enemy;
+      actionManager = new ActionManager();
+      iconNames = new SortedList();
+
+      // The console parts come from the fight screen's resource script; the names show the two
+      // boxers.
+      consoleTop = (Image)Graphics.Get("ConsoleTop");
+      left = (Image)Graphics.Get("LeftHud");
+      right = (Image)Graphics.Get("RightHud");
+      leftName = (Image)Graphics.Get("LeftName");
+      leftName.Texture = player.Name;
+      rightName = (Image)Graphics.Get("RightName");
+      rightName.Texture = enemy.Name;
+      playerHealth = (GuiProgressBar)Graphics.Get("PlayerHealth");
+      playerPower = (GuiProgressBar)Graphics.Get("PlayerPower");
+      enemyHealth = (GuiProgressBar)Graphics.Get("EnemyHealth");
+      enemyPower = (GuiProgressBar)Graphics.Get("EnemyPower");
+      gameTimeText = (GuiText)Graphics.Get("GameTime");
+      scoreText = (GuiText)Graphics.Get("Score");
+      pressure = Graphics.GetImage("Pressure");
+      arrow = Graphics.GetImage("Arrow");
+      overlay = Graphics.GetImage("Overlay");
+      dodgeLeft = Graphics.GetImage("DodgeLeft");
+      dodgeRight = Graphics.GetImage("DodgeRight");
+      dodgeBack = Graphics.GetImage("DodgeBack");
+      defend = Graphics.GetImage("Defend");
+      knockdownLeft = (Image[])Graphics.Get("KnockdownLeft");
+      knockdownRight = (Image[])Graphics.Get("KnockdownRight");
+      center = (Image)Graphics.Get("Center");
+      Exhausted = Graphics.GetImage("Exhausted");
+      Back = Graphics.GetButton("Back");
+      RecoverElement = (RecoverElement)Graphics.Get("RecoverElement");
+
+      foreach (IGuiElement element in new IGuiElement[] { consoleTop, left, right, leftName, rightName,
+        playerHealth, playerPower, enemyHealth, enemyPower, gameTimeText, scoreText, pressure, arrow,
+        overlay, dodgeLeft, dodgeRight, dodgeBack, defend })
+        Add(element);
+      for (int i = 0; i < knockdownLeft.Length; i++) {
+        Add(knockdownLeft[i]);
+        Add(knockdownRight[i]);
+      }
+      Add(center);
+      Add(Exhausted);
+      Add(Back);
+      Add(RecoverElement);
+
+      // Nothing shows until used, and fight gestures only count while the recover panel is hidden.
+      overlay.Alpha = 0.0f;
+      Exhausted.Alpha = 0.0f;
+      RecoverElement.Visible = false;
+      RecoverElement.Enabled = false;
+    }
+
     public void Knockdown(Boxer player, Boxer enemy) {
       // Stops when either count exceeds the number of markers, so the indexing below stays in
       // range.

@@ -321,6 +321,89 @@ namespace PunchNCrunch.GameStates
 			}
 		}
 
+		public void OnRender(float deltaTime)
+		{
+			// The song, the icons and the bars run on the game speed, like the music slots.
+			float time = scene.OnRender1(deltaTime, false);
+
+			if (running)
+			{
+				totalTime += time;
+				if (totalTime > currentStep*incStepTime)
+				{
+					IncStep();
+				}
+
+				// A position smaller than the last one means the song has looped, so every
+				// instrument starts again at its first beat.
+				float position = totalTime % soundSlots[0].Length;
+				if (position < lastPosition)
+				{
+					loopCounter++;
+					for (int i = 0; i < instruments.Length; i++)
+					{
+						instruments[i].Index = 0;
+					}
+				}
+				lastPosition = position;
+
+				for (int i = 0; i < instruments.Length; i++)
+				{
+					// Each beat passed drops an icon into the instrument's slot with the chance of
+					// its volume times both probabilities, e.g. volume 0.5 at probabilities 1 and
+					// 0.6 gives 30%.
+					Instrument instrument = instruments[i];
+					while (instrument.Index < instrument.Beats.Length && instrument.Beats[instrument.Index] <= position)
+					{
+						if (GameData.Random.NextDouble() < instrument.Volumes[instrument.Index]*instrument.Probability*Probability)
+						{
+							DropIcon(i);
+							instrument.PlayedCounter[instrument.Index]++;
+						}
+						instrument.Index++;
+					}
+
+					// The bars drain all the time. An empty bar knocks its instrument out, and
+					// the game is over unless the bar is filled again within knockOutTime.
+					barValues[i] = Clamp(barValues[i] - pipeDecSpeed*time, 0, 1);
+					if (barValues[i] > 0)
+					{
+						knockOuts[i] = false;
+					}
+					else if (!knockOuts[i])
+					{
+						knockOuts[i] = true;
+						knockOutTimes[i] = knockOutTime;
+					}
+					else
+					{
+						knockOutTimes[i] -= time;
+						if (knockOutTimes[i] <= 0)
+						{
+							GameOver();
+						}
+					}
+
+					koTexts[i].Visible = knockOuts[i];
+					koTexts[i].Text = ((int)Math.Max(0, knockOutTimes[i])).ToString();
+					koTexts[i].Update(Color.Empty);
+				}
+
+				// The pointer shows the speed reached on a scale up to 2.2, the speed of step 11.
+				PointerValue = Math.Min(1, Speed/2.2f);
+				pointer.Rotation = (PointerValue - 0.5f)*Basic.PI;
+			}
+
+			for (int i = 0; i < bars.Length; i++)
+			{
+				bars[i].Current = barValues[i];
+			}
+
+			scene.OnRender2(time, true, game.Mouse);
+			messageBoxAM.Update(deltaTime);
+			GuiManager.Instance.OnRender(deltaTime);
+		}
+
 		public void OnKey(Key key, bool pressed)
 		{
 			scene.OnKey(key, pressed);
