@@ -6,6 +6,9 @@ namespace Purple
 	/// <summary>The engine's log: writes each message with its level to the console's error stream.</summary>
 	public static class Log
 	{
+		/// <summary>Further listeners, e.g. Log.Logger.Listeners += new FileListener("Log.txt").</summary>
+		public static readonly Purple.Logging.Logger Logger = new Purple.Logging.Logger();
+
 		public static void Error(string text)
 		{
 			Write("Error", text);
@@ -24,6 +27,7 @@ namespace Purple
 		static void Write(string level, string text)
 		{
 			Console.Error.WriteLine(level + ": " + text);
+			Logger.Write(level, text);
 		}
 	}
 }
