@@ -49,6 +49,23 @@ namespace Purple.Input.DirectInput
 			}
 		}
 
+		Purple.Graphics.Gui.IImage standardMouseCursor;
+
+		/// <summary>
+		/// The cursor image a mouse shows while none is set on it.
+		/// </summary>
+		public Purple.Graphics.Gui.IImage StandardMouseCursor
+		{
+			get
+			{
+				return standardMouseCursor;
+			}
+			set
+			{
+				standardMouseCursor = value;
+			}
+		}
+
 		bool initialized = false;
 
 		public bool Initialized

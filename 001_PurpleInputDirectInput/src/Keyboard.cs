@@ -235,6 +235,8 @@ namespace Purple.Input.DirectInput
 				case Key.F8: return Microsoft.DirectX.DirectInput.Key.F8; 
 				case Key.F9: return Microsoft.DirectX.DirectInput.Key.F9; 
 				case Key.F10: return Microsoft.DirectX.DirectInput.Key.F10; 
+				case Key.F11: return Microsoft.DirectX.DirectInput.Key.F11;
+				case Key.F12: return Microsoft.DirectX.DirectInput.Key.F12;
 				case Key.NumLock: return Microsoft.DirectX.DirectInput.Key.NumLock; 
 				case Key.ScrollLock: return Microsoft.DirectX.DirectInput.Key.ScrollLock; 
 				case Key.NumPad7: return Microsoft.DirectX.DirectInput.Key.NumPad7; 
@@ -295,7 +297,7 @@ namespace Purple.Input.DirectInput
 		}
 
 		/// <summary>
-		/// Used on buffered event offsets; any DirectInput key not listed here, such as F11 or F12,
+		/// Used on buffered event offsets; any DirectInput key not listed here
 		/// makes Update throw while replaying events.
 		/// </summary>
 		Key Convert(Microsoft.DirectX.DirectInput.Key key)
@@ -370,6 +372,8 @@ namespace Purple.Input.DirectInput
 				case Microsoft.DirectX.DirectInput.Key.F8: return Key.F8;
 				case Microsoft.DirectX.DirectInput.Key.F9: return Key.F9;
 				case Microsoft.DirectX.DirectInput.Key.F10: return Key.F10;
+				case Microsoft.DirectX.DirectInput.Key.F11: return Key.F11;
+				case Microsoft.DirectX.DirectInput.Key.F12: return Key.F12;
 				case Microsoft.DirectX.DirectInput.Key.NumLock: return Key.NumLock;
 				case Microsoft.DirectX.DirectInput.Key.ScrollLock: return Key.ScrollLock;
 				case Microsoft.DirectX.DirectInput.Key.NumPad7: return Key.NumPad7;

@@ -4,13 +4,12 @@ using System.Windows.Forms;
 using Purple.Math;
 using Purple.Graphics.Gui;
 using Purple.Graphics;
-using Purple.Graphics.Managers;
 using Purple.Input;
 
 namespace Purple.Input.DirectInput {
 	public partial class Mouse : IMouse, IRender, IDisposable {
 		Control control;
-		Device dxDevice;
+		Microsoft.DirectX.DirectInput.Device dxDevice;
 		byte[] buttons;
 		bool inside = false;
 		bool enabled = false;
@@ -130,7 +129,7 @@ namespace Purple.Input.DirectInput {
 			return dxDevice.CurrentMouseState;
 		}
 
-		internal void Update() {
+		public void Update() {
 			// Polling is skipped while the pointer is outside the control; control_MouseLeave
 			// clears the flag, so the device is not read for a window the user has left.
 			if(!inside) return;
