@@ -1,9 +1,7 @@
 using Purple.IO;
 using Purple.Actions;
 using Purple.Graphics.Gui;
-using Purple.Graphics.ParticleSystem;
-using Purple.Graphics.ParticleSystem.ParticleUpdaters;
-using Purple.Graphics.Emitters;
+using Purple.Graphics.Particles;
 using Purple.Math;
 using System.Windows.Forms;
 using Purple.Input;
