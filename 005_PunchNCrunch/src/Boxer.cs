@@ -4,7 +4,6 @@ namespace PunchNCrunch
 	using System.Drawing;
 	using System.IO;
 	using System.Xml;
-	using PNC;
 	using Purple;
 	using Purple.AI;
 	using Purple.AI.FSM;
@@ -18,7 +17,6 @@ namespace PunchNCrunch
 	using Purple.Math;
 	using Purple.Serialization;
 	using Purple.Sound;
-	using Serialization;
 	using Textures = Purple.Graphics.Textures;
 
 	/// <summary>

@@ -1,4 +1,3 @@
-using Ini.Net;
 
 using Purple;
 using Purple.Math;

@@ -1,6 +1,5 @@
 using Purple;
 using Purple.Graphics;
-using Purple.Collections;
 using Purple.Math;
 
 namespace PunchNCrunch

@@ -5,7 +5,6 @@ using System.Drawing;
 using Purple;
 using Purple.Actions;
 using Purple.AI;
-using Purple.Bio;
 using Purple.Graphics;
 using Purple.Graphics.Core;
 using Purple.Graphics.Effects3d.Extra3d;
@@ -13,7 +12,6 @@ using Purple.Graphics.Gui;
 using Purple.Graphics.TwoD;
 using Purple.Input;
 using Purple.Math;
-using Purple.Player;
 using Purple.Serialization;
 using Purple.Sound;
 

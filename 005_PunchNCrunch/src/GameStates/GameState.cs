@@ -1,12 +1,9 @@
 using System.Windows.Forms;
 
-using Ini.Net;
 
 using Purple;
 using Purple.Math;
-using Purple.Core;
 using Purple.Input;
-using Purple.Text;
 using Purple.Graphics;
 using Purple.Graphics.Font;
 using Purple.Graphics.Utils;

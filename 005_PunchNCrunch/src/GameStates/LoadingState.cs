@@ -2,9 +2,7 @@ namespace PunchNCrunch.GameStates
 {
 	using System;
 	using Purple;
-	using Purple.Collections;
 	using Purple.Math;
-	using Purple.Geometry;
 	using Purple.Scripting;
 	using Purple.Graphics;
 	using Purple.Graphics.Gui;
