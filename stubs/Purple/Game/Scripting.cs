@@ -1,0 +1,23 @@
+// Stand-in for the engine library (Purple), which is not available: resource scripts. The script
+// language is not interpreted: a script is read and yields no variables.
+using System.Collections;
+using System.IO;
+
+namespace Purple.Scripting
+{
+	/// <summary>The named objects a resource script defines.</summary>
+	public class Variables : Hashtable
+	{
+	}
+}
+
+namespace Purple.Scripting.Resource
+{
+	public partial class ResourceParser
+	{
+		public Variables Execute()
+		{
+			return new Variables();
+		}
+	}
+}
