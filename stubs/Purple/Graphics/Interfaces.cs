@@ -1,0 +1,161 @@
+// Stand-in for the engine library (Purple), which is not available: the interfaces a graphics
+// plug-in implements, with the members callers use through them.
+using System;
+using System.Collections;
+using System.IO;
+using Purple.Graphics.Core;
+
+namespace Purple.Graphics
+{
+	public interface ISurface : IDisposable
+	{
+		SurfaceDescription Description { get; }
+	}
+
+	public interface ITexture : IDisposable
+	{
+	}
+
+	public interface ITextureCube : ITexture
+	{
+	}
+
+	public interface ITextureLoader
+	{
+		ITexture2d Load(Stream stream, int width, int height, int mipLevels, Format format, Filter resizeFilter, Filter mipFilter, TextureUsage usage);
+	}
+
+	public interface IPhysicalGraphicsBuffer : IDisposable
+	{
+		int Size { get; }
+		Type Type { get; }
+		int ChangeCounter { get; }
+		void Upload(Array data, int offset, int start, int size);
+		Array Download(int size, int offset);
+	}
+
+	public interface IVertexDeclaration : IDisposable
+	{
+	}
+
+	public interface IShaderConstants
+	{
+		void Set(int startRegister, float[] floats);
+		void Set(int startRegister, int[] ints);
+		void Set(int startRegister, bool[] bools);
+	}
+
+	public interface IVertexShaderConstants : IShaderConstants
+	{
+	}
+
+	public interface IPixelShaderConstants : IShaderConstants
+	{
+	}
+
+	public interface IShaderConstantHolder
+	{
+		ShaderConstants Constants { get; }
+	}
+}
+
+namespace Purple.Graphics.Core
+{
+	public interface IGraphicsEngine
+	{
+		string Name { get; }
+		IList GetDevices();
+	}
+
+	public struct Capabilities
+	{
+		public Version VertexShaderVersion;
+		public Version PixelShaderVersion;
+		public bool SupportsTwoSidedStencil;
+		public bool SupportsStreamOffset;
+		public bool RequiresPowerOfTwo;
+		public bool SupportsAutoGenerateMipMap;
+		public int VertexConstants;
+	}
+
+	public interface IDevice : IDisposable
+	{
+		bool Switch(GraphicsSettings settings);
+		bool Reset();
+		bool Present();
+		void BeginScene();
+		void EndScene();
+		void Clear(ClearFlags flags);
+		int ClearColor { get; set; }
+		System.Drawing.Size Resolution { get; }
+		ISurface BackBuffer { get; }
+		Capabilities Capabilities { get; }
+		IRenderStates RenderStates { get; }
+		ISamplerStates SamplerStates { get; }
+		IPixelShader PixelShader { set; }
+		IVertexShader VertexShader { set; }
+		IPixelShaderConstants PixelShaderConstants { get; }
+		IVertexShaderConstants VertexShaderConstants { get; }
+		IPhysicalGraphicsBuffer CreateVertexBuffer(Type vertexFormat, int numVertices);
+		IPhysicalGraphicsBuffer CreateIndexBuffer(Type format, int size);
+		ITextureLoader CreateTextureLoader();
+		IShaderCompiler CreateShaderCompiler();
+		IShaderCompiler CreateHLSLShaderCompiler();
+		Purple.Graphics.Effect.IEffectCompiler EffectCompiler { get; }
+	}
+
+	public interface IRenderStates
+	{
+		CullMode CullMode { get; set; }
+		Blend SourceBlend { get; set; }
+		float DepthBias { get; set; }
+	}
+
+	public interface ISampler
+	{
+		TextureAddress AddressU { get; set; }
+		TextureFilter MagFilter { get; set; }
+	}
+
+	public interface ISamplerStates
+	{
+		ISampler this[int index] { get; }
+	}
+
+	public interface IRenderState
+	{
+		void Apply();
+		IRenderState Clone();
+	}
+
+	public interface IShader
+	{
+		ShaderConstants Constants { get; }
+	}
+
+	public interface IVertexShader : IShader, IRenderState
+	{
+	}
+
+	public interface IPixelShader : IShader, IRenderState
+	{
+	}
+
+	public interface IShaderCompiler
+	{
+		IVertexShader CompileVertexShader(Stream stream);
+		IPixelShader CompilePixelShader(Stream stream);
+		string CompilationError { get; }
+	}
+
+	public interface ITexture2d : ITexture
+	{
+		SurfaceDescription Description { get; }
+		SurfaceDescription ImageDescription { get; }
+	}
+
+	/// <summary>The input semantics of a vertex shader.</summary>
+	public class Semantic
+	{
+	}
+}
