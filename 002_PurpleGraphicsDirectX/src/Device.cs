@@ -12,14 +12,12 @@ using Purple.Graphics.Effect;
 
 using System.Windows.Forms;
 
-using Purple.Graphics.DirectX9.GraphicsUtil;
-using Purple.Graphics.DirectX9.GraphicsModel;
 
 namespace Purple.Graphics.DirectX {
 	[CLSCompliant(false)]
-	public class Device : IDevice, IDisposable {
+	public partial class Device : IDevice, IDisposable {
 		#region DXMembers
-		Viewport vp;
+		Microsoft.DirectX.Direct3D.Viewport vp;
 		ISurface renderTarget;
 		AdapterInformation ai;
 		int adapterIndex;
@@ -33,7 +31,7 @@ namespace Purple.Graphics.DirectX {
 		bool stencilFormat = false;
 		internal static Microsoft.DirectX.Direct3D.Device DX;
 		internal static Device Self;
-		internal static EffectStateManager DXStateManager;
+		internal static StateManager DXStateManager;
 
 		internal static EffectCompiler DXEffectCompiler;
 
@@ -135,8 +133,8 @@ namespace Purple.Graphics.DirectX {
 				if (modes == null) {
 					modes = new DisplayModes();
 					foreach (Microsoft.DirectX.Direct3D.DisplayMode mode in ai.SupportedDisplayModes) {
-						Graphics.Core.Format convert = DirectXUtil.Convert(mode.Format);
-						if (convert != Graphics.Core.Format.Unknown) {
+						Graphics.Format convert = DirectXUtil.Convert(mode.Format);
+						if (convert != Graphics.Format.Unknown) {
 							DisplayMode dm = new DisplayMode(mode.Width, mode.Height, convert, mode.RefreshRate);
 							modes.Add(dm);
 						}
@@ -368,7 +366,7 @@ namespace Purple.Graphics.DirectX {
 		public void SetTexture(int stage, ITexture tex) {
 			BaseTexture t = null;
 			if (tex != null) {
-				Purple.Graphics.DirectX9.GraphicsModel.IDirectXTexture dx = (Purple.Graphics.DirectX9.GraphicsModel.IDirectXTexture)tex;
+				IDirectXTexture dx = (IDirectXTexture)tex;
 				t = dx.DXTexture;
 			}
 			stateManager.SetTexture(stage, t);
@@ -477,7 +475,7 @@ namespace Purple.Graphics.DirectX {
 		}
 		#endregion
 		#region CheckFormat
-		public bool CheckFormat(Graphics.Core.Format format, TextureUsage usage, ResourceType resourceType)
+		public bool CheckFormat(Graphics.Format format, TextureUsage usage, ResourceType resourceType)
 		{
 			return Manager.CheckDeviceFormat(
 				adapterIndex,
@@ -491,7 +489,7 @@ namespace Purple.Graphics.DirectX {
 		/// A depth format must pass both checks: it must be usable as a depth-stencil surface, and
 		/// it must be compatible with the given back buffer format.
 		/// </summary>
-		public bool CheckDepthFormat(Graphics.Core.Format format, Microsoft.DirectX.Direct3D.Format backBufferFormat) {
+		public bool CheckDepthFormat(Graphics.Format format, Microsoft.DirectX.Direct3D.Format backBufferFormat) {
 			if (CheckFormat(format, TextureUsage.DepthStencil, ResourceType.Surface)) {
 				return Manager.CheckDepthStencilMatch( 
 					adapterIndex,

@@ -4,7 +4,7 @@ namespace Purple.Graphics.DirectX {
 	/// construction.
 	/// </summary>
 	public class DirectXSampler : Core.ISampler{
-		IDXStateManager stateManager;
+		IStateManager stateManager;
 		int stage;
 		public Core.TextureAddress AddressU {
 			get {
@@ -123,7 +123,7 @@ namespace Purple.Graphics.DirectX {
 		/// The stage index is not range checked here; SamplerStates only creates stages 0 to 7.
 		/// </summary>
 		internal DirectXSampler(int stage) {
-			stateManager = (IDXStateManager)Device.DXStateManager;
+			stateManager = (IStateManager)Device.DXStateManager;
 			this.stage = stage;
 			Init();
 		}

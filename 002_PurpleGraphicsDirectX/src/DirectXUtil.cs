@@ -2,6 +2,7 @@ using System;
 
 using Purple.Math;
 using Purple.Graphics;
+using Purple.Graphics.Core;
 
 namespace Purple.Graphics.DirectX
 {
@@ -135,6 +136,7 @@ namespace Purple.Graphics.DirectX
 				case Format.D24SingleS8 : return DirectX.DepthFormat.D24SingleS8;
 				case Format.D24X4S4 : return DirectX.DepthFormat.D24X4S4; 
 				case Format.D24X8 : return DirectX.DepthFormat.D24X8;
+				case Format.D24X8Shadow : return DirectX.DepthFormat.D24X8;
 				case Format.D32 : return DirectX.DepthFormat.D32;
 				case Format.D32SingleLockable: return DirectX.DepthFormat.D32SingleLockable;
 				default:
@@ -181,6 +183,7 @@ namespace Purple.Graphics.DirectX
                 case Format.D24SingleS8     :return DirectX.Format.D24SingleS8;
                 case Format.D24X4S4         :return DirectX.Format.D24X4S4;
                 case Format.D24X8           :return DirectX.Format.D24X8;
+                case Format.D24X8Shadow     :return DirectX.Format.D24X8;
                 case Format.D32             :return DirectX.Format.D32;
                 case Format.D32SingleLockable :return DirectX.Format.D32SingleLockable;
                 case Format.G16R16          :return DirectX.Format.G16R16;
@@ -294,7 +297,7 @@ namespace Purple.Graphics.DirectX
 				// unchanged, with no winding inversion between Purple's and Direct3D's
 				// conventions.
 				case CullMode.CW: return DirectX.Cull.Clockwise;
-				case CullMode.CCW: return DirectX.Cull.CounterClockwise;
+				case CullMode.CounterClockwise: return DirectX.Cull.CounterClockwise;
 				case CullMode.None: return DirectX.Cull.None;
 			}
 			throw new GraphicsException("CullMode not handled so far: " + cullMode);
@@ -308,7 +311,7 @@ namespace Purple.Graphics.DirectX
 			switch(cullMode)
 			{
 				case DirectX.Cull.Clockwise: return CullMode.CW;
-				case DirectX.Cull.CounterClockwise: return CullMode.CCW;
+				case DirectX.Cull.CounterClockwise: return CullMode.CounterClockwise;
 				case DirectX.Cull.None: return CullMode.None;
 			}
 			throw new GraphicsException("CullMode not handled so far: " + cullMode);
@@ -575,7 +578,7 @@ namespace Purple.Graphics.DirectX
 					return DirectX.Usage.None;
 				case TextureUsage.RenderTarget:
 					return DirectX.Usage.RenderTarget;
-				case TextureUsage.Depth:
+				case TextureUsage.DepthStencil:
 					return DirectX.Usage.DepthStencil;
 				case TextureUsage.Dynamic:
 					return DirectX.Usage.None;
@@ -595,7 +598,7 @@ namespace Purple.Graphics.DirectX
 				case DirectX.Usage.RenderTarget:
 					return TextureUsage.RenderTarget;
 				case DirectX.Usage.DepthStencil:
-					return TextureUsage.Depth;
+					return TextureUsage.DepthStencil;
 				default:
 					throw new GraphicsException("Usage Type unsupported!");
 			}

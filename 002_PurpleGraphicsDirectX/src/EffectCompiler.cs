@@ -64,7 +64,8 @@ namespace Purple.Graphics.DirectX
 			if(ec == null)
 				return null;
 			
-			Effect effect = new Effect(ec);
+			stream.Position = 0;
+			Effect effect = new Effect(ec, stream);
 			this.FillEffect(effect, ec);
 			return effect;
 		}
@@ -185,7 +186,7 @@ namespace Purple.Graphics.DirectX
 			// The semantic is preferred over the name, so constants that share a semantic across
 			// effects map to one entry.
 			string name = desc.Semantic != null ? desc.Semantic : desc.Name;
-			IShaderConstantHolder holder = effect.Constants;
+			IShaderConstantHolder holder = effect;
 			// Only parameters marked Shared reuse an existing global constant; all others get a
 			// fresh ShaderConstant even when the name already exists.
 			bool isGlobal = (desc.Flags & DX_D3D.ParameterFlags.Shared) == DX_D3D.ParameterFlags.Shared;

@@ -62,7 +62,8 @@ namespace Purple.Graphics.DirectX
 				DX_D3D.ParameterClass parameterClass = cDesc.Class;
 				DX_D3D.RegisterSet set = cDesc.RegisterSet;
 				ShaderConstant constant = new ShaderConstant(cDesc.Name);
-				shader.Constants.Add(constant);
+				ShaderConstantWrapper wrapper = new ShaderConstantWrapper(constant, cDesc.RegisterIndex);
+				shader.Constants.Add(wrapper);
 				if(constant.Values == null)
 				{
 					DX.GraphicsStream str = cDesc.DefaultData;
@@ -86,7 +87,8 @@ namespace Purple.Graphics.DirectX
 							set = childDesc.RegisterSet;
 							// Child offsets are relative to the parent's first register, e.g.
 							// parent at c4 and member at c6 gives offset 2.
-							constant.AddChild(childDesc.Name, childDesc.RegisterIndex - cDesc.RegisterIndex);
+							IShaderConstant child = constant.AddChild(childDesc.Name, childDesc.RegisterIndex - cDesc.RegisterIndex);
+							wrapper.Children.Add(new ShaderConstantWrapper(child, childDesc.RegisterIndex));
 						}
 					}
 				}

@@ -8,7 +8,7 @@ namespace Purple.Graphics.DirectX
 	/// <summary>
 	/// Handles the state of the graphics device.
 	/// </summary>
-	interface IStateManager : IRecoverAble
+	public interface IStateManager : IRecoverAble
 	{
 		/// <summary>
 		/// Sets the current pixel shader.
@@ -159,5 +159,25 @@ namespace Purple.Graphics.DirectX
 		/// <param name="constantData">An array of single-precision floating-point numbers to place into the shader constant array.</param>
 		/// <param name="registerCount">Number of 4D floating-point vector registers to replace.</param>
 		void SetVertexShaderConstantSingle(int registerIndex, DX.GraphicsStream constantData, int registerCount);
+
+		/// <summary>
+		/// While set, state changes are collected here and reach the device with FlushChanges.
+		/// </summary>
+		StateChanges Changes { get; set; }
+
+		/// <summary>
+		/// Sends the collected state changes to the device.
+		/// </summary>
+		void FlushChanges();
+
+		/// <summary>
+		/// While set, the value each changed state had before is kept here.
+		/// </summary>
+		StateRollback Rollback { get; set; }
+
+		/// <summary>
+		/// Sets the states kept in Rollback back and ends the rollback.
+		/// </summary>
+		void FlushRollback();
 	}
 }

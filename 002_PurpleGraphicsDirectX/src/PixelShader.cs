@@ -78,11 +78,11 @@ namespace Purple.Graphics.DirectX
 		{
 			// MappingObject must hold a boxed int register number, or the cast throws.
 			int shaderRegister = (int)constant.MappingObject;
-			if(constant.ConstantType == ShaderConstantType.Float)
+			if(constant.ConstantType == ShaderConstantType.Float4)
 				Purple.Graphics.Device.Instance.PixelShaderConstants.Set(shaderRegister, constant.Values as float[]);
-			else if(constant.ConstantType == ShaderConstantType.Int)
+			else if(constant.ConstantType == ShaderConstantType.Integer4)
 				Purple.Graphics.Device.Instance.PixelShaderConstants.Set(shaderRegister, constant.Values as int[]);
-			else if(constant.ConstantType == ShaderConstantType.Bool)
+			else if(constant.ConstantType == ShaderConstantType.Boolean)
 				Purple.Graphics.Device.Instance.PixelShaderConstants.Set(shaderRegister, constant.Values as bool[]);
 			else
 				throw new NotSupportedException("ShaderConstant ValueType not supported: " + constant.ConstantType);

@@ -15,11 +15,11 @@ namespace Purple.Graphics.DirectX
 		/// Uploads pixel shader constants through the state manager, so uploads pass through the
 		/// same state manager used for effect state.
 		/// </summary>
-		private IDXStateManager stateManager;
+		private IStateManager stateManager;
 		
 		internal PixelShaderConstants()
 		{
-			this.stateManager = Device.DXStateManager as IDXStateManager;
+			this.stateManager = Device.DXStateManager as IStateManager;
 		}
 
 		public void Set(int startRegister, float[] floats)
@@ -28,7 +28,7 @@ namespace Purple.Graphics.DirectX
 			// it.
 			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(floats, System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, floats.Length, ptr);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, floats.Length);
 			// The count passed is the number of array elements, not registers or bytes.
 			this.stateManager.SetPixelShaderConstantSingle(startRegister, stream, floats.Length);
 			// The handle is freed only after the upload call returns, because the pointer is used
@@ -41,7 +41,7 @@ namespace Purple.Graphics.DirectX
 		{
 			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(ints, System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, ints.Length, ptr);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, ints.Length);
 			this.stateManager.SetPixelShaderConstantInt32(startRegister, stream, ints.Length);
 			handle.Free();
 			stream.Dispose();
@@ -51,7 +51,7 @@ namespace Purple.Graphics.DirectX
 		{
 			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(bools, System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, bools.Length, ptr);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, bools.Length);
 			this.stateManager.SetPixelShaderConstantBoolean(startRegister, stream, bools.Length);
 			handle.Free();
 			stream.Dispose();

@@ -4,11 +4,11 @@ namespace Purple.Graphics.DirectX {
 	/// from it rather than cached here; two RenderStates instances see the same device state.
 	/// </summary>
 	public class RenderStates : Core.IRenderStates {
-		IDXStateManager stateManager;
+		IStateManager stateManager;
 		internal RenderStates() {
 			// The state manager is fetched once at construction, so a Device.DXStateManager
 			// replaced later is not picked up by this instance.
-			stateManager = (IDXStateManager)Device.DXStateManager;
+			stateManager = (IStateManager)Device.DXStateManager;
 		}
 		public Core.Blend SourceBlend {
 			get {
@@ -38,7 +38,7 @@ namespace Purple.Graphics.DirectX {
 				stateManager.SetRenderState(Microsoft.DirectX.Direct3D.RenderStates.Clipping, (value == true) ? 1 : 0);
 			}
 		}
-		public Core.CullMode CullMode {
+		public CullMode CullMode {
 			get {
 				return DirectXUtil.Convert((Microsoft.DirectX.Direct3D.Cull)stateManager.GetRenderState(Microsoft.DirectX.Direct3D.RenderStates.CullMode));
 			}

@@ -11,7 +11,7 @@ namespace Purple.Graphics.DirectX
 	/// render targets and depth stencils live only on the device, other textures are edited in the
 	/// system copy and pushed with Upload.
 	/// </summary>
-	public class Texture : TextureBase, ITexture2d
+	public partial class Texture : TextureBase, ITexture2d
 	{
 		private Surface[] surfaces;
 
@@ -141,7 +141,7 @@ namespace Purple.Graphics.DirectX
 			int textureOffset = target.X + (target.Y * texturePitch);
 
 			// Bytes per pixel rounded up, e.g. 32 bits gives (32 + 7) / 8 = 4.
-			int pitch = (GraphicsEngine.BitsPerPixel(Description.Format) + 7) / 8;
+			int pitch = (Purple.Graphics.GraphicsEngine.BitsPerPixel(Description.Format) + 7) / 8;
 			// We won't use bitmap.SetPixel because it's too slow.
 			unsafe {
 				int bitmapOffset = 0;
@@ -212,7 +212,7 @@ namespace Purple.Graphics.DirectX
 		private void CopySurface(Microsoft.DirectX.Direct3D.Surface source, Microsoft.DirectX.Direct3D.Surface target)
 		{
 			byte[] data = (byte[])source.LockRectangle(typeof(byte), Microsoft.DirectX.Direct3D.LockFlags.ReadOnly,
-				source.Description.Width * source.Description.Height * GraphicsEngine.BitsPerPixel(DirectXUtil.Convert(source.Description.Format)) / 8);
+				source.Description.Width * source.Description.Height * Purple.Graphics.GraphicsEngine.BitsPerPixel(DirectXUtil.Convert(source.Description.Format)) / 8);
 			source.UnlockRectangle();
 
 			// d3dusage_dynamic and other things are bound together ...

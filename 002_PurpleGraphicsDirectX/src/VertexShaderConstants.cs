@@ -6,7 +6,7 @@ namespace Purple.Graphics.DirectX
 	public class VertexShaderConstants : IVertexShaderConstants
 	{
 
-		private IDXStateManager stateManager;
+		private IStateManager stateManager;
 
 		internal VertexShaderConstants()
 		{

@@ -269,3 +269,14 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 }
+
+namespace Microsoft.DirectX.Direct3D
+{
+	public struct Viewport
+	{
+		public int X;
+		public int Y;
+		public int Width;
+		public int Height;
+	}
+}
