@@ -1,12 +1,9 @@
 using System;
-using System.IO;
-using Purple;
 using Purple.Graphics.Gui;
 using Purple.Graphics.Core;
 using Purple.AI;
 using Purple.Math;
 using Purple.Actions;
-using Purple.Serialization;
 using Action = Purple.Actions.Action;
 
 namespace PunchNCrunch
@@ -26,9 +23,9 @@ namespace PunchNCrunch
         private Gestures gestures;
 
         /// <summary>
-        /// One special move bubble for each special attack icon of the player, popped by the
-        /// player's own gesture of that name, then one bubble for each power-up, popped by the
-        /// gesture named after it.
+        /// One special move bubble for each special attack icon of the player, then one for each
+        /// power-up. Each is popped by the player's own gestures named after the attack or the
+        /// power-up, which are only enabled while such a bubble is on screen.
         /// </summary>
         public Extras(Boxer player)
         {
@@ -47,16 +44,10 @@ namespace PunchNCrunch
                         Combine(player.Icons[i].Texture, explosion), player.Gestures.FindAll(player.Icons[i].Name));
                 }
             }
-
-            Gestures powerUps = new Gestures();
-            using (Stream stream = GameData.OpenEncrypted(Engine.Instance.FileSystem, "data/graphics/fightState/extras.gestures.enc"))
-            {
-                powerUps.AddRange((Gesture[])XmlSerializeCodec.Load(stream));
-            }
             for (ExtraType type = ExtraType.DoubleDamage; type <= ExtraType.Invulnerable; type++)
             {
                 extraTemplates[index++] = new ExtraTemplate(type,
-                    Combine(Graphics.GetTexture("Extra_" + type), explosion), powerUps.FindAll(type.ToString()));
+                    Combine(Graphics.GetTexture("Extra_" + type), explosion), player.Gestures.FindAll(type.ToString()));
             }
 
             for (int i = 0; i < extraTemplates.Length; i++)
