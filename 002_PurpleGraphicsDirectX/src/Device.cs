@@ -468,9 +468,7 @@ namespace Purple.Graphics.DirectX {
 			// This records whether the chosen depth format has stencil bits, which Clear relies
 			// on.
 			int sbits = DirectXUtil.StencilBits(presentParams.AutoDepthStencilFormat);
-			if (sbits != 0) {
-				stencilFormat = true;
-			}
+			stencilFormat = sbits != 0;
 			return presentParams;
 		}
 		#endregion

@@ -95,7 +95,7 @@ namespace Microsoft.DirectX.Direct3D
 				Techniques.Add(t);
 				return;
 			}
-			if (statement.Contains("(") && !statement.Contains("="))
+			if (block != null && statement.Contains("(") && !statement.Contains("="))
 				return; // a function
 			m = declaration.Match(statement);
 			if (!m.Success || m.Groups[2].Value == "struct")
