@@ -189,7 +189,7 @@ namespace Purple.Graphics.DirectX
 			}
 		}
 
-		public void Clear(Color color)
+		public void Clear(System.Drawing.Color color)
 		{
 			Microsoft.DirectX.Direct3D.Surface surface = ((Microsoft.DirectX.Direct3D.Texture)sysTexture).GetSurfaceLevel(0);
 			// Locks level 0 as Width * Height ints and fills each with the ARGB value; assumes a

@@ -1,8 +1,11 @@
 // Stand-in for the engine library (Purple), which is not available: effects as the graphics
 // plug-in makes them (techniques with passes and annotations) and the effect compiler
-// interface.
+// interface; the effect compiler facade (hands on to the plug-in's compiler) and Effect.Render,
+// which draws a mesh through an effect's passes with the plug-in.
 using System.Collections;
 using System.IO;
+using Purple.Graphics.Core;
+using Purple.Graphics.Geometry;
 
 namespace Purple.Graphics.Effect
 {
@@ -64,6 +67,47 @@ namespace Purple.Graphics.Effect
 		public void Add(Technique technique)
 		{
 			List.Add(technique);
+		}
+	}
+
+	/// <summary>Compiles effect files with the effect compiler of the current device's plug-in.</summary>
+	public class EffectCompiler
+	{
+		public static readonly EffectCompiler Instance = new EffectCompiler();
+
+		EffectCompiler()
+		{
+		}
+
+		/// <summary>Opens the file (relative to the current directory) and compiles it; null when it does not compile.</summary>
+		public IEffect Compile(string fileName)
+		{
+			using (Stream stream = File.OpenRead(fileName))
+				return Device.Instance.PlugIn.EffectCompiler.Compile(stream);
+		}
+	}
+
+	public static class Effect
+	{
+		/// <summary>Draws each subset of the mesh: uploads its streams into the plug-in's buffers,
+		/// then draws its triangles in every pass of the effect.</summary>
+		public static void Render(IEffect effect, IMesh mesh)
+		{
+			IDevice device = Device.Instance.PlugIn;
+			IMultiPassApply apply = (IMultiPassApply)effect;
+			foreach (SubSet subSet in mesh.SubSets)
+			{
+				subSet.VertexUnit.Apply(device);
+				subSet.IndexStream.Apply(device);
+				int passes = apply.Begin();
+				for (int i = 0; i < passes; i++)
+				{
+					apply.BeginPass(i);
+					device.DrawIndexed(0, 0, subSet.VertexUnit.Size, 0, subSet.IndexStream.Size / 3);
+					apply.EndPass();
+				}
+				apply.End();
+			}
 		}
 	}
 }

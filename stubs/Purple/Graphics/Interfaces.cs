@@ -98,6 +98,11 @@ namespace Purple.Graphics.Core
 		IVertexShaderConstants VertexShaderConstants { get; }
 		IPhysicalGraphicsBuffer CreateVertexBuffer(Type vertexFormat, int numVertices);
 		IPhysicalGraphicsBuffer CreateIndexBuffer(Type format, int size);
+		IVertexDeclaration CreateVertexDeclaration(VertexElement[] elements);
+		IVertexDeclaration VertexDeclaration { get; set; }
+		IPhysicalGraphicsBuffer IndexBuffer { get; set; }
+		void SetVertexBuffer(int stream, IPhysicalGraphicsBuffer buffer, int offset);
+		void DrawIndexed(int baseVertex, int minVertex, int numVertices, int startIndex, int primitiveCount);
 		ITextureLoader CreateTextureLoader();
 		IShaderCompiler CreateShaderCompiler();
 		IShaderCompiler CreateHLSLShaderCompiler();
@@ -107,6 +112,7 @@ namespace Purple.Graphics.Core
 	public interface IRenderStates
 	{
 		CullMode CullMode { get; set; }
+		bool Wireframe { get; set; }
 		Blend SourceBlend { get; set; }
 		float DepthBias { get; set; }
 	}

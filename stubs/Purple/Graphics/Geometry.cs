@@ -1,0 +1,47 @@
+// Stand-in for the engine library (Purple), which is not available: a mesh as a list of subsets,
+// each a vertex unit with the index stream of its triangles.
+using System.Collections;
+using Purple.Graphics.VertexStreams;
+
+namespace Purple.Graphics.Geometry
+{
+	public class SubSet
+	{
+		public SubSet(VertexUnit vertexUnit, IndexStream indexStream)
+		{
+			VertexUnit = vertexUnit;
+			IndexStream = indexStream;
+		}
+
+		public VertexUnit VertexUnit { get; private set; }
+		public IndexStream IndexStream { get; private set; }
+	}
+
+	public class SubSets : CollectionBase
+	{
+		public SubSet this[int index]
+		{
+			get { return (SubSet)List[index]; }
+		}
+
+		public void Add(SubSet subSet)
+		{
+			List.Add(subSet);
+		}
+	}
+
+	public interface IMesh
+	{
+		SubSets SubSets { get; }
+	}
+
+	public class Mesh : IMesh
+	{
+		readonly SubSets subSets = new SubSets();
+
+		public SubSets SubSets
+		{
+			get { return subSets; }
+		}
+	}
+}
