@@ -445,7 +445,7 @@ namespace ICApplication
 
           // Clear the backbuffer
           device.ClearColor = Color.From(255, 160, 160, 255);
-          device.Clear(ClearFlags.Color | ClearFlags.ZBuffer);
+          device.Clear(ClearFlags.Target | ClearFlags.ZBuffer);
 
           // Start rendering
           device.BeginScene();

@@ -79,10 +79,11 @@ namespace Purple.Graphics.Effect
 		{
 		}
 
-		/// <summary>Opens the file (relative to the current directory) and compiles it; null when it does not compile.</summary>
+		/// <summary>Opens the file (a relative path is taken relative to the program's folder, as the
+		/// plug-in factory does) and compiles it; null when it does not compile.</summary>
 		public IEffect Compile(string fileName)
 		{
-			using (Stream stream = File.OpenRead(fileName))
+			using (Stream stream = File.OpenRead(Path.IsPathRooted(fileName) ? fileName : Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, fileName)))
 				return Device.Instance.PlugIn.EffectCompiler.Compile(stream);
 		}
 	}
