@@ -54,6 +54,11 @@ namespace Purple.Graphics.DirectX {
 				return stateManager;
 			}
 		}
+		Core.IStateManager IDevice.StateManager {
+			get {
+				return stateManager;
+			}
+		}
 		public IVertexShaderConstants VertexShaderConstants {
 			get {
 				return vertexShaderConstants;
@@ -832,6 +837,8 @@ namespace Purple.Graphics.DirectX {
 					}
 				}
 			}	
+			// Disposed objects can be neither released nor recovered by a later Switch.
+			recoverables.Clear();
 			System.GC.Collect();
 			System.GC.WaitForPendingFinalizers();
 		}

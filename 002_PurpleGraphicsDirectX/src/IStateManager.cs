@@ -8,7 +8,7 @@ namespace Purple.Graphics.DirectX
 	/// <summary>
 	/// Handles the state of the graphics device.
 	/// </summary>
-	public interface IStateManager : IRecoverAble
+	public interface IStateManager : Core.IStateManager, IRecoverAble
 	{
 		/// <summary>
 		/// Sets the current pixel shader.

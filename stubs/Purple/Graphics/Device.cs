@@ -48,6 +48,43 @@ namespace Purple.Graphics
 			get { return plugIn.RenderStates; }
 		}
 
+		public ISamplerStates SamplerStates
+		{
+			get { return plugIn.SamplerStates; }
+		}
+
+		public IStateManager StateManager
+		{
+			get { return plugIn.StateManager; }
+		}
+
+		public DisplayModes DisplayModes
+		{
+			get { return plugIn.DisplayModes; }
+		}
+
+		public int ClearStencil
+		{
+			get { return plugIn.ClearStencil; }
+			set { plugIn.ClearStencil = value; }
+		}
+
+		/// <summary>The textures set per stage: TextureStages[stage] = texture (or null).</summary>
+		public TextureStages TextureStages
+		{
+			get { return new TextureStages(plugIn); }
+		}
+
+		public bool Switch(GraphicsSettings settings)
+		{
+			return plugIn.Switch(settings);
+		}
+
+		public void DisposeManagedResources()
+		{
+			plugIn.DisposeManagedResources();
+		}
+
 		public int ClearColor
 		{
 			get { return plugIn.ClearColor; }
@@ -105,6 +142,21 @@ namespace Purple.Graphics
 		{
 			plugIn.Dispose();
 			instance = null;
+		}
+	}
+
+	public class TextureStages
+	{
+		readonly IDevice plugIn;
+
+		internal TextureStages(IDevice plugIn)
+		{
+			this.plugIn = plugIn;
+		}
+
+		public ITexture this[int stage]
+		{
+			set { plugIn.SetTexture(stage, value); }
 		}
 	}
 }

@@ -21,6 +21,7 @@ namespace Purple.Graphics.Effect
 	public interface IEffect
 	{
 		Techniques Techniques { get; }
+		ShaderConstants Constants { get; }
 	}
 
 	public interface IEffectCompiler
@@ -109,6 +110,20 @@ namespace Purple.Graphics.Effect
 				}
 				apply.End();
 			}
+		}
+
+		/// <summary>Has the object render itself in every pass of the effect.</summary>
+		public static void Render(IEffect effect, IRenderAble renderAble)
+		{
+			IMultiPassApply apply = (IMultiPassApply)effect;
+			int passes = apply.Begin();
+			for (int i = 0; i < passes; i++)
+			{
+				apply.BeginPass(i);
+				renderAble.Render(effect);
+				apply.EndPass();
+			}
+			apply.End();
 		}
 	}
 }

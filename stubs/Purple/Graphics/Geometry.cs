@@ -38,6 +38,13 @@ namespace Purple.Graphics.Geometry
 	public class Mesh : IMesh
 	{
 		readonly SubSets subSets = new SubSets();
+		readonly ArrayList textures = new ArrayList();
+
+		/// <summary>The named textures (Purple.Graphics.Textures) the mesh is drawn with.</summary>
+		public ArrayList Textures
+		{
+			get { return textures; }
+		}
 
 		public SubSets SubSets
 		{

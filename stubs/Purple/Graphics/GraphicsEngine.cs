@@ -36,6 +36,12 @@ namespace Purple.Graphics
 			return new Device(device);
 		}
 
+		/// <summary>Init for a run under NVPerfHUD; the plug-in offers no PerfHUD device, so this is Init.</summary>
+		public Device InitNVPerfHud(Control control, GraphicsSettings settings)
+		{
+			return Init(control, settings);
+		}
+
 		public static int BitsPerPixel(Format format)
 		{
 			switch (format)

@@ -92,6 +92,11 @@ namespace Purple.Graphics.Core
 		Capabilities Capabilities { get; }
 		IRenderStates RenderStates { get; }
 		ISamplerStates SamplerStates { get; }
+		int ClearStencil { get; set; }
+		DisplayModes DisplayModes { get; }
+		IStateManager StateManager { get; }
+		void SetTexture(int stage, ITexture texture);
+		void DisposeManagedResources();
 		IPixelShader PixelShader { set; }
 		IVertexShader VertexShader { set; }
 		IPixelShaderConstants PixelShaderConstants { get; }
@@ -109,18 +114,39 @@ namespace Purple.Graphics.Core
 		Purple.Graphics.Effect.IEffectCompiler EffectCompiler { get; }
 	}
 
+	/// <summary>The plug-in's state manager as callers outside the plug-in see it.</summary>
+	public interface IStateManager
+	{
+		/// <summary>While set, state changes are collected here until the next draw.</summary>
+		StateChanges Changes { get; set; }
+	}
+
 	public interface IRenderStates
 	{
 		CullMode CullMode { get; set; }
 		bool Wireframe { get; set; }
 		Blend SourceBlend { get; set; }
+		Blend DestinationBlend { get; set; }
+		bool AlphaEnable { get; set; }
+		bool ZBuffer { get; set; }
+		Compare ZBufferFunction { get; set; }
+		bool ZBufferWriteEnable { get; set; }
+		bool StencilTest { get; set; }
+		Compare StencilFunction { get; set; }
+		StencilOperation StencilFail { get; set; }
+		StencilOperation StencilZBufferFail { get; set; }
+		StencilOperation StencilPass { get; set; }
+		int StencilReference { get; set; }
 		float DepthBias { get; set; }
 	}
 
 	public interface ISampler
 	{
 		TextureAddress AddressU { get; set; }
+		TextureAddress AddressV { get; set; }
 		TextureFilter MagFilter { get; set; }
+		TextureFilter MinFilter { get; set; }
+		TextureFilter MipFilter { get; set; }
 	}
 
 	public interface ISamplerStates

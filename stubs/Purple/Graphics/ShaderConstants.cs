@@ -16,7 +16,13 @@ namespace Purple.Graphics
 		void Set(int[] values);
 		void Set(bool[] values);
 		void Set(ITexture2d texture);
+		void Set(Purple.Math.Vector4 vector);
+		void Set(Purple.Math.Matrix4 matrix);
+		/// <summary>Called to bring the constant up to date before it is used.</summary>
+		event ShaderConstantHandler UpdateHandler;
 	}
+
+	public delegate void ShaderConstantHandler(IShaderConstant constant);
 
 	/// <summary>A named constant: a float, int or bool array or a texture.</summary>
 	public class ShaderConstant : IShaderConstant
@@ -37,6 +43,9 @@ namespace Purple.Graphics
 		public void Set(int[] values) { this.values = values; }
 		public void Set(bool[] values) { this.values = values; }
 		public void Set(ITexture2d texture) { this.values = texture; }
+		public void Set(Purple.Math.Vector4 v) { this.values = new float[] { v.X, v.Y, v.Z, v.W }; }
+		public void Set(Purple.Math.Matrix4 m) { this.values = new float[] { m.A1, m.A2, m.A3, m.A4, m.B1, m.B2, m.B3, m.B4, m.C1, m.C2, m.C3, m.C4, m.D1, m.D2, m.D3, m.D4 }; }
+		public event ShaderConstantHandler UpdateHandler;
 
 		/// <summary>Adds a struct member that lies offset registers after this constant.</summary>
 		public IShaderConstant AddChild(string name, int offset)
@@ -71,6 +80,9 @@ namespace Purple.Graphics
 		public void Set(int[] values) { constant.Set(values); }
 		public void Set(bool[] values) { constant.Set(values); }
 		public void Set(ITexture2d texture) { constant.Set(texture); }
+		public void Set(Purple.Math.Vector4 vector) { constant.Set(vector); }
+		public void Set(Purple.Math.Matrix4 matrix) { constant.Set(matrix); }
+		public event ShaderConstantHandler UpdateHandler { add { constant.UpdateHandler += value; } remove { constant.UpdateHandler -= value; } }
 
 		public ShaderConstantType ConstantType
 		{
