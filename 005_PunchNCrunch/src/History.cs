@@ -624,7 +624,7 @@ namespace PunchNCrunch
             }
         }
 
-        public Capabilities Capabilities
+        public Purple.Input.Capabilities Capabilities
         {
             get
             {

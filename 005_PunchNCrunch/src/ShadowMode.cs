@@ -2,7 +2,6 @@ using Purple;
 using Purple.Math;
 using Purple.Graphics;
 using Purple.Graphics.Core;
-using Purple.Graphics.Utils;
 using Purple.Graphics.Effect;
 using Purple.Graphics.Geometry;
 using Purple.Graphics.Geometry.Importer;

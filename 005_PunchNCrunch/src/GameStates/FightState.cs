@@ -7,7 +7,6 @@ using Purple.Actions;
 using Purple.AI;
 using Purple.Graphics;
 using Purple.Graphics.Core;
-using Purple.Graphics.Effects3d.Extra3d;
 using Purple.Graphics.Gui;
 using Purple.Graphics.TwoD;
 using Purple.Input;

@@ -6,10 +6,7 @@ using Purple.Math;
 using Purple.Input;
 using Purple.Graphics;
 using Purple.Graphics.Font;
-using Purple.Graphics.Utils;
-using Purple.Graphics.Texture;
 using Purple.Graphics.Geometry;
-using Purple.Graphics.Filter.ImageFilter;
 
 namespace PunchNCrunch.GameStates
 {

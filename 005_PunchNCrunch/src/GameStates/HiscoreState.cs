@@ -17,7 +17,6 @@ using Purple.Actions;
 using Purple.Serialization;
 using Purple.Tools;
 using Purple.Graphics;
-using Purple.Graphics.Model;
 using Purple.Graphics.Gui;
 using Purple.Graphics.Core;
 using Purple.Graphics.Particles;

@@ -2,7 +2,6 @@ using Purple;
 using Purple.Actions;
 using Purple.Graphics;
 using Purple.Graphics.Gui;
-using Purple.Graphics.Model;
 using Purple.Graphics.Core;
 using Purple.Graphics.States;
 using Purple.Graphics.Particles;

@@ -11,7 +11,6 @@ using Purple.Graphics.Effect;
 using Purple.Graphics.Core;
 using Purple.Graphics.Gui;
 using Purple.Graphics.States;
-using Purple.Graphics.Decorators;
 using Purple.Graphics.Particles;
 using System.Windows.Forms;
 using Purple.AI;
