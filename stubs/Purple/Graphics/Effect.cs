@@ -115,12 +115,18 @@ namespace Purple.Graphics.Effect
 		/// <summary>Has the object render itself in every pass of the effect.</summary>
 		public static void Render(IEffect effect, IRenderAble renderAble)
 		{
+			Render(effect, new RenderHandler(renderAble.Render));
+		}
+
+		/// <summary>Calls the handler in every pass of the effect.</summary>
+		public static void Render(IEffect effect, RenderHandler render)
+		{
 			IMultiPassApply apply = (IMultiPassApply)effect;
 			int passes = apply.Begin();
 			for (int i = 0; i < passes; i++)
 			{
 				apply.BeginPass(i);
-				renderAble.Render(effect);
+				render(effect);
 				apply.EndPass();
 			}
 			apply.End();

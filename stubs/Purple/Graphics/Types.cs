@@ -70,6 +70,22 @@ namespace Purple.Graphics
 		public int Height { get; private set; }
 		public Format Format { get; private set; }
 		public int RefreshRate { get; private set; }
+
+		public int BitsPerPixel
+		{
+			get { return GraphicsEngine.BitsPerPixel(Format); }
+		}
+
+		/// <summary>True when width : height is exactly x : y.</summary>
+		public bool HasAspectRatio(int x, int y)
+		{
+			return Width * y == Height * x;
+		}
+
+		public override string ToString()
+		{
+			return Width + "x" + Height + "x" + BitsPerPixel + "@" + RefreshRate;
+		}
 	}
 
 	public class DisplayModes : CollectionBase
@@ -82,6 +98,24 @@ namespace Purple.Graphics
 		public void Add(DisplayMode mode)
 		{
 			List.Add(mode);
+		}
+
+		/// <summary>One mode per size and format: the one with the highest refresh rate, in the
+		/// order the sizes first appear.</summary>
+		public DisplayModes HighestRefreshRates()
+		{
+			DisplayModes highest = new DisplayModes();
+			foreach (DisplayMode mode in List)
+			{
+				int i = 0;
+				while (i < highest.Count && !(highest[i].Width == mode.Width && highest[i].Height == mode.Height && highest[i].Format == mode.Format))
+					i++;
+				if (i == highest.Count)
+					highest.Add(mode);
+				else if (mode.RefreshRate > highest[i].RefreshRate)
+					highest.List[i] = mode;
+			}
+			return highest;
 		}
 
 		/// <summary>The mode with this size and bit depth, preferring the refresh rate asked for
