@@ -5,7 +5,6 @@ using Purple;
 using Purple.Math;
 using Purple.Input;
 using Purple.Graphics;
-using Purple.Graphics.Font;
 using Purple.Graphics.Geometry;
 
 namespace PunchNCrunch.GameStates

@@ -2,7 +2,7 @@
 // plug-in's software mouse cursor uses it.
 namespace Purple.Graphics.Gui
 {
-	public interface IImage
+	public partial interface IImage
 	{
 		bool Visible { get; set; }
 	}
