@@ -44,9 +44,16 @@ namespace Purple.IO
 	public class RefFileSystem : IFileSystem
 	{
 		public static readonly RefFileSystem Instance = new RefFileSystem();
+		readonly string root;
 
-		protected RefFileSystem()
+		protected RefFileSystem() : this(AppDomain.CurrentDomain.BaseDirectory)
 		{
+		}
+
+		/// <summary>The disk, with relative paths taken from the folder root.</summary>
+		public RefFileSystem(string root)
+		{
+			this.root = root;
 		}
 
 		public bool ReadOnly
@@ -56,7 +63,7 @@ namespace Purple.IO
 
 		public string GetFullPath(string fileName)
 		{
-			return System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName));
+			return System.IO.Path.GetFullPath(System.IO.Path.Combine(root, fileName));
 		}
 
 		public Stream Open(string fileName)

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Purple.Framework;
+using Purple.IO;
 
 namespace Purple
 {
@@ -20,6 +21,39 @@ namespace Purple
 		{
 		}
 
+		/// <summary>The token of the engine's signing key. The key is not available here: a placeholder
+		/// that no assembly built here carries.</summary>
+		public static readonly byte[] PublicKeyToken = new byte[8];
+
+		IFileSystem fileSystem = RefFileSystem.Instance;
+		/// <summary>Where the engine and the program read their data.</summary>
+		public IFileSystem FileSystem
+		{
+			get { return fileSystem; }
+			set { fileSystem = value; }
+		}
+
+		IFileSystem writeFileSystem = new RefFileSystem(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+		/// <summary>Where the program writes its own files: the user's home folder.</summary>
+		public IFileSystem WriteFileSystem
+		{
+			get { return writeFileSystem; }
+		}
+
+		int maxFrameRate = 100;
+		public int MaxFrameRate
+		{
+			get { return maxFrameRate; }
+			set { maxFrameRate = value; }
+		}
+
+		/// <summary>Starts the next frame's delta time from now, so a long pause is not passed on as one frame.</summary>
+		public void ResetDeltaTime()
+		{
+			clock.Reset();
+			clock.Start();
+		}
+
 		public void Connect(IApplication application)
 		{
 			this.application = application;
@@ -31,7 +65,7 @@ namespace Purple
 			application.OnInit();
 			Form form = application as Form ?? application.Control.FindForm();
 			timer = new Timer();
-			timer.Interval = 10;
+			timer.Interval = System.Math.Max(1, 1000 / maxFrameRate);
 			timer.Tick += new EventHandler(OnTick);
 			clock.Start();
 			timer.Start();
