@@ -36,6 +36,52 @@ namespace Purple.Math
 			return new Matrix4(2 / width, 0, 0, 0, 0, 2 / height, 0, 0, 0, 0, 1 / (far - near), 0, 0, 0, near / (near - far), 1);
 		}
 
+		/// <summary>The translation part (row D).</summary>
+		public Vector3 TranslationVector
+		{
+			get { return new Vector3(D1, D2, D3); }
+		}
+
+		public static Matrix4 RotationX(float angle)
+		{
+			float c = (float)System.Math.Cos(angle), s = (float)System.Math.Sin(angle);
+			return new Matrix4(1, 0, 0, 0, 0, c, s, 0, 0, -s, c, 0, 0, 0, 0, 1);
+		}
+
+		public static Matrix4 RotationY(float angle)
+		{
+			float c = (float)System.Math.Cos(angle), s = (float)System.Math.Sin(angle);
+			return new Matrix4(c, 0, -s, 0, 0, 1, 0, 0, s, 0, c, 0, 0, 0, 0, 1);
+		}
+
+		public static Matrix4 RotationZ(float angle)
+		{
+			float c = (float)System.Math.Cos(angle), s = (float)System.Math.Sin(angle);
+			return new Matrix4(c, s, 0, 0, -s, c, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
+		}
+
+		/// <summary>Rotation about X, then Y, then Z.</summary>
+		public static Matrix4 Rotation(float x, float y, float z)
+		{
+			return RotationX(x) * RotationY(y) * RotationZ(z);
+		}
+
+		/// <summary>Spline through the keys: runs from b (t = 0) to c (t = 1), with a and d as the
+		/// neighbouring keys (Catmull-Rom, element by element).</summary>
+		public static Matrix4 Squad(Matrix4 a, Matrix4 b, Matrix4 c, Matrix4 d, float t)
+		{
+			float[] ea = a.Elements(), eb = b.Elements(), ec = c.Elements(), ed = d.Elements(), r = new float[16];
+			for (int i = 0; i < 16; i++)
+				r[i] = 0.5f * (2 * eb[i] + (ec[i] - ea[i]) * t + (2 * ea[i] - 5 * eb[i] + 4 * ec[i] - ed[i]) * t * t
+					+ (3 * eb[i] - ea[i] - 3 * ec[i] + ed[i]) * t * t * t);
+			return new Matrix4(r[0], r[1], r[2], r[3], r[4], r[5], r[6], r[7], r[8], r[9], r[10], r[11], r[12], r[13], r[14], r[15]);
+		}
+
+		float[] Elements()
+		{
+			return new float[] { A1, A2, A3, A4, B1, B2, B3, B4, C1, C2, C3, C4, D1, D2, D3, D4 };
+		}
+
 		public static Matrix4 operator *(Matrix4 a, Matrix4 b)
 		{
 			return new Matrix4(
