@@ -40,6 +40,7 @@ namespace Purple.Math
 		public Vector3 TranslationVector
 		{
 			get { return new Vector3(D1, D2, D3); }
+			set { D1 = value.X; D2 = value.Y; D3 = value.Z; }
 		}
 
 		public static Matrix4 RotationX(float angle)
