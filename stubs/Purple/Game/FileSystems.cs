@@ -20,10 +20,15 @@ namespace Purple.IO
 
 	/// <summary>A folder inside another file system: every name is taken relative to the folder, and
 	/// names handed back are relative to it again.</summary>
-	public partial class Folder : IFileSystem
+	public class Folder : IFileSystem
 	{
 		readonly IFileSystem parent;
 		readonly string folder;
+
+		/// <summary>A folder in the engine's file system.</summary>
+		public Folder(string folder) : this(Engine.Instance.FileSystem, folder)
+		{
+		}
 
 		public Folder(IFileSystem parent, string folder)
 		{

@@ -8,7 +8,7 @@ using Purple.Serialization;
 
 namespace Purple.AI
 {
-	public partial class Gesture
+	public class Gesture
 	{
 		[Serialize(true)]
 		string name;
@@ -42,6 +42,23 @@ namespace Purple.AI
 		public Vector2[] Segments
 		{
 			get { return segments; }
+		}
+
+		/// <summary>The box around the stroke's points, starting at the origin.</summary>
+		public AABB BoundingBox
+		{
+			get
+			{
+				Vector2 pos = new Vector2(0, 0);
+				Vector2 min = pos, max = pos;
+				foreach (Vector2 segment in segments)
+				{
+					pos = new Vector2(pos.X + segment.X, pos.Y + segment.Y);
+					min = new Vector2(System.Math.Min(min.X, pos.X), System.Math.Min(min.Y, pos.Y));
+					max = new Vector2(System.Math.Max(max.X, pos.X), System.Math.Max(max.Y, pos.Y));
+				}
+				return new AABB(new Vector3(min.X, min.Y, 0), new Vector3(max.X, max.Y, 0));
+			}
 		}
 
 		/// <summary>1 for the same stroke shape (at any size), down to 0 for opposite directions.</summary>

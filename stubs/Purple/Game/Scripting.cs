@@ -13,8 +13,16 @@ namespace Purple.Scripting
 
 namespace Purple.Scripting.Resource
 {
-	public partial class ResourceParser
+	public class ResourceParser
 	{
+		/// <summary>Reads the script from the engine's file system (the script is not interpreted).</summary>
+		public void LoadFile(string fileName)
+		{
+			using (Stream stream = Engine.Instance.FileSystem.Open(fileName))
+			using (StreamReader reader = new StreamReader(stream))
+				reader.ReadToEnd();
+		}
+
 		public Variables Execute()
 		{
 			return new Variables();

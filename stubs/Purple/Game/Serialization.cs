@@ -194,10 +194,10 @@ namespace Purple.Serialization
 	/// <summary>Plain XML: one element per value, named as written; objects and arrays carry their
 	/// type (or its binding name) in a "type" attribute, array items are "Item" elements, and null is
 	/// an element with null="true".</summary>
-	public partial class XmlSerializeCodec
+	public class XmlSerializeCodec
 	{
 		const string ItemName = "Item";
-		internal const string RootName = "Object";
+		const string RootName = "Object";
 		XmlDocument doc;
 		Stream stream;
 		bool writing;
@@ -205,12 +205,26 @@ namespace Purple.Serialization
 		readonly Stack<XmlNode> cursors = new Stack<XmlNode>();
 		XmlNode cursor;
 
+		/// <summary>Reads one object from a file of the engine's file system.</summary>
+		public static object Load(string fileName)
+		{
+			using (Stream stream = Engine.Instance.FileSystem.Open(fileName))
+				return Load(stream);
+		}
+
 		public static object Load(Stream stream)
 		{
 			SerializeStream ss = new SerializeStream(new XmlSerializeCodec(), stream, false);
 			object obj = ss.ReadObject(RootName);
 			ss.Close();
 			return obj;
+		}
+
+		/// <summary>Writes one object to a file of the engine's file system.</summary>
+		public static void Save(object obj, string fileName)
+		{
+			using (Stream stream = Engine.Instance.FileSystem.Create(fileName))
+				Save(obj, stream);
 		}
 
 		public static void Save(object obj, Stream stream)

@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace Purple.Tools
 {
-	public partial class Texts
+	public class Texts
 	{
 		public static readonly Texts Instance = new Texts();
 		readonly Dictionary<string, Dictionary<string, string>> languages = new Dictionary<string, Dictionary<string, string>>();
@@ -20,6 +20,21 @@ namespace Purple.Tools
 
 		/// <summary>The language whose texts the indexer returns.</summary>
 		public string Language { get; set; }
+
+		/// <summary>Adds the texts of a file of the engine's file system to the table of the file's
+		/// language (the current language if the file names none).</summary>
+		public void AddFile(string fileName)
+		{
+			XmlDocument doc = new XmlDocument();
+			using (Stream stream = Engine.Instance.FileSystem.Open(fileName))
+				doc.Load(stream);
+			string language = doc.DocumentElement.GetAttribute("language");
+			if (language == "")
+				language = Language;
+			Dictionary<string, string> table = Table(language);
+			foreach (XmlElement text in doc.DocumentElement.GetElementsByTagName("Text"))
+				table[text.GetAttribute("name")] = text.InnerText;
+		}
 
 		public bool Contains(string name)
 		{
