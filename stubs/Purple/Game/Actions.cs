@@ -32,6 +32,7 @@ namespace Purple.Actions
 		bool finished;
 
 		public event ActionHandler Started;
+		public event SimpleActionHandler SimpleStarted;
 		public event ActionUpdateHandler OnUpdate;
 		public event SimpleActionUpdateHandler OnSimpleUpdate;
 		public event ActionHandler Finished;
@@ -86,6 +87,8 @@ namespace Purple.Actions
 				started = true;
 				if (Started != null)
 					Started(this);
+				if (SimpleStarted != null)
+					SimpleStarted();
 			}
 			time += deltaTime;
 			if (time >= duration)
