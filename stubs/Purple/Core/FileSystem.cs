@@ -98,22 +98,28 @@ namespace Purple.IO
 
 		public string[] GetFiles(string path)
 		{
-			return Directory.GetFiles(GetFullPath(path));
+			return Listed(path, Directory.GetFiles(GetFullPath(path)));
 		}
 
 		public string[] GetFiles(string path, string pattern)
 		{
-			return Directory.GetFiles(GetFullPath(path), pattern);
+			return Listed(path, Directory.GetFiles(GetFullPath(path), pattern));
 		}
 
 		public string[] GetDirectories(string path)
 		{
-			return Directory.GetDirectories(GetFullPath(path));
+			return Listed(path, Directory.GetDirectories(GetFullPath(path)));
 		}
 
 		public string[] GetDirectories(string path, string pattern)
 		{
-			return Directory.GetDirectories(GetFullPath(path), pattern);
+			return Listed(path, Directory.GetDirectories(GetFullPath(path), pattern));
+		}
+
+		/// <summary>Listings name each entry as path/name, as the caller asked for it.</summary>
+		static string[] Listed(string path, string[] entries)
+		{
+			return Array.ConvertAll(entries, e => path.TrimEnd('/', '\\') + "/" + System.IO.Path.GetFileName(e));
 		}
 
 		public void RemoveDirectory(string path, bool force)
