@@ -131,7 +131,7 @@ namespace PunchNCrunch
                 ResourceFileSystem.Instance.Add(Assembly.GetExecutingAssembly());
                 foolsCapImage = new Image(TextureManager.Instance.Load(ResourceFileSystem.Instance.Open("PunchNCrunch/foolscap.png")));
                 foolsCapImage.Position = new Vector2(0.2f, 1);
-                foolsCapImage.Anchor = Anchor.BottomLeft;
+                foolsCapImage.Anchor = Purple.Graphics.Gui.Anchor.BottomLeft;
                 TextureManager.Instance.AutoResize = true;
                 AddFoolscap();
             }

@@ -47,6 +47,13 @@ namespace Purple
 			set { maxFrameRate = value; }
 		}
 
+		Stopwatch totalClock = Stopwatch.StartNew();
+		/// <summary>Milliseconds since the engine started.</summary>
+		public long TotalTime
+		{
+			get { return totalClock.ElapsedMilliseconds; }
+		}
+
 		/// <summary>Starts the next frame's delta time from now, so a long pause is not passed on as one frame.</summary>
 		public void ResetDeltaTime()
 		{

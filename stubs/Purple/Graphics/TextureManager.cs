@@ -36,6 +36,12 @@ namespace Purple.Graphics
 			return null;
 		}
 
+		/// <summary>Loads a texture file; plain: no texture is made.</summary>
+		public Purple.Graphics.Core.ITexture2d Load(string file)
+		{
+			return null;
+		}
+
 		/// <summary>Loads a texture from a stream; plain: no texture is made.</summary>
 		public Purple.Graphics.Core.ITexture2d Load(System.IO.Stream stream)
 		{
