@@ -366,6 +366,10 @@ namespace ICApplication
       if (mapReader != null) {
         if (mapReader.IsReading && !mapReader.IsFinished) {
           mapReader.Abort();
+          // The reader stops at its next area boundary; the map is cleared only after that.
+          while (mapReader.IsReading) {
+            Thread.Sleep(1);
+          }
         }
       }
       if (map != null) {
@@ -641,9 +645,9 @@ namespace ICApplication
           progressDialog.UpdateProgressPercentage(0);
           progressDialog.Description = "Loading Map Data";
           progressDialog.UserAborted += new System.EventHandler(DoAbortMapReading);
-          // ShowDialog blocks this tick but pumps messages, so later ticks keep running and update
-          // or close the dialog.
-          progressDialog.ShowDialog(this);
+          // Shown without blocking this tick (a timer's tick does not run again while it is still
+          // running), so later ticks update or close the dialog.
+          progressDialog.Show(this);
         }
       }
 
@@ -670,7 +674,7 @@ namespace ICApplication
           progressDialog.UpdateProgressPercentage(0);
           progressDialog.Description = "Tesselating Map";
           progressDialog.UserAborted += new System.EventHandler(DoAbortTesselating);
-          progressDialog.ShowDialog(this);
+          progressDialog.Show(this);
         }
 
         if (oldMapState == Map.States.Tesselating) {

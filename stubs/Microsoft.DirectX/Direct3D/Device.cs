@@ -1,6 +1,6 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available: the
 // Direct3D device. It accepts its calls, keeps the states, textures, shaders and buffers set
-// on it and the last clear, and draws nothing.
+// on it, the last clear and the last indexed draw's primitive count, and draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -53,6 +53,9 @@ namespace Microsoft.DirectX.Direct3D
 
 		/// <summary>The flags of the last Clear call.</summary>
 		public ClearFlags LastClearFlags { get; private set; }
+
+		/// <summary>The primitive count of the last DrawIndexedPrimitives call.</summary>
+		public int LastIndexedPrimitiveCount { get; private set; }
 
 		public void Reset(PresentParameters[] presentationParameters)
 		{
@@ -112,7 +115,10 @@ namespace Microsoft.DirectX.Direct3D
 
 		public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes) { }
 		public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount) { }
-		public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primCount) { }
+		public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primCount)
+		{
+			LastIndexedPrimitiveCount = primCount;
+		}
 
 		public void UpdateSurface(Surface sourceSurface, Surface destinationSurface)
 		{
