@@ -17,8 +17,11 @@ namespace Purple.Graphics.Gui
 		TopLeft, Top, TopRight, Left, Centered, Right, BottomLeft, Bottom, BottomRight
 	}
 
+	/// <summary>Its container draws it only while Visible and gives it the mouse only while Enabled.</summary>
 	public interface IGuiElement : IRender
 	{
+		bool Visible { get; set; }
+		bool Enabled { get; set; }
 		void OnMouse(Vector3 position, MouseButton button, bool pressed);
 		void OnChar(char keyChar);
 	}
@@ -44,8 +47,6 @@ namespace Purple.Graphics.Gui
 	public interface IButton : IGuiElement
 	{
 		event GuiEventHandler Clicked;
-		bool Visible { get; set; }
-		bool Enabled { get; set; }
 	}
 
 	public interface IGuiText : IGuiElement
@@ -194,15 +195,15 @@ namespace Purple.Graphics.Gui
 		public override void OnRender(float deltaTime)
 		{
 			foreach (IGuiElement element in new ArrayList(Children))
-				element.OnRender(deltaTime);
+				if (element.Visible)
+					element.OnRender(deltaTime);
 		}
 
 		public override void OnMouse(Vector3 position, MouseButton button, bool pressed)
 		{
-			if (!Enabled)
-				return;
 			foreach (IGuiElement element in new ArrayList(Children))
-				element.OnMouse(position, button, pressed);
+				if (element.Enabled)
+					element.OnMouse(position, button, pressed);
 		}
 	}
 
@@ -452,13 +453,15 @@ namespace Purple.Graphics.Gui
 		public void OnRender(float deltaTime)
 		{
 			foreach (IGuiElement element in elements.ToArray())
-				element.OnRender(deltaTime);
+				if (element.Visible)
+					element.OnRender(deltaTime);
 		}
 
 		public void OnMouse(Vector3 position, MouseButton button, bool pressed)
 		{
 			foreach (IGuiElement element in elements.ToArray())
-				element.OnMouse(position, button, pressed);
+				if (element.Enabled)
+					element.OnMouse(position, button, pressed);
 		}
 
 		public void OnChar(char keyChar)
