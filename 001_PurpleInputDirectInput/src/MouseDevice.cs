@@ -50,8 +50,7 @@ namespace Purple.Input.DirectInput {
 			delta = new Vector3((float)state.X / control.ClientSize.Width, (float)state.Y / control.ClientSize.Height, state.Z);
 			position = position + delta;
 			if(clamp)
-				position = new Vector3(System.Math.Min(System.Math.Max(position.X, 0), 1),
-					System.Math.Min(System.Math.Max(position.Y, 0), 1), position.Z);
+				position = new Vector3(Basic.Clamp(position.X, 0, 1), Basic.Clamp(position.Y, 0, 1), position.Z);
 			for(int i=0; i<buttons.Length; i++) {
 				if((buttons[i] != 0) != (old[i] != 0) && OnMouse != null)
 					OnMouse(position, (MouseButton)i, buttons[i] != 0);
