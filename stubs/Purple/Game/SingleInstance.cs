@@ -95,6 +95,9 @@ namespace Purple.Tools
 			catch (ObjectDisposedException)
 			{
 			}
+			catch (InvalidOperationException)
+			{
+			}
 		}
 
 		static string LockFileName(string name)
@@ -108,7 +111,6 @@ namespace Purple.Tools
 		{
 			if (listener != null)
 				listener.Stop();
-			listener = null;
 			if (file != null)
 			{
 				if (isFirst)
