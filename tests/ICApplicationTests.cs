@@ -136,6 +136,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ReopeningGisTextTessellatesOnceWithFreshFigures()
+		{
+			Run(app => {
+				Load(app, true);
+				Func<int> firstVertexTriangles = () => ((MapPolygon)((System.Collections.DictionaryEntry)((Map)Get(app, "map")).Polygons.Cast<object>().First()).Value)[0].InTriangles.Count;
+				int triangles = firstVertexTriangles();
+				object mesh = Get(app, "mesh");
+				Call(app, "LoadGisTextStream", Text(Gen));
+				Pump(() => Get(app, "mesh") != mesh);
+				Assert.Equal(triangles, firstVertexTriangles());
+				// No influence values any more: the vertices stay where they are, centred.
+				Assert.Equal(-15f, ((Purple.Graphics.VertexStreams.PositionStream)Get(app, "positionStream"))[0].X);
+			});
+		}
+
+		[Fact]
 		public void InfluenceSliderMovesTheVertices()
 		{
 			Run(app => {

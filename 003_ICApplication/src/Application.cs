@@ -899,7 +899,7 @@ namespace ICApplication
 
     private void zoomTrackBar_Scroll(object sender, System.EventArgs e)
     {
-      // Maps the slider range -10..0 to 0..0.5, e.g. -10 gives 0 and 0 gives 0.5.
+      // Maps the slider range -10..10 to 0..1, e.g. -10 gives 0 and 0 gives 0.5.
       zoomFactor = (zoomTrackBar.Value + 10) / 20.0f;
       Application_Resize(this, EventArgs.Empty);
     }

@@ -92,7 +92,7 @@ namespace ICApplication {
                 case States.FinishedTesselation:
                     if(newState == States.NotTesselated)
                         foreach(MapPolygon polygon in polygons.Values)
-                            polygon.Triangles.Clear();
+                            polygon.ClearTriangles();
                     state = newState;
                     break;
                 default:
@@ -110,6 +110,9 @@ namespace ICApplication {
             foreach(DictionaryEntry entry in toClear)
                 RemoveArea(entry.Value as MapArea);
             toClear.Clear();
+            // Figures cached for the old areas (the average after the last removal divides by
+            // zero) must not carry over to areas added later.
+            expanse = averageExpanse = maxAreaExpanse = averageAreaInfluence = maxAreaInfluence = -1;
         }
         /// <summary>
         /// Add an area.

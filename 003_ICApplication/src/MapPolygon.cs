@@ -237,6 +237,18 @@ namespace ICApplication {
             }
             contours = null;
         }
+        /// <summary>
+        /// Drops the triangles, also from their vertices, without tesselating a polygon that has
+        /// none yet.
+        /// </summary>
+        public void ClearTriangles() {
+            if(triangles == null)
+                return;
+            foreach(MapTriangle triangle in triangles)
+                foreach(MapVertex vertex in triangle.Vertices)
+                    vertex.InTriangles.Remove(triangle);
+            triangles.Clear();
+        }
         public int GetTriangleCount() {
             return Triangles.Count;
         }
