@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using PunchNCrunch;
+using PunchNCrunch.Server;
+using Purple;
+using Purple.AI;
+using Purple.AI.FSM;
+using Purple.Graphics;
+using Purple.Graphics.Core;
+using Purple.IO;
+using Purple.Math;
+using Purple.Scripting;
+using Purple.Sound;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The game's rules through its own classes, without its encrypted data.</summary>
+	[Collection("Graphics")]
+	public class GameTests : IDisposable
+	{
+		class FixedRandom : Random
+		{
+			public double V;
+			protected override double Sample() { return V; }
+		}
+
+		class Snd : ISoundObject
+		{
+			public int Plays;
+			public float Volume { get; set; }
+			public void Play() { Plays++; }
+			public void Stop() { }
+			public bool IsPlaying() { return false; }
+		}
+
+		/// <summary>A boxer without its encrypted data: Init loads nothing.</summary>
+		class TestBoxer : Boxer
+		{
+			public TestBoxer() : base("test/") { }
+			public override void Init() { }
+			public void SetIcons(params Icon[] icons) { this.icons = icons; }
+
+			/// <summary>Idle, Attack (Jab, Special.Upper), Defend and Dodge, each reached from Idle and back.</summary>
+			public TestBoxer Fighter()
+			{
+				State idle = new State("Idle"), attack = new State("Attack"), special = new State("Special");
+				State defend = new State("Defend"), dodge = new State("Dodge"), begin = new State("Begin");
+				attack.Add(new AttackState("Jab", 0, 1, ParticleFilter.Left, PunchType.Medium, new Attack[0]));
+				special.Add(new AttackState("Upper", 0, 1, ParticleFilter.Right, PunchType.Special, new Attack[0]));
+				attack.Add(special);
+				foreach (string name in new[] { "Begin", "Middle", "End" })
+					defend.Add(new State(name));
+				foreach (string name in new[] { "Left", "Right", "Back" })
+					begin.Add(new State(name));
+				dodge.Add(begin);
+				dodge.Add(new State("Middle"));
+				foreach (State state in new[] { idle, attack, defend, dodge })
+					stateMachine.Add(state);
+				foreach (State state in new[] { attack, defend, dodge }) {
+					stateMachine.AddTransition(new Transition(idle, state));
+					stateMachine.AddTransition(new Transition(state, idle));
+				}
+				stateMachine.AddTransition(new Transition(defend, defend));
+				stateMachine.Set("Idle");
+				animationPlayer = new AnimationPlayer(new AnimationClip[0]);
+				return this;
+			}
+		}
+
+		/// <summary>Records every call to the file system it stands for.</summary>
+		class Recorder : RealProxy
+		{
+			public readonly List<string> Calls = new List<string>();
+			public Recorder() : base(typeof(IFileSystem)) { }
+
+			public override IMessage Invoke(IMessage msg)
+			{
+				IMethodCallMessage call = (IMethodCallMessage)msg;
+				Calls.Add((call.MethodName + " " + string.Join(" ", call.InArgs)).Trim());
+				Type type = ((MethodInfo)call.MethodBase).ReturnType;
+				object ret = type == typeof(Stream) ? new MemoryStream() : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
+		static object Get(Type type, string name) { return type.GetField(name, Hidden).GetValue(null); }
+		static void Set(Type type, string name, object value) { type.GetField(name, Hidden).SetValue(null, value); }
+
+		readonly FixedRandom random = new FixedRandom();
+		readonly object[] saved = { GameData.SkillMode, GameData.GameMode, GameData.Round, GameData.Locked, GameData.EnableAI,
+			Get(typeof(GameData), "random"), Get(typeof(GameData), "writeFileSystem"), Get(typeof(Sounds), "variables"), Engine.Instance.FileSystem };
+		readonly Variables sounds = new Variables();
+
+		public GameTests()
+		{
+			Set(typeof(GameData), "random", random);
+			Set(typeof(Sounds), "variables", sounds);
+			History.Reset();
+			History.ClearSpecialMove();
+		}
+
+		public void Dispose()
+		{
+			GameData.SkillMode = (SkillMode)saved[0];
+			GameData.GameMode = (GameMode)saved[1];
+			GameData.Round = (int)saved[2];
+			GameData.Locked = (bool[])saved[3];
+			GameData.EnableAI = (bool)saved[4];
+			Set(typeof(GameData), "random", saved[5]);
+			Set(typeof(GameData), "writeFileSystem", saved[6]);
+			Set(typeof(Sounds), "variables", saved[7]);
+			Engine.Instance.FileSystem = (IFileSystem)saved[8];
+			Set(typeof(Boxer), "boxerNames", null);
+			foreach (string name in new[] { "Explosion", "Extra_DoubleDamage", "Extra_DoubleSpeed", "Extra_Invulnerable" })
+				PunchNCrunch.Graphics.Variables.Remove(name);
+			History.Reset();
+			History.ClearSpecialMove();
+		}
+
+		static string TempFolder()
+		{
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		[Fact]
+		public void DifficultyFollowsSkillInSingleAndRisesOverChallengeRounds()
+		{
+			GameData.GameMode = GameMode.Single;
+			GameData.Round = 3;
+			GameData.Locked = new bool[4];
+			double[] factors = { 0.25, 0.52, 0.77 };
+			for (int i = 0; i < 3; i++) {
+				GameData.SkillMode = (SkillMode)i;
+				Assert.Equal(factors[i], GameData.GetDifficultyFactor(), 4);
+				Assert.Equal(3 + 2 * i, GameData.MaxEnemySpecialMoves());
+			}
+			GameData.SkillMode = SkillMode.Medium;
+			Assert.Equal(11.24, GameData.MinExtra, 4);
+			Assert.Equal(21.24, GameData.MaxExtra, 4);
+			Assert.Equal(3.98, GameData.PowerRecovery, 4);
+
+			// Challenge: 0.1 below the base at round 0, up to 0.45 more at the last enemy.
+			GameData.GameMode = GameMode.Challenge;
+			GameData.Round = 0;
+			Assert.Equal(0.42, GameData.GetDifficultyFactor(), 4);
+			GameData.Round = 2;
+			Assert.Equal(0.645, GameData.GetDifficultyFactor(), 4);
+			GameData.Round = 4;
+			Assert.Equal(0.87, GameData.GetDifficultyFactor(), 4);
+
+			GameData.SkillMode = (SkillMode)9;
+			Assert.Throws<NotSupportedException>(() => GameData.GetDifficultyFactor());
+			Assert.Throws<Exception>(() => GameData.MaxEnemySpecialMoves());
+		}
+
+		[Fact]
+		public void BoxerListLeavesOutDisabledAndStickManAndIsReadOnce()
+		{
+			string root = TempFolder();
+			foreach (string name in new[] { "01_Bob", "02_Tim_disabled", "03_DisabledJoe", "00_StickMan", "04_Ann" })
+				Directory.CreateDirectory(System.IO.Path.Combine(root, "data/models/" + name));
+			Engine.Instance.FileSystem = new RefFileSystem(root);
+			Set(typeof(Boxer), "boxerNames", null);
+
+			Assert.Equal(new[] { "data/models/01_Bob", "data/models/04_Ann" }, Boxer.GetBoxerFolders().OrderBy(s => s));
+			Assert.Equal(new[] { "Ann", "Bob" }, Boxer.GetBoxers().OrderBy(s => s));
+			Directory.CreateDirectory(System.IO.Path.Combine(root, "data/models/05_Max"));
+			Assert.Equal(2, Boxer.CountBoxers());
+		}
+
+		[Fact]
+		public void HistoryScoresDamageAccuracyEntertainmentAndSpecialMoveHints()
+		{
+			Assert.Equal(0, History.GetDamage(0));
+			History.Damage[0] = 30;
+			History.Damage[1] = 10;
+			Assert.Equal(75, History.GetDamage(0));
+			Assert.Equal(25, History.GetDamage(1));
+
+			Assert.Equal(0, History.GetGestureAccuracy(0));
+			History.SetAccuracy(0, 1);
+			History.SetAccuracy(0, 0.875f);
+			History.SetAccuracy(1, 0.5f);
+			Assert.Equal(75, History.GetGestureAccuracy(0));
+			Assert.Equal(0, History.GetGestureAccuracy(1));
+
+			// 0.1 opponent's counters + 0.15 never exhausted + 0.1 half hectic + 0.4 * 0.22 diversity.
+			History.AddCommand(0, "Attack.Jab");
+			History.AddCommand(0, "Dodge.Begin.Left");
+			History.CounterPunches[1] = 30;
+			for (int i = 0; i < 10; i++)
+				History.AddHectic(0);
+			Assert.Equal(43, History.GetEntertainmentValue(0));
+			History.Reset();
+			Assert.Equal(0, History.GetGestureAccuracy(0));
+			Assert.Equal(35, History.GetEntertainmentValue(0));
+
+			History.ClearSpecialMove();
+			foreach (string command in new[] { "Attack.Jab", "Attack.Hook", "Attack.Jab", "Attack.Hook", "Attack.Jab" })
+				History.AddCommand(0, command);
+			Assert.Equal(0, History.DumbAttack());
+			Assert.Equal(0, History.CalcSpecialMoveProbability());
+			for (int i = 0; i < 16; i++)
+				History.AddCommand(0, "Attack.Jab");
+			Assert.Equal(1, History.DumbAttack());
+			// A full window of one attack kind and no dodges: (0.75 * 0.3)^2 + (1 * 0.2)^2.
+			Assert.Equal(0.090625, History.CalcSpecialMoveProbability(), 4);
+		}
+
+		static Gesture Stroke(string name, float x, float y)
+		{
+			Gesture gesture = new Gesture(1) { Name = name };
+			gesture.Segments[0] = new Vector2(x, y);
+			return gesture;
+		}
+
+		[Fact]
+		public void ExtrasMatchOnlyShownBubblesAndOneGestureExplodesOneBubble()
+		{
+			PunchNCrunch.Graphics.Variables["Explosion"] = new ITexture2d[1];
+			foreach (string name in new[] { "Extra_DoubleDamage", "Extra_DoubleSpeed", "Extra_Invulnerable" })
+				PunchNCrunch.Graphics.Variables[name] = null;
+			Gesture special = Stroke("Attack.Special.Upper", 1, 0), power = Stroke("DoubleDamage", 0, 1), punch = Stroke("Attack.Jab", 1, 0);
+			TestBoxer boxer = new TestBoxer();
+			boxer.SetIcons(new Icon("Attack.Special.Upper", null), new Icon("Attack.Jab", null));
+			boxer.Gestures.AddRange(new[] { special, power, punch });
+			Extras extras = new Extras(boxer);
+
+			float accuracy;
+			Gesture right = Stroke(null, 1, 0);
+			Assert.Null(extras.Match(right, out accuracy));
+			extras.AddExtra(1);
+			Assert.Same(power, extras.Match(right, out accuracy));
+			extras.AddExtra(0);
+			extras.AddExtra(0);
+			Assert.Same(special, extras.Match(right, out accuracy));
+			Assert.Equal(1, accuracy, 4);
+
+			List<Extra> exploded = new List<Extra>();
+			extras.OnExplode += e => exploded.Add(e);
+			extras.Activate(punch);
+			Assert.Empty(exploded);
+			extras.Activate(special);
+			Assert.Equal(new object[] { extras[1] }, exploded.ToArray());
+			extras.Activate(special);
+			extras.Activate(special);
+			Assert.Equal(new object[] { extras[1], extras[2] }, exploded.ToArray());
+		}
+
+		[Fact]
+		public void SoundsGetPicksAtRandomFromAnArray()
+		{
+			Snd bell = new Snd();
+			ISoundObject[] punches = { new Snd(), new Snd(), new Snd() };
+			sounds["Bell"] = bell;
+			sounds["Punch"] = punches;
+			random.V = 0.7;
+			Assert.Same(bell, Sounds.Get("Bell"));
+			Assert.Same(punches[2], Sounds.Get("Punch"));
+		}
+
+		[Fact]
+		public void EncryptionWrapperMapsPrToEncForOpenAndExistsOnly()
+		{
+			Recorder recorder = new Recorder();
+			EncryptionWrapper fs = new EncryptionWrapper((IFileSystem)recorder.GetTransparentProxy());
+			fs.Exists("data/Gfx.PR");
+			fs.Exists("data/a.xml");
+			fs.Open("data/a.xml").Dispose();
+			Assert.Throws<NotSupportedException>(() => fs.Open("data/gfx.pr"));
+			fs.Create("x.pr");
+			fs.CreateDirectory("d");
+			fs.GetProperties("x.pr");
+			fs.ExistsDirectory("d");
+			fs.GetFullPath("x.pr");
+			fs.GetFiles("d");
+			fs.GetFiles("d", "*.pr");
+			fs.GetDirectories("d");
+			fs.GetDirectories("d", "*");
+			fs.RemoveDirectory("d", true);
+			fs.Remove("x.pr");
+			fs.Copy("x.pr", "y.pr", true);
+			Assert.False(fs.ReadOnly);
+			fs.Dispose();
+			Assert.Equal(new[] { "Exists data/Gfx.PR.enc", "Exists data/a.xml", "Open data/a.xml", "Open data/gfx.pr.enc",
+				"Create x.pr", "CreateDirectory d", "GetProperties x.pr", "ExistsDirectory d", "GetFullPath x.pr", "GetFiles d",
+				"GetFiles d *.pr", "GetDirectories d", "GetDirectories d *", "RemoveDirectory d True", "Remove x.pr",
+				"Copy x.pr y.pr True", "get_ReadOnly", "Dispose" }, recorder.Calls);
+		}
+
+		[Fact]
+		public void UnlockSkipsUnknownOutOfRangeAndUnlockedBoxersAndSavesAnUnlock()
+		{
+			string root = TempFolder();
+			Set(typeof(GameData), "writeFileSystem", new RefFileSystem(root));
+			Snd sound = new Snd();
+			sounds["Unlock"] = sound;
+			TestBoxer a = new TestBoxer(), b = new TestBoxer(), c = new TestBoxer();
+			GameData.Locked = new[] { false, true };
+			using (Game game = new Game()) {
+				game.Boxers = new Boxer[] { a, b, c };
+				Assert.Equal(-1, game.CalcBoxerIndex(new TestBoxer()));
+				game.Unlock(new TestBoxer());
+				game.Unlock(c);
+				game.Unlock(a);
+				Assert.Equal(0, sound.Plays);
+				game.Unlock(b);
+			}
+			Assert.Equal(new[] { false, false }, GameData.Locked);
+			Assert.Equal(1, sound.Plays);
+			Assert.True(File.Exists(System.IO.Path.Combine(root, "data/GameData.dat")));
+		}
+
+		[Fact]
+		public void SimpleAIAttacksOnItsTimerThenDodgesOrBlocksAndEndsTheBlock()
+		{
+			TestBoxer player = new TestBoxer().Fighter(), enemy = new TestBoxer().Fighter();
+			SimpleAI ai = new SimpleAI();
+			enemy.AI = ai;
+			Logic.Instance.InitBoxers(player, enemy);
+			GameData.EnableAI = true;
+			GameData.GameMode = GameMode.Single;
+			GameData.SkillMode = SkillMode.Profi;
+			random.V = 0.54;
+			ai.SetBoxers(player, enemy);
+			player.StateMachine.Set("Attack.Jab");
+
+			// No block is pending after a reset: the AI attacks when its time comes.
+			ai.Update(5);
+			Assert.True(enemy.StateMachine.IsA("Attack.Jab"));
+			// Back in Idle a block is drawn (0.54 >= 1.15 - 0.8 * 0.77); 0.4 < 0.54 <= 0.55 dodges left.
+			enemy.Switch("Idle");
+			ai.Update(0.1f);
+			Assert.True(enemy.StateMachine.IsA("Dodge.Begin.Left"));
+			enemy.Switch("Idle");
+			random.V = 0.99;
+			ai.Update(0.1f);
+			Assert.True(enemy.StateMachine.IsA("Defend.Begin"));
+			// The block ends as soon as the player stops attacking.
+			enemy.StateMachine.Set("Defend.Middle");
+			player.StateMachine.Set("Idle");
+			ai.Update(0.1f);
+			Assert.True(enemy.StateMachine.IsA("Defend.End"));
+		}
+	}
+}
