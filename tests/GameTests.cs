@@ -17,6 +17,7 @@ using Purple.Math;
 using Purple.Scripting;
 using Purple.Sound;
 using Xunit;
+using Path = System.IO.Path;
 
 namespace Tests
 {
@@ -42,9 +43,8 @@ namespace Tests
 		/// <summary>A boxer without its encrypted data: Init loads nothing.</summary>
 		class TestBoxer : Boxer
 		{
-			public TestBoxer() : base("test/") { }
+			public TestBoxer(params Icon[] icons) : base("test/") { this.icons = icons; }
 			public override void Init() { }
-			public void SetIcons(params Icon[] icons) { this.icons = icons; }
 
 			/// <summary>Idle, Attack (Jab, Special.Upper), Defend and Dodge, each reached from Idle and back.</summary>
 			public TestBoxer Fighter()
@@ -59,7 +59,6 @@ namespace Tests
 				foreach (string name in new[] { "Left", "Right", "Back" })
 					begin.Add(new State(name));
 				dodge.Add(begin);
-				dodge.Add(new State("Middle"));
 				foreach (State state in new[] { idle, attack, defend, dodge })
 					stateMachine.Add(state);
 				foreach (State state in new[] { attack, defend, dodge }) {
@@ -84,7 +83,7 @@ namespace Tests
 				IMethodCallMessage call = (IMethodCallMessage)msg;
 				Calls.Add((call.MethodName + " " + string.Join(" ", call.InArgs)).Trim());
 				Type type = ((MethodInfo)call.MethodBase).ReturnType;
-				object ret = type == typeof(Stream) ? new MemoryStream() : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				object ret = type == typeof(Stream) ? new MemoryStream() : type == typeof(bool) ? (object)false : null;
 				return new ReturnMessage(ret, null, 0, call.LogicalCallContext, call);
 			}
 		}
@@ -95,13 +94,16 @@ namespace Tests
 
 		readonly FixedRandom random = new FixedRandom();
 		readonly object[] saved = { GameData.SkillMode, GameData.GameMode, GameData.Round, GameData.Locked, GameData.EnableAI,
-			Get(typeof(GameData), "random"), Get(typeof(GameData), "writeFileSystem"), Get(typeof(Sounds), "variables"), Engine.Instance.FileSystem };
+			Get(typeof(GameData), "random"), Get(typeof(GameData), "writeFileSystem"), Get(typeof(Sounds), "variables"), Engine.Instance.FileSystem,
+			Get(typeof(PunchNCrunch.Graphics), "variables") };
 		readonly Variables sounds = new Variables();
+		readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"))).FullName;
 
 		public GameTests()
 		{
 			Set(typeof(GameData), "random", random);
 			Set(typeof(Sounds), "variables", sounds);
+			Set(typeof(PunchNCrunch.Graphics), "variables", new System.Collections.Hashtable());
 			History.Reset();
 			History.ClearSpecialMove();
 		}
@@ -118,17 +120,10 @@ namespace Tests
 			Set(typeof(Sounds), "variables", saved[7]);
 			Engine.Instance.FileSystem = (IFileSystem)saved[8];
 			Set(typeof(Boxer), "boxerNames", null);
-			foreach (string name in new[] { "Explosion", "Extra_DoubleDamage", "Extra_DoubleSpeed", "Extra_Invulnerable" })
-				PunchNCrunch.Graphics.Variables.Remove(name);
+			Set(typeof(PunchNCrunch.Graphics), "variables", saved[9]);
+			Directory.Delete(root, true);
 			History.Reset();
 			History.ClearSpecialMove();
-		}
-
-		static string TempFolder()
-		{
-			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			return folder;
 		}
 
 		[Fact]
@@ -165,15 +160,15 @@ namespace Tests
 		[Fact]
 		public void BoxerListLeavesOutDisabledAndStickManAndIsReadOnce()
 		{
-			string root = TempFolder();
 			foreach (string name in new[] { "01_Bob", "02_Tim_disabled", "03_DisabledJoe", "00_StickMan", "04_Ann" })
-				Directory.CreateDirectory(System.IO.Path.Combine(root, "data/models/" + name));
+				Directory.CreateDirectory(Path.Combine(root, "data/models/" + name));
 			Engine.Instance.FileSystem = new RefFileSystem(root);
 			Set(typeof(Boxer), "boxerNames", null);
 
 			Assert.Equal(new[] { "data/models/01_Bob", "data/models/04_Ann" }, Boxer.GetBoxerFolders().OrderBy(s => s));
+			// Names drop "data/models/NN_"; the listing is kept, so a later folder is not counted.
 			Assert.Equal(new[] { "Ann", "Bob" }, Boxer.GetBoxers().OrderBy(s => s));
-			Directory.CreateDirectory(System.IO.Path.Combine(root, "data/models/05_Max"));
+			Directory.CreateDirectory(Path.Combine(root, "data/models/05_Max"));
 			Assert.Equal(2, Boxer.CountBoxers());
 		}
 
@@ -230,8 +225,7 @@ namespace Tests
 			foreach (string name in new[] { "Extra_DoubleDamage", "Extra_DoubleSpeed", "Extra_Invulnerable" })
 				PunchNCrunch.Graphics.Variables[name] = null;
 			Gesture special = Stroke("Attack.Special.Upper", 1, 0), power = Stroke("DoubleDamage", 0, 1), punch = Stroke("Attack.Jab", 1, 0);
-			TestBoxer boxer = new TestBoxer();
-			boxer.SetIcons(new Icon("Attack.Special.Upper", null), new Icon("Attack.Jab", null));
+			TestBoxer boxer = new TestBoxer(new Icon("Attack.Special.Upper", null), new Icon("Attack.Jab", null));
 			boxer.Gestures.AddRange(new[] { special, power, punch });
 			Extras extras = new Extras(boxer);
 
@@ -300,7 +294,6 @@ namespace Tests
 		[Fact]
 		public void UnlockSkipsUnknownOutOfRangeAndUnlockedBoxersAndSavesAnUnlock()
 		{
-			string root = TempFolder();
 			Set(typeof(GameData), "writeFileSystem", new RefFileSystem(root));
 			Snd sound = new Snd();
 			sounds["Unlock"] = sound;
@@ -317,7 +310,7 @@ namespace Tests
 			}
 			Assert.Equal(new[] { false, false }, GameData.Locked);
 			Assert.Equal(1, sound.Plays);
-			Assert.True(File.Exists(System.IO.Path.Combine(root, "data/GameData.dat")));
+			Assert.True(File.Exists(Path.Combine(root, "data/GameData.dat")));
 		}
 
 		[Fact]
