@@ -47,7 +47,9 @@ namespace PunchNCrunch
 
         public void MoveAction_Finished(IAction action)
         {
-            Explode();
+            // A bubble popped on its way has exploded and gone already.
+            if (!exploded)
+                Explode();
         }
 
         /// <summary>
@@ -76,6 +78,8 @@ namespace PunchNCrunch
 
         private void explode_SimpleFinished()
         {
+            // The extra is gone, so its template's gestures are disabled once no other is left.
+            Template.Instances--;
             Remove();
         }
 
