@@ -544,7 +544,6 @@ namespace PunchNCrunch
 			this.stateMachine = new StateMachine();
 			this.gestures = new Gestures();
 			this.attackManager = new Purple.Actions.ActionManager();
-			this.matrix = Matrix4.Identity;
 			// Selection and fight load the model and run the boxer before the first Reset, so the
 			// data must be loaded here.
 			this.Init();
