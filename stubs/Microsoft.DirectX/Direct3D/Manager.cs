@@ -155,14 +155,8 @@ namespace Microsoft.DirectX.Direct3D
 			SupportsTwoSided = true;
 	}
 
-	public class DirectXException : Exception
-	{
-		public DirectXException() { }
-		public DirectXException(string message) : base(message) { }
-	}
-
-	public class DeviceLostException : DirectXException { }
-	public class DriverInternalErrorException : DirectXException { }
-	public class InvalidCallException : DirectXException { }
-	public class OutOfVideoMemoryException : DirectXException { }
+	public class DeviceLostException : Exception { }
+	public class DriverInternalErrorException : Exception { }
+	public class InvalidCallException : Exception { }
+	public class OutOfVideoMemoryException : Exception { }
 }
