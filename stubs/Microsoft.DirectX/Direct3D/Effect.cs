@@ -10,7 +10,7 @@ using System.Text;
 
 namespace Microsoft.DirectX.Direct3D
 {
-	public class PixelShader : IDisposable
+	public class PixelShader
 	{
 		readonly int[] function;
 
@@ -23,11 +23,9 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			return function;
 		}
-
-		public void Dispose() { }
 	}
 
-	public class VertexShader : IDisposable
+	public class VertexShader
 	{
 		readonly int[] function;
 
@@ -40,8 +38,6 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			return function;
 		}
-
-		public void Dispose() { }
 	}
 
 	/// <summary>Handle of an effect or constant-table item: a variable, technique or pass.</summary>
