@@ -1,6 +1,6 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available: the
-// Direct3D device. It accepts its calls, keeps the states, textures, shaders and buffers set
-// on it, the last clear and the last indexed draw's primitive count, and draws nothing.
+// Direct3D device. It accepts its calls, keeps the render and sampler states, shaders and
+// buffers set on it, the last clear and the last indexed draw's primitive count, and draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -29,9 +29,7 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		readonly Dictionary<RenderStates, int> renderStates = new Dictionary<RenderStates, int>();
 		readonly Dictionary<long, int> samplerStates = new Dictionary<long, int>();
-		readonly Dictionary<int, BaseTexture> textures = new Dictionary<int, BaseTexture>();
 		Surface backBuffer;
-		Surface[] renderTargets = new Surface[4];
 
 		public static bool IsUsingEventHandlers = true;
 
@@ -61,8 +59,7 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			PresentParameters p = presentationParameters[0];
 			PresentationParameters = p;
-			backBuffer = new Surface(p.BackBufferWidth, p.BackBufferHeight, p.BackBufferFormat, Usage.RenderTarget, Pool.Default);
-			renderTargets[0] = backBuffer;
+			backBuffer = new Surface(p.BackBufferWidth, p.BackBufferHeight, p.BackBufferFormat, Usage.RenderTarget);
 			DepthStencilSurface = p.EnableAutoDepthStencil ? CreateDepthStencilSurface(p.BackBufferWidth, p.BackBufferHeight, p.AutoDepthStencilFormat, p.MultiSample, 0, true) : null;
 		}
 
@@ -73,18 +70,10 @@ namespace Microsoft.DirectX.Direct3D
 
 		public Surface CreateDepthStencilSurface(int width, int height, DepthFormat format, MultiSampleType multiSample, int multiSampleQuality, bool discard)
 		{
-			return new Surface(width, height, (Format)format, Usage.DepthStencil, Pool.Default);
+			return new Surface(width, height, (Format)format, Usage.DepthStencil);
 		}
 
-		public void SetRenderTarget(int renderTargetIndex, Surface renderTarget)
-		{
-			renderTargets[renderTargetIndex] = renderTarget;
-		}
-
-		public Surface GetRenderTarget(int renderTargetIndex)
-		{
-			return renderTargets[renderTargetIndex];
-		}
+		public void SetRenderTarget(int renderTargetIndex, Surface renderTarget) { }
 
 		public IntPtr GetObjectByValue(int uniqueKey)
 		{
@@ -149,18 +138,7 @@ namespace Microsoft.DirectX.Direct3D
 			return value;
 		}
 
-		public void SetTexture(int stage, BaseTexture texture)
-		{
-			textures[stage] = texture;
-		}
-
-		public BaseTexture GetTexture(int stage)
-		{
-			BaseTexture texture;
-			textures.TryGetValue(stage, out texture);
-			return texture;
-		}
-
+		public void SetTexture(int stage, BaseTexture texture) { }
 		public void SetTextureStageState(int stage, TextureStageStates state, int value) { }
 		public void SetTransform(TransformType state, Matrix matrix) { }
 		public void SetPixelShaderConstant(int startRegister, float[] constantData) { }

@@ -6,7 +6,7 @@ namespace Microsoft.DirectX.Direct3D
 {
 	public enum Format
 	{
-		Unknown = 0, R8G8B8 = 20, A8R8G8B8 = 21, X8R8G8B8 = 22, R5G6B5 = 23, X1R5G5B5 = 24, A1R5G5B5 = 25,
+		R8G8B8 = 20, A8R8G8B8 = 21, X8R8G8B8 = 22, R5G6B5 = 23, X1R5G5B5 = 24, A1R5G5B5 = 25,
 		A4R4G4B4 = 26, R3G3B2 = 27, A8R3G3B2 = 29, X4R4G4B4 = 30, A2B10G10R10 = 31, G16R16 = 34,
 		A2R10G10B10 = 35, A16B16G16R16 = 36, P8 = 41, D16Lockable = 70, D32 = 71, D15S1 = 73, D24S8 = 75,
 		D24X8 = 77, D24X4S4 = 79, D16 = 80, L16 = 81, D32SingleLockable = 82, D24SingleS8 = 83,
@@ -16,7 +16,7 @@ namespace Microsoft.DirectX.Direct3D
 
 	public enum DepthFormat
 	{
-		Unknown = 0, D16Lockable = 70, D32 = 71, D15S1 = 73, D24S8 = 75, D24X8 = 77, D24X4S4 = 79, D16 = 80,
+		D16Lockable = 70, D32 = 71, D15S1 = 73, D24S8 = 75, D24X8 = 77, D24X4S4 = 79, D16 = 80,
 		D32SingleLockable = 82, D24SingleS8 = 83
 	}
 
@@ -38,12 +38,10 @@ namespace Microsoft.DirectX.Direct3D
 
 	public enum TextureStageStates
 	{
-		ColorOperation = 1
 	}
 
 	public enum TransformType
 	{
-		View = 2, Projection = 3, World = 256
 	}
 
 	[Flags]
@@ -148,12 +146,12 @@ namespace Microsoft.DirectX.Direct3D
 
 	public enum PresentInterval
 	{
-		Default = 0, One = 1, Immediate = unchecked((int)0x80000000)
+		One = 1, Immediate = unchecked((int)0x80000000)
 	}
 
 	public enum DeviceType
 	{
-		Hardware = 1, Reference = 2, Software = 3, NullReference = 4
+		Hardware = 1, Reference = 2, NullReference = 4
 	}
 
 	[Flags]
@@ -176,7 +174,7 @@ namespace Microsoft.DirectX.Direct3D
 	[Flags]
 	public enum PresentFlag
 	{
-		None = 0, DiscardDepthStencil = 2
+		DiscardDepthStencil = 2
 	}
 
 	public enum BackBufferType
@@ -202,7 +200,7 @@ namespace Microsoft.DirectX.Direct3D
 
 	public enum ImageFileFormat
 	{
-		Bmp = 0, Jpg = 1, Tga = 2, Png = 3
+		Png = 3
 	}
 
 	[Flags]
@@ -214,7 +212,7 @@ namespace Microsoft.DirectX.Direct3D
 	[Flags]
 	public enum FX
 	{
-		None = 0, DoNotSaveState = 1
+		DoNotSaveState = 1
 	}
 
 	public enum ParameterClass

@@ -1,6 +1,7 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available: texture
 // loading and surface saving. Images are read and written with System.Drawing; textures take
-// the image's pixels (32-bit formats) and sizes.
+// the image's pixels (32-bit formats) and sizes. Surfaces are saved as PNG, the one format the
+// plug-in asks for.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -54,7 +55,7 @@ namespace Microsoft.DirectX.Direct3D
 		public static CubeTexture FromCubeStream(Device device, Stream stream)
 		{
 			using (Bitmap bitmap = new Bitmap(stream))
-				return new CubeTexture(bitmap.Width, 0, Usage.None, Format.A8R8G8B8, Pool.Managed);
+				return new CubeTexture(bitmap.Width, 0, Usage.None, Format.A8R8G8B8);
 		}
 
 		public static ImageInformation ImageInformationFromStream(Stream stream)
@@ -83,22 +84,12 @@ namespace Microsoft.DirectX.Direct3D
 			return bitmap;
 		}
 
-		static ImageFormat Convert(ImageFileFormat format)
-		{
-			switch (format)
-			{
-				case ImageFileFormat.Bmp: return ImageFormat.Bmp;
-				case ImageFileFormat.Jpg: return ImageFormat.Jpeg;
-				default: return ImageFormat.Png;
-			}
-		}
-
 		public static GraphicsStream SaveToStream(ImageFileFormat destFormat, Surface srcSurface)
 		{
 			using (Bitmap bitmap = ToBitmap(srcSurface))
 			using (MemoryStream memory = new MemoryStream())
 			{
-				bitmap.Save(memory, Convert(destFormat));
+				bitmap.Save(memory, ImageFormat.Png);
 				return GraphicsStream.FromBytes(memory.ToArray());
 			}
 		}
@@ -106,7 +97,7 @@ namespace Microsoft.DirectX.Direct3D
 		public static void Save(string destFile, ImageFileFormat destFormat, Surface srcSurface)
 		{
 			using (Bitmap bitmap = ToBitmap(srcSurface))
-				bitmap.Save(destFile, Convert(destFormat));
+				bitmap.Save(destFile, ImageFormat.Png);
 		}
 	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available:
-// surfaces, textures, vertex and index buffers and vertex declarations. They keep the sizes,
-// formats and data they were given in managed memory; Lock hands out that memory, and what is
-// written to a locked array comes back on Unlock. Nothing is drawn.
+// surfaces, textures, vertex and index buffers, which keep the sizes, formats and data they
+// were given in managed memory (Lock hands out that memory, and what is written to a locked
+// array comes back on Unlock), and vertex declarations, which only accept their elements.
+// Nothing is drawn.
 using System;
 using System.Runtime.InteropServices;
 
@@ -13,16 +14,10 @@ namespace Microsoft.DirectX.Direct3D
 		internal byte[] data;
 		Array lockedArray;
 		int lockedOffset;
-		bool disposed;
 
 		internal Resource(int bytes)
 		{
 			data = new byte[bytes];
-		}
-
-		public bool Disposed
-		{
-			get { return disposed; }
 		}
 
 		internal GraphicsStream LockStream(int offset, int size)
@@ -52,9 +47,8 @@ namespace Microsoft.DirectX.Direct3D
 			lockedArray = null;
 		}
 
-		public virtual void Dispose()
+		public void Dispose()
 		{
-			disposed = true;
 		}
 
 		/// <summary>Bytes per pixel of a format (block formats count as 4).</summary>
@@ -81,17 +75,16 @@ namespace Microsoft.DirectX.Direct3D
 		public int Height;
 		public Format Format;
 		public Usage Usage;
-		public Pool Pool;
 	}
 
 	public class Surface : Resource
 	{
 		SurfaceDescription description;
 
-		internal Surface(int width, int height, Format format, Usage usage, Pool pool)
+		internal Surface(int width, int height, Format format, Usage usage)
 			: base(width * height * BytesPerPixel(format))
 		{
-			description = new SurfaceDescription { Width = width, Height = height, Format = format, Usage = usage, Pool = pool };
+			description = new SurfaceDescription { Width = width, Height = height, Format = format, Usage = usage };
 		}
 
 		public SurfaceDescription Description
@@ -143,7 +136,7 @@ namespace Microsoft.DirectX.Direct3D
 		}
 
 		/// <summary>The mip chain: each level halves the size down to 1x1; 0 levels means the whole chain.</summary>
-		internal static Surface[] MakeLevels(int width, int height, int levelCount, Format format, Usage usage, Pool pool)
+		internal static Surface[] MakeLevels(int width, int height, int levelCount, Format format, Usage usage)
 		{
 			int full = 1;
 			while ((Math.Max(width, height) >> full) > 0)
@@ -152,7 +145,7 @@ namespace Microsoft.DirectX.Direct3D
 				levelCount = full;
 			Surface[] result = new Surface[levelCount];
 			for (int i = 0; i < levelCount; i++)
-				result[i] = new Surface(Math.Max(1, width >> i), Math.Max(1, height >> i), format, usage, pool);
+				result[i] = new Surface(Math.Max(1, width >> i), Math.Max(1, height >> i), format, usage);
 			return result;
 		}
 	}
@@ -161,7 +154,7 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public Texture(Device device, int width, int height, int numLevels, Usage usage, Format format, Pool pool)
 		{
-			levels = MakeLevels(width, height, numLevels, format, usage, pool);
+			levels = MakeLevels(width, height, numLevels, format, usage);
 		}
 
 		public Surface GetSurfaceLevel(int level)
@@ -174,10 +167,10 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		Surface[][] faces = new Surface[6][];
 
-		internal CubeTexture(int edgeLength, int numLevels, Usage usage, Format format, Pool pool)
+		internal CubeTexture(int edgeLength, int numLevels, Usage usage, Format format)
 		{
 			for (int i = 0; i < 6; i++)
-				faces[i] = MakeLevels(edgeLength, edgeLength, numLevels, format, usage, pool);
+				faces[i] = MakeLevels(edgeLength, edgeLength, numLevels, format, usage);
 			levels = faces[0];
 		}
 
@@ -235,21 +228,8 @@ namespace Microsoft.DirectX.Direct3D
 
 	public struct VertexElement
 	{
-		public short Stream;
-		public short Offset;
-		public DeclarationType DeclarationType;
-		public DeclarationMethod DeclarationMethod;
-		public DeclarationUsage DeclarationUsage;
-		public byte UsageIndex;
-
 		public VertexElement(short stream, short offset, DeclarationType declType, DeclarationMethod declMethod, DeclarationUsage declUsage, byte usageIndex)
 		{
-			Stream = stream;
-			Offset = offset;
-			DeclarationType = declType;
-			DeclarationMethod = declMethod;
-			DeclarationUsage = declUsage;
-			UsageIndex = usageIndex;
 		}
 
 		public static readonly VertexElement VertexDeclarationEnd = new VertexElement(0xFF, 0, DeclarationType.Unused, DeclarationMethod.Default, 0, 0);
@@ -259,10 +239,7 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public VertexDeclaration(Device device, VertexElement[] elements)
 		{
-			Elements = elements;
 		}
-
-		public VertexElement[] Elements { get; private set; }
 
 		public void Dispose()
 		{
