@@ -4,6 +4,6 @@ namespace Purple.Graphics.Gui
 {
 	public interface IGuiAlpha
 	{
-		float Alpha { get; set; }
+		float Alpha { set; }
 	}
 }

@@ -327,7 +327,8 @@ namespace Purple.Serialization
 			Type type = value.GetType();
 			if (type == typeof(string) || type.IsPrimitive || type.IsEnum || type == typeof(decimal))
 			{
-				element.InnerText = Convert.ToString(value, CultureInfo.InvariantCulture);
+				// "R" keeps every digit of a float or double, so it reads back as the same value.
+				element.InnerText = value is float || value is double ? ((IFormattable)value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
 				return;
 			}
 			element.SetAttribute("type", Serializer.Instance.GetName(type));

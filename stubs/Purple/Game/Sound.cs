@@ -17,14 +17,14 @@ namespace Purple.Sound
 
 	public interface ISampleObject : ISoundObject
 	{
-		bool Looping { get; set; }
+		bool Looping { set; }
 		float Length { get; }
-		int Frequency { get; set; }
+		int Frequency { set; }
 	}
 
 	public interface IStreamObject : ISoundObject
 	{
-		bool Looping { get; set; }
+		bool Looping { set; }
 	}
 
 	/// <summary>A silent sound: remembers volume, looping and whether it was started.</summary>

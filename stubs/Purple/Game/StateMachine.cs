@@ -9,7 +9,7 @@ namespace Purple.AI.FSM
 {
 	public interface IState
 	{
-		string Name { get; set; }
+		string Name { get; }
 		/// <summary>The names from the top state down, joined with ".".</summary>
 		string FullName { get; }
 		IState Parent { get; set; }

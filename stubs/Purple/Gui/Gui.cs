@@ -14,7 +14,7 @@ namespace Purple.Graphics.Gui
 	/// <summary>The point of an element that its position names.</summary>
 	public enum Anchor
 	{
-		TopLeft, Top, TopRight, Left, Centered, Right, BottomLeft, Bottom, BottomRight
+		Top, Centered, BottomLeft
 	}
 
 	/// <summary>Its container draws it only while Visible and gives it the mouse only while Enabled.</summary>
@@ -38,9 +38,9 @@ namespace Purple.Graphics.Gui
 
 	public partial interface IImage : IGuiElement, IGuiPosition, IGuiSize, IGuiAlpha
 	{
-		Vector2 Scale { get; set; }
-		float Rotation { get; set; }
-		Anchor Anchor { get; set; }
+		Vector2 Scale { set; }
+		float Rotation { set; }
+		Anchor Anchor { set; }
 		Quad Quad { get; }
 	}
 
@@ -52,7 +52,7 @@ namespace Purple.Graphics.Gui
 	public interface IGuiText : IGuiElement
 	{
 		string Text { get; set; }
-		Anchor TextAnchor { get; set; }
+		Anchor TextAnchor { set; }
 		void Update();
 		void Update(int background);
 	}
@@ -229,7 +229,6 @@ namespace Purple.Graphics.Gui
 
 		public ITexture2d Texture
 		{
-			get { return quad.Texture; }
 			set
 			{
 				quad.Texture = value;
@@ -251,7 +250,6 @@ namespace Purple.Graphics.Gui
 	public class AnimatedImage : Image
 	{
 		readonly ITexture2d[] textures;
-		int frame;
 
 		public AnimatedImage(ITexture2d[] textures) : base(textures.Length > 0 ? textures[0] : null)
 		{
@@ -265,12 +263,7 @@ namespace Purple.Graphics.Gui
 
 		public int Frame
 		{
-			get { return frame; }
-			set
-			{
-				frame = value;
-				Quad.Texture = textures[frame];
-			}
+			set { Quad.Texture = textures[value]; }
 		}
 	}
 

@@ -20,12 +20,7 @@ namespace Purple.Graphics
 	{
 		public Textures(string name, ITexture2d texture)
 		{
-			Name = name;
-			Texture = texture;
 		}
-
-		public string Name { get; private set; }
-		public ITexture2d Texture { get; private set; }
 	}
 
 	/// <summary>An animation clip as the clip files list them.</summary>

@@ -17,8 +17,8 @@ namespace Purple.Graphics.Particles
 
 	public interface IParticleColor
 	{
-		float Alpha { get; set; }
-		int Color { get; set; }
+		float Alpha { set; }
+		int Color { set; }
 	}
 
 	public interface IParticleSystem
@@ -28,7 +28,7 @@ namespace Purple.Graphics.Particles
 
 	public interface IParticleEmitter
 	{
-		bool Enabled { get; set; }
+		bool Enabled { set; }
 		void Update(IParticleSystem particleSystem, float deltaTime);
 	}
 
@@ -80,10 +80,7 @@ namespace Purple.Graphics.Particles
 	{
 		public AnimationAffector(float frameTime)
 		{
-			FrameTime = frameTime;
 		}
-
-		public float FrameTime { get; private set; }
 	}
 
 	/// <summary>Emits copies of the default particle between Start and End while enabled.</summary>

@@ -65,13 +65,9 @@ namespace Purple.Graphics
 	{
 		public ProjectionShadow(int width, int height)
 		{
-			Width = width;
-			Height = height;
 			ViewProjection = Matrix4.Identity;
 		}
 
-		public int Width { get; private set; }
-		public int Height { get; private set; }
 		public Matrix4 ViewProjection { get; private set; }
 		public ITexture2d OccluderTexture { get; private set; }
 
@@ -147,7 +143,6 @@ namespace Purple.Graphics.Lighting
 		public float MaxRadius { get; set; }
 		public int Diffuse { get; set; }
 		public int Ambient { get; set; }
-		public IShaderConstant Constant { get; private set; }
 
 		public Vector4 DiffuseVector
 		{
@@ -162,7 +157,6 @@ namespace Purple.Graphics.Lighting
 		/// <summary>Binds the light to the shader constant that carries it.</summary>
 		public void Bind(IShaderConstant constant)
 		{
-			Constant = constant;
 		}
 
 		/// <summary>Update handler of the constant holding the light's position in object space; plain: left as it is.</summary>
