@@ -41,7 +41,6 @@ namespace Purple.Graphics.TwoD
 		/// <summary>The screen size in pixels that GUI positions are measured against.</summary>
 		public Vector2 TargetSize
 		{
-			get { return targetSize; }
 			set { targetSize = value; }
 		}
 

@@ -146,17 +146,16 @@ namespace Purple.Graphics.Geometry
 	{
 		readonly Mesh mesh = new Mesh();
 		readonly Skeleton skeleton = new Skeleton();
-		readonly ArrayList attached = new ArrayList();
 
 		public Mesh Mesh { get { return mesh; } }
 		public Skeleton Skeleton { get { return skeleton; } }
 		public IEffect Effect { get; set; }
 		public bool Shadowed { get; set; }
 
-		/// <summary>Attaches a model to a joint of this one (-1: to the model itself).</summary>
+		/// <summary>Attaches a model to a joint of this one (-1: to the model itself); plain: nothing is
+		/// drawn, so nothing is kept.</summary>
 		public void AttachModel(Model model, int joint)
 		{
-			attached.Add(model);
 		}
 
 		public void Update()

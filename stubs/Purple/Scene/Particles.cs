@@ -1,6 +1,5 @@
 // Stand-in for the engine library (Purple), which is not available: particle systems, particles,
-// emitters and affectors. Plain: a system keeps the particles emitted into it until their
-// lifetime runs out and draws nothing.
+// emitters and affectors. Plain: a system runs its emitters, keeps no particle and draws nothing.
 using System;
 using System.Collections;
 using Purple.Graphics.Core;
@@ -111,18 +110,14 @@ namespace Purple.Graphics.Particles
 		}
 	}
 
-	/// <summary>Holds up to capacity living particles; Update runs the emitters and drops the
-	/// particles whose lifetime is over.</summary>
+	/// <summary>Update runs the emitters; the particles they emit are not kept, as nothing is drawn.</summary>
 	public abstract class ParticleSystemBase : IParticleSystem, IRenderAble
 	{
-		readonly int capacity;
-		readonly ArrayList particles = new ArrayList();
 		readonly ArrayList affectors = new ArrayList();
 		readonly ArrayList emitters = new ArrayList();
 
 		protected ParticleSystemBase(int capacity)
 		{
-			this.capacity = capacity;
 		}
 
 		public ArrayList Affectors { get { return affectors; } }
@@ -132,21 +127,12 @@ namespace Purple.Graphics.Particles
 
 		public void Emit(IParticle particle)
 		{
-			if (particles.Count < capacity)
-				particles.Add(particle);
 		}
 
 		public void Update(float deltaTime)
 		{
 			foreach (IParticleEmitter emitter in emitters)
 				emitter.Update(this, deltaTime);
-			for (int i = particles.Count - 1; i >= 0; i--)
-			{
-				IParticle particle = (IParticle)particles[i];
-				particle.LifeTime -= deltaTime;
-				if (particle.LifeTime <= 0)
-					particles.RemoveAt(i);
-			}
 		}
 
 		public void Render(IEffect effect)
