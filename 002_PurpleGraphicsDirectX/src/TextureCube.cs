@@ -15,6 +15,7 @@ namespace Purple.Graphics.DirectX
 		internal TextureCube(Microsoft.DirectX.Direct3D.CubeTexture tex, Int32 id) : base(id)
 		{
 			sysTexture = tex;
+			gpuTexture = tex;
 			UpdateSurfaces(tex);
 		}
 
