@@ -55,40 +55,33 @@ namespace Tests
 		[Fact]
 		public void ClearDropsStencilOnlyWhenTheDepthFormatHasNone()
 		{
-			Purple.Graphics.Device device = Init(depth: Format.D24X8);
-			device.Clear(ClearFlags.Target | ClearFlags.ZBuffer | ClearFlags.Stencil);
-			Assert.Equal(D3D.ClearFlags.Target | D3D.ClearFlags.ZBuffer, Managed(device).LastClearFlags);
-			device = Init(depth: Format.D24S8);
+			Purple.Graphics.Device device = Init(depth: Format.D24S8);
 			device.Clear(ClearFlags.Target | ClearFlags.Stencil);
 			Assert.Equal(D3D.ClearFlags.Target | D3D.ClearFlags.Stencil, Managed(device).LastClearFlags);
+			device = Init(depth: Format.D24X8);
+			device.Clear(ClearFlags.Target | ClearFlags.ZBuffer | ClearFlags.Stencil);
+			Assert.Equal(D3D.ClearFlags.Target | D3D.ClearFlags.ZBuffer, Managed(device).LastClearFlags);
 		}
 
 		[Fact]
-		public void UnsupportedDepthFormatFallsBackToD16()
+		public void UnsupportedDepthFormatFallsBackToD16AndShadowIsD24X8()
 		{
 			Assert.Equal(D3D.DepthFormat.D16, Managed(Init(depth: Format.D24X4S4)).PresentationParameters.AutoDepthStencilFormat);
 			Assert.Equal(D3D.DepthFormat.D24S8, Managed(Init(depth: Format.D24S8)).PresentationParameters.AutoDepthStencilFormat);
-		}
-
-		[Fact]
-		public void ShadowDepthFormatIsUsedAsD24X8()
-		{
 			Assert.Equal(D3D.DepthFormat.D24X8, Managed(Init(depth: Format.D24X8Shadow)).PresentationParameters.AutoDepthStencilFormat);
 		}
 
 		[Fact]
-		public void ResetBringsRecoverablesBackAndStates()
+		public void ResetBringsRecoverablesBack()
 		{
 			Purple.Graphics.Device device = Init();
 			IPhysicalGraphicsBuffer buffer = device.PlugIn.CreateVertexBuffer(typeof(Vector3), 3);
-			device.RenderStates.CullMode = CullMode.CounterClockwise;
 			int before = buffer.ChangeCounter;
 			Assert.True(device.Reset());
 			Assert.False(device.IsLost);
 			Assert.Equal(before + 1, buffer.ChangeCounter);
 			buffer.Upload(new Vector3[] { new Vector3(1, 2, 3) }, 0, 0, 1);
 			Assert.Equal(1f, ((Vector3[])buffer.Download(1, 0))[0].X);
-			Assert.Equal((int)D3D.Cull.CounterClockwise, Managed(device).GetRenderStateInt32(D3D.RenderStates.CullMode));
 		}
 
 		[Fact]

@@ -228,7 +228,7 @@ namespace Tests
 			Assert.False(closed.Visible);
 			Assert.False(GraphicsEngine.Initialized);
 			Pump(() => reader.IsFinished);
-			Assert.InRange(map.Areas.Count, 0, 1);
+			Assert.Empty(map.Areas);
 		}
 	}
 }
