@@ -15,19 +15,27 @@ namespace Tests
 	/// <summary>The game's start: refused by the signing check; behind it Game.Run up to the loading
 	/// screen; the settings file in the write file system.</summary>
 	[Collection("Graphics")]
-	public class GameStartTests
+	public class GameStartTests : IDisposable
 	{
 		static readonly string output = AppDomain.CurrentDomain.BaseDirectory;
+		readonly System.Collections.Generic.List<string> folders = new System.Collections.Generic.List<string>();
 
-		static string TempFolder()
+		public void Dispose()
+		{
+			foreach (string folder in folders)
+				Directory.Delete(folder, true);
+		}
+
+		string TempFolder()
 		{
 			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "GameStartTests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
+			folders.Add(folder);
 			return folder;
 		}
 
 		/// <summary>Settings are written to a temp folder instead of the user's home.</summary>
-		static RefFileSystem UseTempWriteFileSystem()
+		RefFileSystem UseTempWriteFileSystem()
 		{
 			RefFileSystem home = new RefFileSystem(TempFolder());
 			typeof(GameData).GetField("writeFileSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Folder(home, "/foolscap/PunchNCrunch/"));
@@ -35,7 +43,7 @@ namespace Tests
 		}
 
 		/// <summary>Runs the game from a working folder (where it looks for data*.dat archives); returns what stopped it.</summary>
-		static Exception RunGame(string workingFolder)
+		Exception RunGame(string workingFolder)
 		{
 			string oldFolder = Environment.CurrentDirectory;
 			IFileSystem oldFileSystem = Engine.Instance.FileSystem;

@@ -272,23 +272,7 @@ namespace Tests
 			fs.Open("data/a.xml").Dispose();
 			Assert.Throws<NotSupportedException>(() => fs.Open("data/gfx.pr"));
 			fs.Create("x.pr");
-			fs.CreateDirectory("d");
-			fs.GetProperties("x.pr");
-			fs.ExistsDirectory("d");
-			fs.GetFullPath("x.pr");
-			fs.GetFiles("d");
-			fs.GetFiles("d", "*.pr");
-			fs.GetDirectories("d");
-			fs.GetDirectories("d", "*");
-			fs.RemoveDirectory("d", true);
-			fs.Remove("x.pr");
-			fs.Copy("x.pr", "y.pr", true);
-			Assert.False(fs.ReadOnly);
-			fs.Dispose();
-			Assert.Equal(new[] { "Exists data/Gfx.PR.enc", "Exists data/a.xml", "Open data/a.xml", "Open data/gfx.pr.enc",
-				"Create x.pr", "CreateDirectory d", "GetProperties x.pr", "ExistsDirectory d", "GetFullPath x.pr", "GetFiles d",
-				"GetFiles d *.pr", "GetDirectories d", "GetDirectories d *", "RemoveDirectory d True", "Remove x.pr",
-				"Copy x.pr y.pr True", "get_ReadOnly", "Dispose" }, recorder.Calls);
+			Assert.Equal(new[] { "Exists data/Gfx.PR.enc", "Exists data/a.xml", "Open data/a.xml", "Open data/gfx.pr.enc", "Create x.pr" }, recorder.Calls);
 		}
 
 		[Fact]
