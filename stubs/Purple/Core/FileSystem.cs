@@ -37,7 +37,6 @@ namespace Purple.IO
 	/// <summary>Something that reads its files through a file system.</summary>
 	public interface IFileSystemContainer
 	{
-		IFileSystem FileSystem { get; set; }
 	}
 
 	/// <summary>The disk; relative paths are taken from the program's folder.</summary>

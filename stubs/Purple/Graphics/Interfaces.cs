@@ -27,8 +27,6 @@ namespace Purple.Graphics
 
 	public interface IPhysicalGraphicsBuffer : IDisposable
 	{
-		int Size { get; }
-		Type Type { get; }
 		int ChangeCounter { get; }
 		void Upload(Array data, int offset, int start, int size);
 		Array Download(int size, int offset);
@@ -63,7 +61,6 @@ namespace Purple.Graphics.Core
 {
 	public interface IGraphicsEngine
 	{
-		string Name { get; }
 		IList GetDevices();
 	}
 
@@ -157,7 +154,6 @@ namespace Purple.Graphics.Core
 	public interface IRenderState
 	{
 		void Apply();
-		IRenderState Clone();
 	}
 
 	public interface IShader

@@ -35,7 +35,6 @@ namespace Purple.Input
 		Vector3 Position { get; set; }
 		Vector3 Delta { get; }
 		Control FocusControl { get; set; }
-		int ButtonNum { get; }
 		bool Clamp { get; set; }
 		bool HideNativeCursor { get; set; }
 		Capabilities Capabilities { get; }
