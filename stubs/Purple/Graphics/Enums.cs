@@ -42,14 +42,12 @@ namespace Purple.Graphics
 
 	public enum VertexProcessing
 	{
-		Software, Mixed, Hardware, Pure
+		Mixed, Hardware, Pure
 	}
 
 	public enum DeclarationType
 	{
-		Float1 = 0, Float2 = 1, Float3 = 2, Float4 = 3, Color = 4, Ubyte4 = 5, Short2 = 6, Short4 = 7, Ubyte4N = 8,
-		Short2N = 9, Short4N = 10, UShort2N = 11, UShort4N = 12, UDec3 = 13, Dec3N = 14, Float16Two = 15,
-		Float16Four = 16, Unused = 17
+		Float3 = 2, Color = 4
 	}
 
 	public enum DeclarationMethod
@@ -59,9 +57,7 @@ namespace Purple.Graphics
 
 	public enum DeclarationUsage
 	{
-		Position = 0, BlendWeight = 1, BlendIndices = 2, Normal = 3, PointSize = 4, TextureCoordinate = 5,
-		Tangent = 6, BiNormal = 7, TessellateFactor = 8, PositionTransformed = 9, Color = 10, Fog = 11, Depth = 12,
-		Sample = 13
+		Position = 0, Color = 10
 	}
 
 	public enum ShaderConstantType
@@ -84,30 +80,25 @@ namespace Purple.Graphics.Core
 
 	public enum Blend
 	{
-		Zero = 1, One = 2, SourceColor = 3, InverseSourceColor = 4, SourceAlpha = 5, InverseSourceAlpha = 6,
-		DestinationAlpha = 7, InverseDestinationAlpha = 8, DestinationColor = 9, InverseDestinationColor = 10,
-		SourceAlphaSaturation = 11, BothSourceAlpha = 12, BothInverseSourceAlpha = 13
+		One = 2, SourceAlpha = 5, InverseSourceAlpha = 6
 	}
 
 	public enum StencilOperation
 	{
-		Keep = 1, Zero = 2, Replace = 3, IncrementSaturation = 4, DecrementSaturation = 5, Invert = 6, Increment = 7, Decrement = 8
+		Keep = 1
 	}
 
 	[Flags]
 	public enum ColorChannels
 	{
-		Red = 1, Green = 2, Blue = 4, Alpha = 8, All = 15
 	}
 
 	public enum ShadeMode
 	{
-		Flat = 1, Gouraud = 2, Phong = 3
 	}
 
 	public enum TextureTransform
 	{
-		Disable = 0, Count1 = 1, Count2 = 2, Count3 = 3, Count4 = 4, Projected = 256
 	}
 
 	public enum Compare

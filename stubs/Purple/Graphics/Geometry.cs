@@ -19,11 +19,6 @@ namespace Purple.Graphics.Geometry
 
 	public class SubSets : CollectionBase
 	{
-		public SubSet this[int index]
-		{
-			get { return (SubSet)List[index]; }
-		}
-
 		public void Add(SubSet subSet)
 		{
 			List.Add(subSet);
