@@ -47,6 +47,13 @@ namespace Purple.Graphics
 		public void Set(Purple.Math.Matrix4 m) { this.values = new float[] { m.A1, m.A2, m.A3, m.A4, m.B1, m.B2, m.B3, m.B4, m.C1, m.C2, m.C3, m.C4, m.D1, m.D2, m.D3, m.D4 }; }
 		public event ShaderConstantHandler UpdateHandler;
 
+		/// <summary>Raises UpdateHandler, so its subscribers can set the constant's values.</summary>
+		internal void OnUpdate()
+		{
+			if (UpdateHandler != null)
+				UpdateHandler(this);
+		}
+
 		/// <summary>Adds a struct member that lies offset registers after this constant.</summary>
 		public IShaderConstant AddChild(string name, int offset)
 		{
@@ -94,10 +101,13 @@ namespace Purple.Graphics
 			}
 		}
 
-		/// <summary>Brings the wrapper up to date with its constant; the values are read through,
-		/// so there is nothing to copy.</summary>
+		/// <summary>Brings the constant up to date before it is used (raises its UpdateHandler); the
+		/// values are read through, so there is nothing to copy.</summary>
 		public void Update()
 		{
+			ShaderConstant c = constant as ShaderConstant;
+			if (c != null)
+				c.OnUpdate();
 		}
 	}
 
