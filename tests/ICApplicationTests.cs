@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,12 +38,13 @@ namespace Tests
 			return new MemoryStream(Encoding.ASCII.GetBytes(text));
 		}
 
-		/// <summary>A .gen file of many small squares, slow enough to be cancelled.</summary>
-		static Stream BigGen(int areas)
+		/// <summary>A .gen file of many small squares, slow enough to be cancelled; a step over 1
+		/// leaves gaps, so no two squares share a vertex.</summary>
+		static Stream BigGen(int areas, int step = 1)
 		{
 			StringBuilder b = new StringBuilder();
 			for (int i = 0; i < areas; i++)
-				b.AppendFormat("{0}\n{0} 0\n{1} 0\n{1} 1\n{0} 1\nEND\n", i, i + 1);
+				b.AppendFormat("{0}\n{1} 0\n{2} 0\n{2} 1\n{1} 1\nEND\n", i, i * step, i * step + 1);
 			return Text(b.ToString());
 		}
 
@@ -229,6 +231,55 @@ namespace Tests
 			Assert.False(GraphicsEngine.Initialized);
 			Pump(() => reader.IsFinished);
 			Assert.Empty(map.Areas);
+		}
+
+		[Fact]
+		public void AMalformedFileIsReportedOnceAndTheProgramGoesOn()
+		{
+			List<string> messages = new List<string>();
+			App closed = Run(app => {
+				// Each message box is read and answered as soon as it shows.
+				System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 20 };
+				answer.Tick += (s, e) => {
+					foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) {
+						messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+						box.Close();
+					}
+				};
+				answer.Start();
+				// Area 1 is whole; the vertex after its END belongs to no area.
+				Call(app, "LoadGisTextStream", Text("1\n0 0\n10 0\n10 10\nEND\n5 5\n"));
+				Pump(() => Get(app, "mapReader") == null && Get(app, "mesh") != null);
+				Call(app, "LoadDataTextStream", Text("1 100\n2\n"));
+				DateTime settle = DateTime.Now.AddSeconds(1);
+				Pump(() => Get(app, "mapReader") == null && DateTime.Now > settle);
+				answer.Stop();
+				Assert.Equal(new[] { "Found vertices not bound to polygon/area", "Not enough census-data found!" }, messages);
+				Assert.Equal(100, ((Map)Get(app, "map")).GetArea(1).InfluenceValue);
+				Assert.True(app.Visible);
+				Call(app, "menuItem5_Click", app, EventArgs.Empty);
+			});
+			Assert.False(closed.Visible);
+		}
+
+		[Fact]
+		public void ASecondMapKeepsEveryArea()
+		{
+			Run(app => {
+				Call(app, "LoadGisTextStream", BigGen(2000, 2));
+				Pump(() => Get(app, "mesh") != null);
+				object mesh = Get(app, "mesh");
+				Call(app, "LoadGisTextStream", BigGen(6000));
+				// The first map's polygons (no two share a vertex, so none holds the others) are
+				// collected while the second map is being read.
+				IMapReader reader = (IMapReader)Get(app, "mapReader");
+				while (reader.BytesToRead == 0 || reader.BytesRead < reader.BytesToRead / 2)
+					Thread.Sleep(1);
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				Pump(() => Get(app, "mesh") != mesh);
+				Assert.Equal(6000, ((Map)Get(app, "map")).Polygons.Count);
+			});
 		}
 	}
 }

@@ -46,6 +46,7 @@ namespace ICApplication
     private System.Windows.Forms.Timer idleTimer;
     private Map map = null;
     private IMapReader mapReader = null;
+    private AsyncCall mapReaderCall = null; ///< The reader's call on the pool thread, kept for its error
     private bool isReadingMap = false;
     private bool isChangingGeo = false;
     private Map.States oldMapState = Map.States.NotTesselated;
@@ -553,11 +554,11 @@ namespace ICApplication
       MemoryStream memStream = new MemoryStream(bytes);
 
       MapReaderReadGeoDelegate func = new MapReaderReadGeoDelegate(mapReader.ReadGeo);
-      AsyncCall call = new AsyncCall(func, new object[]{memStream});
+      mapReaderCall = new AsyncCall(func, new object[]{memStream});
       // Marks a geometry-only load so the idle handler retesselates instead of building the mesh
       // at once.
       isChangingGeo = true;
-      call.InvokeLater();
+      mapReaderCall.InvokeLater();
     }
 
     private void LoadDataTextStream(Stream input)
@@ -571,8 +572,8 @@ namespace ICApplication
       MemoryStream memStream = new MemoryStream(bytes);
 
       MapReaderReadDataDelegate func = new MapReaderReadDataDelegate(mapReader.ReadData);
-      AsyncCall call = new AsyncCall(func, new object[]{memStream});
-      call.InvokeLater();
+      mapReaderCall = new AsyncCall(func, new object[]{memStream});
+      mapReaderCall.InvokeLater();
     }
 
     /**
@@ -600,8 +601,8 @@ namespace ICApplication
       // Reads geometry and data in one call; isChangingGeo stays false, so the mesh is built as
       // soon as reading finishes.
       MapReaderReadDelegate func = new MapReaderReadDelegate(mapReader.Read);
-      AsyncCall call = new AsyncCall(func, new object[] {memStreamGeo, memStreamData});
-      call.InvokeLater();
+      mapReaderCall = new AsyncCall(func, new object[] {memStreamGeo, memStreamData});
+      mapReaderCall.InvokeLater();
     }
 
     /**
@@ -613,7 +614,9 @@ namespace ICApplication
       // The reader and tesselation run on pool threads; this timer polls their state and does all
       // form and dialog work on the UI thread.
       if (mapReader != null) {
-        if (mapReader.IsFinished) {
+        // A reader that threw ends like one that was aborted: the map keeps what was read.
+        Exception error = mapReaderCall.Error;
+        if (mapReader.IsFinished || error != null) {
           isReadingMap = false;
 
           if (progressDialog != null) {
@@ -636,6 +639,9 @@ namespace ICApplication
             isChangingGeo = false;
           } else {
             Create3DFromMap();
+          }
+          if (error != null) {
+            MessageBox.Show(this, error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
           }
 
         } else if (mapReader.IsReading && !isReadingMap) {

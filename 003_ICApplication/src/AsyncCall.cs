@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 
 namespace ICApplication
@@ -10,11 +11,20 @@ namespace ICApplication
   {
     private Delegate method;
     private object[] args;
+    private Exception error = null;
     
     public AsyncCall(Delegate method, object[] args)
     {
       this.args   = args;
       this.method = method;
+    }
+
+    /// <summary>
+    /// What the method threw when called on the pool thread, or null.
+    /// </summary>
+    public Exception Error
+    {
+      get { return error; }
     }
 
     public void InvokeNow()
@@ -33,7 +43,12 @@ namespace ICApplication
     {
       AsyncCall call = o as AsyncCall;
       if (call != null) {
-        call.InvokeNow();
+        // Kept for the caller to poll: an exception left to the pool thread ends the process.
+        try {
+          call.InvokeNow();
+        } catch (TargetInvocationException e) {
+          call.error = e.InnerException;
+        }
       }
     }
   }

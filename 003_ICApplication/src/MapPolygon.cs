@@ -107,11 +107,8 @@ namespace ICApplication {
         /// Deconstruct this polygon, and remove it from the mapArea to which it belongs.
         /// </summary>
         ~MapPolygon() {
-            // The counter is decremented when a polygon is finalized, so later numbers may repeat
-            // ones still in use.
             if(Area != null)
                 Area.RemovePolygon(this);
-            polygonCounter--;
         }
 
         #region public methods

@@ -59,23 +59,29 @@ namespace ICApplication
 		}
 
 		/// <summary>
-		/// IsFinished and IsReading are set only on normal return; if parsing throws, IsReading
-		/// stays true.
+		/// IsFinished is set only on normal return; IsReading is cleared however reading ends, so a
+		/// throw leaves it false and IsFinished false.
 		/// </summary>
 		public void ReadGeo(Stream geoStream) {
 			isFinished = false;
 			isReading = true;
-			readGeo(geoStream);
-			isFinished = true;
-			isReading = false;
+			try {
+				readGeo(geoStream);
+				isFinished = true;
+			} finally {
+				isReading = false;
+			}
 		}
 	
 		public void ReadData(Stream dataStream) {
 			isFinished = false;
 			isReading = true;
-			readData(dataStream);
-			isFinished = true;
-			isReading = false;
+			try {
+				readData(dataStream);
+				isFinished = true;
+			} finally {
+				isReading = false;
+			}
 		}
 
 		/// <summary>
@@ -85,10 +91,13 @@ namespace ICApplication
 		public void Read(Stream geoStream, Stream dataStream) {
 			isFinished = false;
 			isReading = true;
-			readGeo(geoStream);
-			readData(dataStream);
-			isFinished = true;
-			isReading = false;
+			try {
+				readGeo(geoStream);
+				readData(dataStream);
+				isFinished = true;
+			} finally {
+				isReading = false;
+			}
 		}
 
 		private void readGeo(Stream geoStream) {
