@@ -42,6 +42,12 @@ namespace Tests
 			return new MemoryStream(Encoding.ASCII.GetBytes(text));
 		}
 
+		/// <summary>Calls a public member of the plug-in's object that the engine's interface does not name.</summary>
+		static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name).Invoke(o, args);
+		}
+
 		[Fact]
 		public void DeviceHasTheRequestedBackBufferSize()
 		{
@@ -129,6 +135,34 @@ namespace Tests
 			ITexture2d texture = device.PlugIn.CreateTextureLoader().Load(png, 100, 50, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
 			Assert.Equal(new[] { 100, 50 }, new[] { texture.ImageDescription.Width, texture.ImageDescription.Height });
 			Assert.Equal(new[] { 128, 64 }, new[] { texture.Description.Width, texture.Description.Height });
+		}
+
+		[Fact]
+		public void CopyBitmapPutsTheBlockAtTheTargetPixel()
+		{
+			Purple.Graphics.Device device = Init();
+			MemoryStream png = new MemoryStream();
+			using (Bitmap bitmap = new Bitmap(16, 16))
+				bitmap.Save(png, ImageFormat.Png);
+			png.Position = 0;
+			ITexture2d texture = device.PlugIn.CreateTextureLoader().Load(png, 16, 16, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
+			Call(texture, "Upload");
+			using (Bitmap blue = new Bitmap(16, 16))
+			{
+				for (int i = 0; i < 256; i++)
+					blue.SetPixel(i % 16, i / 16, System.Drawing.Color.Blue);
+				// A block narrower than the surface's rows, then whole rows.
+				Call(texture, "CopyBitmap", blue, new Rectangle(0, 0, 4, 4), new Point(8, 2));
+				Call(texture, "CopyBitmap", blue, new Rectangle(0, 0, 16, 2), new Point(0, 12));
+			}
+			D3D.Surface surface = ((D3D.Texture)texture.GetType().GetProperty("DXTexture").GetValue(texture, null)).GetSurfaceLevel(0);
+			int[] pixels = (int[])surface.LockRectangle(typeof(int), D3D.LockFlags.ReadOnly, 256);
+			surface.UnlockRectangle();
+			for (int i = 0; i < 256; i++)
+			{
+				int x = i % 16, y = i / 16;
+				Assert.Equal(x >= 8 && x < 12 && y >= 2 && y < 6 || y == 12 || y == 13 ? System.Drawing.Color.Blue.ToArgb() : 0, pixels[i]);
+			}
 		}
 
 		const string Fx = @"

@@ -137,19 +137,18 @@ namespace Purple.Graphics.DirectX
 			// Copy Surface
 			int texturePitch;
 			Microsoft.DirectX.GraphicsStream gsStream = targetSurface.LockRectangle(Microsoft.DirectX.Direct3D.LockFlags.None, out texturePitch);
-			// Note that target.X is added as a byte count without multiplying by the pixel size.
-			int textureOffset = target.X + (target.Y * texturePitch);
 
 			// Bytes per pixel rounded up, e.g. 32 bits gives (32 + 7) / 8 = 4.
 			int pitch = (Purple.Graphics.GraphicsEngine.BitsPerPixel(Description.Format) + 7) / 8;
+			int textureOffset = target.X * pitch + (target.Y * texturePitch);
 			// We won't use bitmap.SetPixel because it's too slow.
 			unsafe {
 				int bitmapOffset = 0;
 				byte* pBitmap = (byte*)data.Scan0;
-				// With equal row pitches the whole block is copied in one call; otherwise row by
-				// row, each row source.Width * pitch bytes.
-				if (texturePitch == data.Stride) {
-					Memory.BlockCopy((IntPtr)pBitmap, 0, gsStream.InternalData, 0, texturePitch * data.Height);
+				// Whole rows of equal pitch are copied in one call; otherwise row by row, each row
+				// source.Width * pitch bytes.
+				if (texturePitch == data.Stride && source.Width * pitch == texturePitch) {
+					Memory.BlockCopy((IntPtr)pBitmap, 0, gsStream.InternalData, textureOffset, texturePitch * data.Height);
 				}
 				else {
 					for (int j = 0; j < source.Height; ++j) {
