@@ -93,6 +93,8 @@ namespace Tests
 		/// <summary>Loads the two squares (and the data) and waits until their mesh is drawn.</summary>
 		static void Load(App app, bool data)
 		{
+			// A count left by an earlier draw on the shared device must not pass for this one.
+			typeof(D3D.Device).GetProperty("LastIndexedPrimitiveCount").SetValue(Managed(), 0, null);
 			Call(app, "LoadGisTextStream", Text(Gen));
 			Pump(() => Get(app, "mesh") != null && Managed().LastIndexedPrimitiveCount > 0);
 			if (data) {
