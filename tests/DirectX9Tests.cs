@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using Purple.Graphics;
 using Purple.Graphics.Core;
 using Purple.Graphics.Effect;
+using Purple.Graphics.Geometry;
+using Purple.Graphics.VertexStreams;
 using Purple.Math;
 using Purple.PlugIn;
 using Xunit;
@@ -88,6 +90,28 @@ namespace Tests
 			Assert.Equal(before + 1, buffer.ChangeCounter);
 			buffer.Upload(new Vector3[] { new Vector3(1, 2, 3) }, 0, 0, 1);
 			Assert.Equal(1f, ((Vector3[])buffer.Download(1, 0))[0].X);
+		}
+
+		[Fact]
+		public void MeshDrawnAfterAResetIsUploadedAgain()
+		{
+			Purple.Graphics.Device device = Init();
+			PositionStream positions = new PositionStream(3);
+			IndexStream32 indices = new IndexStream32(3);
+			for (int i = 0; i < 3; i++)
+			{
+				positions[i] = new Vector3(3 * i + 1, 3 * i + 2, 3 * i + 3);
+				indices[i] = 2 - i;
+			}
+			Mesh mesh = new Mesh();
+			mesh.SubSets.Add(new SubSet(new VertexUnit(new IGraphicsStream[] { positions }), indices));
+			IEffect effect = device.PlugIn.EffectCompiler.Compile(Text(Fx));
+			Effect.Render(effect, mesh);
+			Assert.True(device.Reset());
+			Effect.Render(effect, mesh);
+			IPhysicalGraphicsBuffer vertices = ((IPhysicalGraphicsBuffer[])device.PlugIn.GetType().GetField("currentVertexBuffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device.PlugIn))[0];
+			Assert.Equal(new[] { 1f, 4f, 7f }, ((Vector3[])vertices.Download(3, 0)).Select(v => v.X));
+			Assert.Equal(new[] { 2, 1, 0 }, (int[])device.PlugIn.IndexBuffer.Download(3, 0));
 		}
 
 		[Fact]

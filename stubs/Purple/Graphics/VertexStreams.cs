@@ -1,6 +1,7 @@
 // Stand-in for the engine library (Purple), which is not available: vertex and index streams
 // (arrays of vertex components or indices) and the vertex unit that joins vertex streams. They
-// are uploaded into the graphics plug-in's buffers the first time they are drawn.
+// are uploaded into the graphics plug-in's buffers the first time they are drawn, and again when
+// the plug-in has rebuilt a buffer (its ChangeCounter moved, e.g. after a reset).
 using System;
 using Purple.Graphics.Core;
 using Purple.Graphics.VertexStreams;
@@ -21,6 +22,7 @@ namespace Purple.Graphics
 	{
 		readonly IGraphicsStream[] streams;
 		IPhysicalGraphicsBuffer[] buffers;
+		int[] uploaded;
 		IVertexDeclaration declaration;
 
 		public VertexUnit(IGraphicsStream[] streams)
@@ -34,25 +36,32 @@ namespace Purple.Graphics
 			get { return streams[0].Data.Length; }
 		}
 
-		/// <summary>Uploads the streams into vertex buffers of the device (once) and sets them and
-		/// the vertex declaration on it.</summary>
+		/// <summary>Uploads the streams into vertex buffers of the device (again when a buffer was
+		/// rebuilt) and sets them and the vertex declaration on it.</summary>
 		internal void Apply(IDevice device)
 		{
 			if (buffers == null)
 			{
 				buffers = new IPhysicalGraphicsBuffer[streams.Length];
+				uploaded = new int[streams.Length];
 				VertexElement[] elements = new VertexElement[streams.Length];
 				for (int i = 0; i < streams.Length; i++)
 				{
 					Array data = streams[i].Data;
 					buffers[i] = device.CreateVertexBuffer(data.GetType().GetElementType(), data.Length);
-					buffers[i].Upload(data, 0, 0, data.Length);
 					elements[i] = new VertexElement((short)i, 0, streams[i].DeclarationType, DeclarationMethod.Default, streams[i].DeclarationUsage, 0);
 				}
 				declaration = device.CreateVertexDeclaration(elements);
 			}
 			for (int i = 0; i < buffers.Length; i++)
+			{
+				if (uploaded[i] != buffers[i].ChangeCounter)
+				{
+					buffers[i].Upload(streams[i].Data, 0, 0, streams[i].Data.Length);
+					uploaded[i] = buffers[i].ChangeCounter;
+				}
 				device.SetVertexBuffer(i, buffers[i], 0);
+			}
 			device.VertexDeclaration = declaration;
 		}
 	}
@@ -104,6 +113,7 @@ namespace Purple.Graphics.VertexStreams
 	public abstract class IndexStream
 	{
 		IPhysicalGraphicsBuffer buffer;
+		int uploaded;
 
 		public abstract int this[int index] { get; set; }
 		public abstract Array Data { get; }
@@ -113,13 +123,16 @@ namespace Purple.Graphics.VertexStreams
 			get { return Data.Length; }
 		}
 
-		/// <summary>Uploads the indices into an index buffer of the device (once) and sets it on it.</summary>
+		/// <summary>Uploads the indices into an index buffer of the device (again when it was
+		/// rebuilt) and sets it on it.</summary>
 		internal void Apply(IDevice device)
 		{
 			if (buffer == null)
-			{
 				buffer = device.CreateIndexBuffer(Data.GetType().GetElementType(), Data.Length);
+			if (uploaded != buffer.ChangeCounter)
+			{
 				buffer.Upload(Data, 0, 0, Data.Length);
+				uploaded = buffer.ChangeCounter;
 			}
 			device.IndexBuffer = buffer;
 		}
