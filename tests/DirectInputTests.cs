@@ -14,8 +14,22 @@ namespace Tests
 	[Collection("Graphics")]
 	public class DirectInputTests : IDisposable
 	{
+		/// <summary>A control on the window, handed a wheel notch as the system hands it one.</summary>
+		class Pane : Panel
+		{
+			public void Wheel()
+			{
+				Message m = Message.Create(Handle, 0x20A /* WM_MOUSEWHEEL */, (IntPtr)(120 << 16), IntPtr.Zero);
+				WndProc(ref m);
+			}
+		}
+
 		class Window : Form
 		{
+			public readonly Pane Pane = new Pane();
+
+			public Window() { Controls.Add(Pane); }
+
 			public void Press(Keys key, bool down)
 			{
 				if (down) OnKeyDown(new KeyEventArgs(key)); else OnKeyUp(new KeyEventArgs(key));
@@ -108,6 +122,14 @@ namespace Tests
 			input.Update();
 			Assert.True(mouse.IsUp(MouseButton.Left));
 			Assert.Equal(new[] { "Left True 0.25", "Left False 1" }, events);
+		}
+
+		[Fact]
+		public void OneWheelNotchCountsOnce()
+		{
+			window.Pane.Wheel();
+			input.Update();
+			Assert.Equal(120f, input.Mouse.Delta.Z);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.DirectInput), which is not available: a
 // keyboard or mouse device that takes its state from the window given to SetCooperativeLevel
-// (the key and mouse events of that window and of the controls on it). While acquired, key
+// (the key and mouse events of that window and of the controls on it; the wheel from the window
+// alone, as a control hands the wheel on to its parent and both raise it). While acquired, key
 // changes are buffered up to Properties.BufferSize (later ones are dropped) and mouse movement
 // adds up until the next read. Reading a device that is not acquired throws InputException.
 using System;
@@ -74,6 +75,8 @@ namespace Microsoft.DirectX.DirectInput
 		{
 			Detach();
 			Attach(window);
+			if (!keyboard)
+				window.MouseWheel += window_MouseWheel;
 		}
 
 		public void Acquire()
@@ -137,7 +140,6 @@ namespace Microsoft.DirectX.DirectInput
 				control.MouseMove += window_MouseMove;
 				control.MouseDown += window_MouseDown;
 				control.MouseUp += window_MouseUp;
-				control.MouseWheel += window_MouseWheel;
 			}
 			foreach (Control child in control.Controls)
 				Attach(child);
