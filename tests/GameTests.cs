@@ -6,16 +6,22 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using PunchNCrunch;
+using PunchNCrunch.GameStates;
 using PunchNCrunch.Server;
 using Purple;
 using Purple.AI;
 using Purple.AI.FSM;
 using Purple.Graphics;
 using Purple.Graphics.Core;
+using Purple.Graphics.Gui;
+using Purple.Input;
 using Purple.IO;
 using Purple.Math;
+using Purple.PlugIn;
 using Purple.Scripting;
+using Purple.Serialization;
 using Purple.Sound;
+using Purple.Tools;
 using Xunit;
 using Path = System.IO.Path;
 
@@ -72,11 +78,11 @@ namespace Tests
 			}
 		}
 
-		/// <summary>Records every call to the file system it stands for.</summary>
+		/// <summary>Records every call to the interface it stands for.</summary>
 		class Recorder : RealProxy
 		{
 			public readonly List<string> Calls = new List<string>();
-			public Recorder() : base(typeof(IFileSystem)) { }
+			public Recorder(Type type) : base(type) { }
 
 			public override IMessage Invoke(IMessage msg)
 			{
@@ -265,7 +271,7 @@ namespace Tests
 		[Fact]
 		public void EncryptionWrapperMapsPrToEncForOpenAndExistsOnly()
 		{
-			Recorder recorder = new Recorder();
+			Recorder recorder = new Recorder(typeof(IFileSystem));
 			EncryptionWrapper fs = new EncryptionWrapper((IFileSystem)recorder.GetTransparentProxy());
 			fs.Exists("data/Gfx.PR");
 			fs.Exists("data/a.xml");
@@ -327,6 +333,46 @@ namespace Tests
 			player.StateMachine.Set("Idle");
 			ai.Update(0.1f);
 			Assert.True(enemy.StateMachine.IsA("Defend.End"));
+		}
+
+		/// <summary>The hiscore screen of a new process (no player name yet) on a first score, on a device,
+		/// with the objects its encrypted script would name.</summary>
+		HiscoreState NewHiscore(Game game)
+		{
+			Factory.Instance.Register("GraphicsEngine", "bin/DirectX9.dll", "Purple.Graphics.DirectX.GraphicsEngine");
+			GraphicsEngine.Instance.Init(game, GraphicsSettings.WindowedSettings);
+			Texts.Instance.AddFile("data/English.xml");
+			Engine.Instance.FileSystem = new RefFileSystem(root);
+			Set(typeof(GameData), "writeFileSystem", Engine.Instance.FileSystem);
+			Directory.CreateDirectory(Path.Combine(root, "data"));
+			XmlSerializeCodec.Save(new Gesture[0], "data/letters.gestures");
+			PunchNCrunch.Graphics.Modules["data/gfxHiscore.pr"] = new Variables();
+			foreach (string name in new[] { "HiscoreScreen", "MessageCode", "MessageGestures", "Connecting", "Particle" })
+				PunchNCrunch.Graphics.Variables[name] = null;
+			PunchNCrunch.Graphics.Variables["Exit"] = new Button();
+			PunchNCrunch.Graphics.Variables["Internet"] = new Button();
+			PunchNCrunch.Graphics.Variables["Alphabet"] = new Image((ITexture2d)null);
+			PunchNCrunch.Graphics.Variables["Shift"] = new Image((ITexture2d)null);
+			PunchNCrunch.MessageBox message = new PunchNCrunch.MessageBox(Vector2.Zero);
+			message.Add(new Button { Name = "Ok" });
+			message.Add(new Button { Name = "Cancel" });
+			PunchNCrunch.Graphics.Variables["MessageGroup"] = message;
+			GameData.PlayerName = null;
+			game.CurrentPlayer = new TestBoxer();
+			game.Mouse = (IMouse)new Recorder(typeof(IMouse)).GetTransparentProxy();
+			HiscoreState hiscore = new HiscoreState(game, 100, GameMode.Single);
+			hiscore.OnInit();
+			return hiscore;
+		}
+
+		[Fact]
+		public void HiscoreFrameDrawsTheGestureParticlesWithTheirOwnEffect()
+		{
+			using (Game game = new Game()) {
+				HiscoreState hiscore = NewHiscore(game);
+				hiscore.OnRender(0.1f);
+				hiscore.OnClose();
+			}
 		}
 	}
 }

@@ -2,6 +2,8 @@
 // emitters and affectors. Plain: a system runs its emitters, keeps no particle and draws nothing.
 using System;
 using System.Collections;
+using System.IO;
+using System.Text;
 using Purple.Graphics.Core;
 using Purple.Graphics.Effect;
 using Purple.Math;
@@ -116,8 +118,11 @@ namespace Purple.Graphics.Particles
 		readonly ArrayList affectors = new ArrayList();
 		readonly ArrayList emitters = new ArrayList();
 
+		/// <summary>The system comes with an effect of its own, compiled by the current device's plug-in:
+		/// one pass that sets nothing.</summary>
 		protected ParticleSystemBase(int capacity)
 		{
+			Effect = Device.Instance.PlugIn.EffectCompiler.Compile(new MemoryStream(Encoding.ASCII.GetBytes("technique Particles { pass P0 { } }")));
 		}
 
 		public ArrayList Affectors { get { return affectors; } }
