@@ -374,5 +374,19 @@ namespace Tests
 				hiscore.OnClose();
 			}
 		}
+
+		[Fact]
+		public void ANewPlayerTypesANameIntoAnEmptyHiscoreEntry()
+		{
+			using (Game game = new Game()) {
+				HiscoreState hiscore = NewHiscore(game);
+				GuiTextBox name = (GuiTextBox)GuiManager.Instance.FocusElement;
+				hiscore.OnChar('\b');
+				hiscore.OnChar('A');
+				hiscore.OnChar('l');
+				Assert.Equal("Al", name.Text);
+				hiscore.OnClose();
+			}
+		}
 	}
 }

@@ -272,15 +272,20 @@ namespace Purple.Graphics.Gui
 		public event GuiEventHandler Clicked;
 	}
 
-	/// <summary>A line of text in a font and colour.</summary>
+	/// <summary>A line of text in a font and colour; given none (null), it holds empty text.</summary>
 	public class GuiText : GuiElement, IGuiText
 	{
+		string text = "";
+
 		public GuiText(int width, int height, System.Drawing.Font font, int color)
 		{
-			Text = "";
 		}
 
-		public string Text { get; set; }
+		public string Text
+		{
+			get { return text; }
+			set { text = value ?? ""; }
+		}
 		public Anchor TextAnchor { get; set; }
 		public int OutlineColor { get; set; }
 
