@@ -12,7 +12,6 @@ using Purple.Graphics.Effect;
 
 using System.Windows.Forms;
 
-
 namespace Purple.Graphics.DirectX {
 	[CLSCompliant(false)]
 	public partial class Device : IDevice, IDisposable {

@@ -1,4 +1,3 @@
-
 using Purple;
 using Purple.Math;
 using Purple.Graphics.Geometry;

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-
 using Purple;
 using Purple.Math;
 using Purple.Input;
