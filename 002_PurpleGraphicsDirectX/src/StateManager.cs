@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using DX = Microsoft.DirectX;
 using Direct3D = Microsoft.DirectX.Direct3D;
 
@@ -15,9 +14,9 @@ namespace Purple.Graphics.DirectX
 	{
 		const long RenderState = 0, SamplerState = 1L << 48, TextureStageState = 2L << 48;
 
-		Dictionary<long, int> states = new Dictionary<long, int>();
+		Hashtable states = new Hashtable();
 		Direct3D.BaseTexture[] textures = new Direct3D.BaseTexture[16];
-		Dictionary<Direct3D.TransformType, DX.Matrix> transforms = new Dictionary<Direct3D.TransformType, DX.Matrix>();
+		Hashtable transforms = new Hashtable();
 		Direct3D.PixelShader pixelShader;
 		Direct3D.VertexShader vertexShader;
 		Direct3D.VertexFormats vertexFormat;
@@ -43,9 +42,10 @@ namespace Purple.Graphics.DirectX
 		{
 			if (changes != null && changes.ContainsKey(key))
 				return (int)changes[key];
-			int value;
-			states.TryGetValue(key, out value);
-			return value;
+			object value = states[key];
+			if (value == null)
+				return 0;
+			return (int)value;
 		}
 
 		void Set(long key, int value)
@@ -63,8 +63,8 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		void Apply(long key, int value)
 		{
-			int old;
-			if (states.TryGetValue(key, out old) && old == value)
+			object old = states[key];
+			if (old != null && (int)old == value)
 				return;
 			states[key] = value;
 			Send(key, value);
@@ -209,7 +209,10 @@ namespace Purple.Graphics.DirectX
 		static bool[] Bools(DX.GraphicsStream constantData, int count)
 		{
 			byte[] bytes = (byte[])constantData.Read(typeof(byte), count);
-			return System.Array.ConvertAll(bytes, b => b != 0);
+			bool[] bools = new bool[bytes.Length];
+			for (int i = 0; i < bytes.Length; i++)
+				bools[i] = bytes[i] != 0;
+			return bools;
 		}
 
 		#region IRecoverAble
@@ -222,13 +225,13 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		public void Recover()
 		{
-			foreach (KeyValuePair<long, int> state in states)
-				Send(state.Key, state.Value);
+			foreach (DictionaryEntry state in states)
+				Send((long)state.Key, (int)state.Value);
 			for (int i = 0; i < textures.Length; i++)
 				if (textures[i] != null)
 					Device.DX.SetTexture(i, textures[i]);
-			foreach (KeyValuePair<Direct3D.TransformType, DX.Matrix> transform in transforms)
-				Device.DX.SetTransform(transform.Key, transform.Value);
+			foreach (DictionaryEntry transform in transforms)
+				Device.DX.SetTransform((Direct3D.TransformType)transform.Key, (DX.Matrix)transform.Value);
 			Device.DX.VertexFormat = vertexFormat;
 			Device.DX.PixelShader = pixelShader;
 			Device.DX.VertexShader = vertexShader;
