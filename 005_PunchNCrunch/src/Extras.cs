@@ -34,7 +34,7 @@ namespace PunchNCrunch
 
             // The first frame shows the bubble, the rest is its explosion.
             ITexture2d[] explosion = (ITexture2d[])Graphics.Get("Explosion");
-            extraTemplates = new ExtraTemplate[ExtraCount(player) + 3];
+            extraTemplates = new ExtraTemplate[ExtraCount(player) + (ExtraType.Invulnerable - ExtraType.DoubleDamage + 1)];
             int index = 0;
             for (int i = 0; i < player.Icons.Length; i++)
             {
