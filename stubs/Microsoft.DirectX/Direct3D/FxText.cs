@@ -35,7 +35,6 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public List<FxVariable> Variables = new List<FxVariable>();
 		public List<FxTechnique> Techniques = new List<FxTechnique>();
-		public string Source;
 
 		static readonly Regex declaration = new Regex(@"^((?:shared|uniform|static|const|extern)\s+)*(\w+)\s+(\w+)\s*(?::\s*(\w+)\s*(?:\(\s*\w?(\d+)\s*\))?)?\s*(?:<[^>]*>)?\s*(?:=\s*(.*))?$", RegexOptions.Singleline);
 		static readonly Regex technique = new Regex(@"^technique\w*\s+(\w+)");
@@ -51,7 +50,6 @@ namespace Microsoft.DirectX.Direct3D
 		public static FxText Parse(string source)
 		{
 			FxText fx = new FxText();
-			fx.Source = source;
 			string text = Regex.Replace(source, @"//[^\n]*|/\*.*?\*/", " ", RegexOptions.Singleline);
 			StringBuilder statement = new StringBuilder();
 			int depth = 0;
