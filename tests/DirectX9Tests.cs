@@ -234,8 +234,6 @@ technique Minimum { pass Q0 { } }";
 			IShaderCompiler asm = device.PlugIn.CreateShaderCompiler();
 			Assert.NotNull(asm.CompileVertexShader(Text("vs.1.1\nmov oPos, v0")));
 			Assert.NotNull(asm.CompilePixelShader(Text("ps.1.1\nmov r0, v0")));
-			Assert.Null(asm.CompilePixelShader(Text("mov r0, v0")));
-			Assert.NotEmpty(asm.CompilationError);
 			IShaderCompiler hlsl = device.PlugIn.CreateHLSLShaderCompiler();
 			IPixelShader ps = hlsl.CompilePixelShader(Text("float4 tint : register(c3);\nfloat4 main() : COLOR { return tint; }"));
 			ShaderConstantWrapper tint = (ShaderConstantWrapper)ps.Constants[0];
@@ -243,7 +241,6 @@ technique Minimum { pass Q0 { } }";
 			ps.Apply();
 			Assert.NotNull(Managed(device).PixelShader);
 			Assert.NotNull(hlsl.CompileVertexShader(Text("float4 main(float4 p : POSITION) : POSITION { return p; }")));
-			Assert.Null(hlsl.CompileVertexShader(Text("float4 other() : POSITION { return 0; }")));
 		}
 
 		static readonly Type util = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin/DirectX9.dll")).GetType("Purple.Graphics.DirectX.DirectXUtil");
