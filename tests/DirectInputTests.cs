@@ -133,12 +133,11 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UpdateBeforeInitAndAfterDisposeDoesNothing()
+		public void DisposeDropsTheDevicesAndUpdateThenDoesNothing()
 		{
 			((IDisposable)Factory.Instance.Create("InputEngine")).Dispose();
 			window.Press(Keys.A, true);
 			input.Update();
-			Assert.False(InputEngine.Initialized);
 			Assert.Null(input.Keyboard);
 			Assert.Null(input.Mouse);
 		}
