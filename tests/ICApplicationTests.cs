@@ -85,6 +85,9 @@ namespace Tests
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			Assert.True(thread.Join(60000), "the program did not end");
+			// The program disposed its device on exit; the next run gets new devices, as a new process would.
+			object plugIn = Purple.PlugIn.Factory.Instance.Create("GraphicsEngine");
+			plugIn.GetType().GetField("devices", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugIn, null);
 			if (error != null)
 				throw new Exception("in the program", error);
 			return app;

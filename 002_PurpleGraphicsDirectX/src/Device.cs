@@ -836,8 +836,6 @@ namespace Purple.Graphics.DirectX {
 					}
 				}
 			}	
-			// Disposed objects can be neither released nor recovered by a later Switch.
-			recoverables.Clear();
 			System.GC.Collect();
 			System.GC.WaitForPendingFinalizers();
 		}
