@@ -111,25 +111,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SaveKeepsThePreviousFileAsBakAndUnlockSaves()
-		{
-			RefFileSystem home = UseTempWriteFileSystem();
-			GameData.Load();
-			Assert.True(GameData.Locked[3]);
-			GameData.SkillMode = SkillMode.Profi;
-			GameData.Save();
-			GameData.SkillMode = SkillMode.Rookie;
-			GameData.Unlock(3);
-			Assert.Contains(">Profi<", File.ReadAllText(home.GetFullPath("foolscap/PunchNCrunch/data/GameData.dat.bak")));
-			GameData.SkillMode = SkillMode.Medium;
-			GameData.Locked[3] = true;
-			GameData.Load();
-			Assert.Equal(SkillMode.Rookie, GameData.SkillMode);
-			Assert.False(GameData.Locked[3]);
-		}
-
-		[Fact]
-		public void LoadFallsBackFromTheUsersFileToTheBakToTheShippedDefault()
+		public void SaveKeepsThePreviousFileAsBakAndLoadFallsBackToItThenToTheShippedDefault()
 		{
 			RefFileSystem home = UseTempWriteFileSystem();
 			string file = home.GetFullPath("foolscap/PunchNCrunch/data/GameData.dat");
@@ -137,7 +119,13 @@ namespace Tests
 			GameData.SkillMode = SkillMode.Profi;
 			GameData.Save();
 			GameData.SkillMode = SkillMode.Rookie;
+			GameData.Locked[3] = false;
 			GameData.Save();
+			GameData.SkillMode = SkillMode.Medium;
+			GameData.Locked[3] = true;
+			GameData.Load();
+			Assert.Equal(SkillMode.Rookie, GameData.SkillMode);
+			Assert.False(GameData.Locked[3]);
 			File.WriteAllText(file, "broken");
 			GameData.Load();
 			Assert.Equal(SkillMode.Profi, GameData.SkillMode);
