@@ -148,15 +148,20 @@ namespace Tests
 			Assert.Equal(new short[] { 0, 5, 6, 7 }, (short[])indices.Download(4, 2));
 		}
 
+		/// <summary>Loads a blank PNG of the given size through the plug-in's texture loader.</summary>
+		static ITexture2d LoadPng(Purple.Graphics.Device device, int width, int height)
+		{
+			MemoryStream png = new MemoryStream();
+			using (Bitmap bitmap = new Bitmap(width, height))
+				bitmap.Save(png, ImageFormat.Png);
+			png.Position = 0;
+			return device.PlugIn.CreateTextureLoader().Load(png, width, height, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
+		}
+
 		[Fact]
 		public void TextureFromPngKeepsItsSizeOnAPowerOfTwoSurface()
 		{
-			Purple.Graphics.Device device = Init();
-			MemoryStream png = new MemoryStream();
-			using (Bitmap bitmap = new Bitmap(100, 50))
-				bitmap.Save(png, ImageFormat.Png);
-			png.Position = 0;
-			ITexture2d texture = device.PlugIn.CreateTextureLoader().Load(png, 100, 50, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
+			ITexture2d texture = LoadPng(Init(), 100, 50);
 			Assert.Equal(new[] { 100, 50 }, new[] { texture.ImageDescription.Width, texture.ImageDescription.Height });
 			Assert.Equal(new[] { 128, 64 }, new[] { texture.Description.Width, texture.Description.Height });
 		}
@@ -164,12 +169,7 @@ namespace Tests
 		[Fact]
 		public void CopyBitmapPutsTheBlockAtTheTargetPixel()
 		{
-			Purple.Graphics.Device device = Init();
-			MemoryStream png = new MemoryStream();
-			using (Bitmap bitmap = new Bitmap(16, 16))
-				bitmap.Save(png, ImageFormat.Png);
-			png.Position = 0;
-			ITexture2d texture = device.PlugIn.CreateTextureLoader().Load(png, 16, 16, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
+			ITexture2d texture = LoadPng(Init(), 16, 16);
 			Call(texture, "Upload");
 			using (Bitmap blue = new Bitmap(16, 16))
 			{
