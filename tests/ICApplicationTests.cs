@@ -247,15 +247,25 @@ namespace Tests
 					}
 				};
 				answer.Start();
+				// The influence slider before any map is loaded.
+				Call(app, "influenceTrackBar_Scroll", app, EventArgs.Empty);
 				// Area 1 is whole; the vertex after its END belongs to no area.
 				Call(app, "LoadGisTextStream", Text("1\n0 0\n10 0\n10 10\nEND\n5 5\n"));
 				Pump(() => Get(app, "mapReader") == null && Get(app, "mesh") != null);
 				Call(app, "LoadDataTextStream", Text("1 100\n2\n"));
 				DateTime settle = DateTime.Now.AddSeconds(1);
 				Pump(() => Get(app, "mapReader") == null && DateTime.Now > settle);
-				answer.Stop();
-				Assert.Equal(new[] { "Found vertices not bound to polygon/area", "Not enough census-data found!" }, messages);
 				Assert.Equal(100, ((Map)Get(app, "map")).GetArea(1).InfluenceValue);
+				// Census data for area 1 of the two squares only, then one slider move.
+				Load(app, false);
+				object mesh = Get(app, "mesh");
+				Call(app, "LoadDataTextStream", Text("1 100 Northland\n"));
+				Pump(() => Get(app, "mapReader") == null && messages.Count == 3);
+				Call(app, "influenceTrackBar_Scroll", app, EventArgs.Empty);
+				Pump(() => messages.Count == 4);
+				answer.Stop();
+				Assert.Equal(new[] { "Found vertices not bound to polygon/area", "Not enough census-data found!", "Trying to enable unknown influence-value!", "Trying to enable unknown influence-value!" }, messages);
+				Assert.Same(mesh, Get(app, "mesh"));
 				Assert.True(app.Visible);
 				Call(app, "menuItem5_Click", app, EventArgs.Empty);
 			});

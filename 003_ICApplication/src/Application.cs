@@ -744,7 +744,13 @@ namespace ICApplication
       // The first influence value is switched on with full weight; maps with none keep zero
       // offsets.
       if (map.GetInfluenceValuesCount() > 0) {
-        map.EnableInfluenceValue(0, 1.0f);
+        try {
+          map.EnableInfluenceValue(0, 1.0f);
+        } catch (Exception e) {
+          // Census data that misses an area: the message is shown and the map stays as drawn.
+          MessageBox.Show(this, e.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+          return;
+        }
       }
 
       // Count number of indices needed & counte number of necessary triangles
@@ -915,7 +921,9 @@ namespace ICApplication
       influenceFactor = (float) influenceTrackBar.Value / (float) influenceTrackBar.Maximum;
       // Displacement is baked into the vertex positions, so the whole mesh is rebuilt on every
       // slider move.
-      Create3DFromMap();
+      if (map != null) {
+        Create3DFromMap();
+      }
     }
 
     private void menuItem8_Click(object sender, System.EventArgs e)
