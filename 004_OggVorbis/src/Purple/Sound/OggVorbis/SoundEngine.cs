@@ -206,6 +206,7 @@ namespace Purple.Sound.OggVorbis
 			// A negative result means the data is not an Ogg bitstream.
 			if (Module.ov_open(null, ogg_file, (sbyte *)((void *)ptr), (int)stream.Length) < 0) 
 			{
+				Module.delete((void *)ptr);
 				throw new StreamException("Stream doesn't appear to be an Ogg bitStream!");
 			}
 			return ptr;
