@@ -52,22 +52,23 @@ namespace Tests
 			public TestBoxer(params Icon[] icons) : base("test/") { this.icons = icons; }
 			public override void Init() { }
 
-			/// <summary>Idle, Attack (Jab, Special.Upper), Defend and Dodge, each reached from Idle and back.</summary>
-			public TestBoxer Fighter()
+			/// <summary>Idle, Attack (Jab, Special with Upper unless upper is false), Defend, Dodge and Hit, each reached from Idle and back.</summary>
+			public TestBoxer Fighter(bool upper = true)
 			{
 				State idle = new State("Idle"), attack = new State("Attack"), special = new State("Special");
-				State defend = new State("Defend"), dodge = new State("Dodge"), begin = new State("Begin");
+				State defend = new State("Defend"), dodge = new State("Dodge"), begin = new State("Begin"), hit = new State("Hit");
 				attack.Add(new AttackState("Jab", 0, 1, ParticleFilter.Left, PunchType.Medium, new Attack[0]));
-				special.Add(new AttackState("Upper", 0, 1, ParticleFilter.Right, PunchType.Special, new Attack[0]));
+				if (upper)
+					special.Add(new AttackState("Upper", 0, 1, ParticleFilter.Right, PunchType.Special, new Attack[0]));
 				attack.Add(special);
 				foreach (string name in new[] { "Begin", "Middle", "End" })
 					defend.Add(new State(name));
 				foreach (string name in new[] { "Left", "Right", "Back" })
 					begin.Add(new State(name));
 				dodge.Add(begin);
-				foreach (State state in new[] { idle, attack, defend, dodge })
+				foreach (State state in new[] { idle, attack, defend, dodge, hit })
 					stateMachine.Add(state);
-				foreach (State state in new[] { attack, defend, dodge }) {
+				foreach (State state in new[] { attack, defend, dodge, hit }) {
 					stateMachine.AddTransition(new Transition(idle, state));
 					stateMachine.AddTransition(new Transition(state, idle));
 				}
@@ -254,6 +255,14 @@ namespace Tests
 			extras.Activate(special);
 			extras.Activate(special);
 			Assert.Equal(new object[] { extras[1], extras[2] }, exploded.ToArray());
+
+			// A popped bubble is gone after its explosion, and its gestures with it; the end of its
+			// flight does not explode it again. The power-up explodes at the end of its flight.
+			extras.ActionManager.Update(0.5f);
+			Assert.Same(power, extras.Match(right, out accuracy));
+			extras.ActionManager.Update(5);
+			extras.ActionManager.Update(0.5f);
+			Assert.Null(extras.Match(right, out accuracy));
 		}
 
 		[Fact]
@@ -333,6 +342,22 @@ namespace Tests
 			player.StateMachine.Set("Idle");
 			ai.Update(0.1f);
 			Assert.True(enemy.StateMachine.IsA("Defend.End"));
+
+			// Hit as the player attacks after two damage markers and three jabs (DumbAttack 2): an
+			// enemy without specials evades; 0.2 dodges back.
+			enemy = new TestBoxer().Fighter(false);
+			Logic.Instance.InitBoxers(player, enemy);
+			ai.SetBoxers(player, enemy);
+			System.Collections.Queue history = (System.Collections.Queue)Get(typeof(History), "shortTerm");
+			history.Enqueue("Damage");
+			history.Enqueue("Damage");
+			for (int i = 0; i < 3; i++)
+				History.AddCommand(0, "Attack.Jab");
+			enemy.StateMachine.Set("Hit");
+			player.StateMachine.Set("Attack.Jab");
+			random.V = 0.2;
+			ai.Update(0.1f);
+			Assert.True(enemy.StateMachine.IsA("Dodge.Begin.Back"));
 		}
 
 		/// <summary>The hiscore screen of a new process (no player name yet) on a first score, on a device,

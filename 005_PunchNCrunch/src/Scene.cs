@@ -247,6 +247,7 @@ namespace PunchNCrunch
 			setting = null;
 					
 			Graphics.GetEffect("FxProject").Constants["mTextureProjection"].UpdateHandler -= projectedMatrix2;
+			ShaderConstants.Instance["vLight"].UpdateHandler -= light.UpdateObjectSpacePosition;
 
 			matrixCameraFinished = null;
 			exhaustedLight = null;

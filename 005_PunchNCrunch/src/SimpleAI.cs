@@ -98,12 +98,13 @@ namespace PunchNCrunch
                 {
                     int h = History.DumbAttack();
                     // At History value 2 there is a 30% chance of answering with a random special
-                    // move instead of evading.
-                    if (h == 2 && GameData.Random.NextDouble() <= 0.3f)
+                    // move instead of evading, while the enemy has specials left under its cap.
+                    if (h == 2 && specials.Length != 0 && specialMoves < maxSpecialMoves && GameData.Random.NextDouble() <= 0.3f)
                     {
                         enemy.DoCommand("Idle");
                         int j = GameData.Random.Next(specials.Length);
                         enemy.DoCommand(specials[j].FullName);
+                        specialMoves++;
                     }
                     else if (h != 0)
                     {
