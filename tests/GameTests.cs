@@ -388,5 +388,26 @@ namespace Tests
 				hiscore.OnClose();
 			}
 		}
+
+		[Fact]
+		public void HiscoreEntriesEqualInScoreAndTimeSortAsEqualAndSongNumbersReadAlikeInEveryCulture()
+		{
+			HiscoreEntry a = new HiscoreEntry("A", 5, new DateTime(1)), b = new HiscoreEntry("B", 5, new DateTime(1));
+			Assert.Equal(0, a.CompareTo(a));
+			Assert.Equal(0, a.CompareTo(b));
+			Assert.Equal(-1, a.CompareTo(new HiscoreEntry("C", 5, new DateTime(2))));
+			Assert.Equal(1, a.CompareTo(new HiscoreEntry("D", 6, new DateTime(0))));
+
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.LoadXml("<Beat time=\"1.5\" />");
+			MethodInfo parse = typeof(GrooveState).GetMethod("ParseFloat", BindingFlags.NonPublic | BindingFlags.Instance);
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			try {
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Assert.Equal(1.5f, parse.Invoke(new GrooveState(null), new object[] { doc.DocumentElement, "time" }));
+			} finally {
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
 	}
 }

@@ -51,8 +51,8 @@ namespace PunchNCrunch
 		#region IComparable Member
 
 		/// <summary>
-		/// Sorts higher scores first; with equal scores the earlier entry comes first. It never
-		/// returns 0, so an entry compared with itself still reports -1.
+		/// Sorts higher scores first; with equal scores the earlier entry comes first, and entries
+		/// with equal score and date compare as equal.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
@@ -63,10 +63,7 @@ namespace PunchNCrunch
 				return 1;
 			else // They were equal and so are sorted by date then
 			{
-				if (this.timeValue <= invoker.timeValue)
-					return -1;
-				else
-					return 1;
+				return this.timeValue.CompareTo(invoker.timeValue);
 			}
 		}
 

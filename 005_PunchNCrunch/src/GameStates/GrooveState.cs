@@ -227,7 +227,7 @@ namespace PunchNCrunch.GameStates
 
 		private float ParseFloat(XmlElement element, string attribute)
 		{
-			return float.Parse(element.GetAttribute(attribute));
+			return float.Parse(element.GetAttribute(attribute), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private void LoadSong()
