@@ -276,9 +276,9 @@ namespace PunchNCrunch.GameStates
 					instruments[i].TotalVolume += v;
 				}
 
-				// Beats are sorted after the shift because the wrap can move late beats ahead of
-				// early ones.
-				System.Array.Sort(instruments[i].Beats);
+				// Beats are sorted, each keeping its volume, after the shift because the wrap can
+				// move late beats ahead of early ones.
+				System.Array.Sort(instruments[i].Beats, instruments[i].Volumes);
 			}
 
 			SoundEngine.Instance.FileSystem = fileSystem;

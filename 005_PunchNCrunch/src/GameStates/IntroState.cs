@@ -67,16 +67,16 @@ namespace PunchNCrunch.GameStates
 			Device.Clear(ClearFlags.Target);
 			GuiManager.Instance.OnRender(deltaTime);
 			totalTime += deltaTime;
-			// This 7s timeout fires before the 9s chain finishes, so the menu appears during the
-			// fade-out; chain_Finished only matters if this limit is raised past 9s.
-			if (totalTime > 7.0f) {
+			// This 10s timeout is only a fallback past the 9s chain, whose chain_Finished switches
+			// to the menu once the fade-out is done.
+			if (totalTime > 10.0f) {
 				Switch();
 			}
 		}
 
 		/// <summary>
 		/// Both the timeout and the finished chain can call this, and OnRender keeps calling it
-		/// every frame after 7s; the flag makes sure only one MenuState is created.
+		/// every frame after 10s; the flag makes sure only one MenuState is created.
 		/// </summary>
 		private void Switch() 
 		{
