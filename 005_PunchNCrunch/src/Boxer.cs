@@ -2,6 +2,7 @@ namespace PunchNCrunch
 {
 	using System;
 	using System.Drawing;
+	using System.Globalization;
 	using System.IO;
 	using System.Xml;
 	using Purple;
@@ -563,15 +564,15 @@ namespace PunchNCrunch
 
 			var playerXml = (XmlElement)xmlDoc.GetElementsByTagName("Player")[0];
 
-			this.maxHealth = Single.Parse(playerXml.GetAttribute("maxHealth"));
-			this.maxPower = Single.Parse(playerXml.GetAttribute("maxPower"));
+			this.maxHealth = Single.Parse(playerXml.GetAttribute("maxHealth"), CultureInfo.InvariantCulture);
+			this.maxPower = Single.Parse(playerXml.GetAttribute("maxPower"), CultureInfo.InvariantCulture);
 			this.greeting = playerXml.GetAttribute("greeting");
 			this.selectionFrame = Int32.Parse(playerXml.GetAttribute("selectionFrame"));
 
 			// hitGroundTime is optional; a missing or unparsable value falls back to 3 seconds.
 			try
 			{
-				this.HitGroundTime = Single.Parse(playerXml.GetAttribute("hitGroundTime"));
+				this.HitGroundTime = Single.Parse(playerXml.GetAttribute("hitGroundTime"), CultureInfo.InvariantCulture);
 			}
 			catch
 			{
@@ -1396,10 +1397,10 @@ namespace PunchNCrunch
 					this.CreateBoxState("Bored", clips[i].Name.Remove(0, 6));
 
 			// Update the matrix time.
-			((BoxState)this.stateMachine["Hit.Right"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixRight"));
-			((BoxState)this.stateMachine["Hit.Low"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixLow"));
-			((BoxState)this.stateMachine["Hit.Left"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixLeft"));
-			((BoxState)this.stateMachine["Hit.Uppercut"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixUppercut"));
+			((BoxState)this.stateMachine["Hit.Right"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixRight"), CultureInfo.InvariantCulture);
+			((BoxState)this.stateMachine["Hit.Low"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixLow"), CultureInfo.InvariantCulture);
+			((BoxState)this.stateMachine["Hit.Left"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixLeft"), CultureInfo.InvariantCulture);
+			((BoxState)this.stateMachine["Hit.Uppercut"]).MatrixTime = Single.Parse(playerXml.GetAttribute("matrixUppercut"), CultureInfo.InvariantCulture);
 
 			this.LoadAttacks(this.Path + "Attacks.xml.enc");
 		}
