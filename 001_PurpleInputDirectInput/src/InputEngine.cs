@@ -105,12 +105,13 @@ namespace Purple.Input.DirectInput
 		}
 
 		/// <summary>
-		/// Must run before Update does any work; calling it again replaces keyboard and mouse
-		/// without disposing the old devices, and the control must already sit on a form for
+		/// Must run before Update does any work; calling it again disposes the old keyboard and
+		/// mouse before it replaces them, and the control must already sit on a form for
 		/// FindForm.
 		/// </summary>
 		public void Init(Control control)
 		{
+			Dispose();
 			this.control = control;
 
 			keyboard = new Keyboard(control, new Device(SystemGuid.Keyboard));

@@ -13,6 +13,8 @@ namespace Purple.Input.DirectInput
 	{
 		private Microsoft.DirectX.DirectInput.Device dxDevice;
 
+		private Control control;
+
 		public event KeyHandler OnKey;
 
 		public event CharHandler OnChar;
@@ -35,6 +37,7 @@ namespace Purple.Input.DirectInput
 		internal Keyboard(Control control, Microsoft.DirectX.DirectInput.Device device)
 		{
 			this.dxDevice = device;
+			this.control = control;
 			// The buffer holds at most 12 key events between Update calls; if more keys change
 			// between two polls, the extra events are not delivered through OnKey.
 			this.dxDevice.Properties.BufferSize = 12;
@@ -64,6 +67,7 @@ namespace Purple.Input.DirectInput
 				dxDevice.Dispose();
 				dxDevice = null;
 				ready = false;
+				control.KeyPress -= new KeyPressEventHandler(control_KeyPress);
 			}
 		}
 

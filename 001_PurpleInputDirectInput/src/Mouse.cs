@@ -120,6 +120,8 @@ namespace Purple.Input.DirectInput {
 				dxDevice.Dispose();
 				dxDevice = null;
 				ready = false;
+				control.MouseEnter -= new EventHandler(control_MouseEnter);
+				control.MouseLeave -= new EventHandler(control_MouseLeave);
 			}
 		}
 		#endregion
