@@ -148,14 +148,18 @@ namespace Tests
 			Assert.Equal(new short[] { 0, 5, 6, 7 }, (short[])indices.Download(4, 2));
 		}
 
-		/// <summary>Loads a blank PNG of the given size through the plug-in's texture loader.</summary>
-		static ITexture2d LoadPng(Purple.Graphics.Device device, int width, int height)
+		/// <summary>Loads a PNG of the given size (blank unless a colour is given) through the plug-in's texture loader.</summary>
+		static ITexture2d LoadPng(Purple.Graphics.Device device, int width, int height, int mipLevels = 1, Filter mipFilter = Filter.None, System.Drawing.Color color = default(System.Drawing.Color))
 		{
 			MemoryStream png = new MemoryStream();
 			using (Bitmap bitmap = new Bitmap(width, height))
+			{
+				using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+					g.Clear(color);
 				bitmap.Save(png, ImageFormat.Png);
+			}
 			png.Position = 0;
-			return device.PlugIn.CreateTextureLoader().Load(png, width, height, 1, Format.A8R8G8B8, Filter.None, Filter.None, TextureUsage.Static);
+			return device.PlugIn.CreateTextureLoader().Load(png, width, height, mipLevels, Format.A8R8G8B8, Filter.None, mipFilter, TextureUsage.Static);
 		}
 
 		[Fact]
@@ -164,6 +168,17 @@ namespace Tests
 			ITexture2d texture = LoadPng(Init(), 100, 50);
 			Assert.Equal(new[] { 100, 50 }, new[] { texture.ImageDescription.Width, texture.ImageDescription.Height });
 			Assert.Equal(new[] { 128, 64 }, new[] { texture.Description.Width, texture.Description.Height });
+		}
+
+		[Fact]
+		public void TextureFromPngFillsItsMipLevelsWithTheMipFilter()
+		{
+			ITexture2d texture = LoadPng(Init(), 16, 16, 2, Filter.Box, System.Drawing.Color.Blue);
+			Call(texture, "Upload");
+			D3D.Surface level = ((D3D.Texture)texture.GetType().GetProperty("DXTexture").GetValue(texture, null)).GetSurfaceLevel(1);
+			int[] pixels = (int[])level.LockRectangle(typeof(int), D3D.LockFlags.ReadOnly, 64);
+			level.UnlockRectangle();
+			Assert.Equal(Enumerable.Repeat(System.Drawing.Color.Blue.ToArgb(), 64), pixels);
 		}
 
 		[Fact]

@@ -45,7 +45,7 @@ namespace Purple.Graphics.DirectX
 			catch(Microsoft.DirectX.Direct3D.OutOfVideoMemoryException)
 			{
 				Log.Spam("IndexBuffer out of video mem!");
-				this.indexBuffer = new DX_D3D.IndexBuffer(type, size, dxDevice, DX_D3D.Usage.WriteOnly, DX_D3D.Pool.Managed);
+				this.indexBuffer = new DX_D3D.IndexBuffer(type, size, dxDevice, DX_D3D.Usage.WriteOnly, DX_D3D.Pool.SystemMemory);
 			}
 			// Incremented on every creation, including recovery, so holders can tell the
 			// underlying buffer was replaced.

@@ -199,6 +199,7 @@ namespace Purple.Graphics.DirectX
 				array[i] = argb;
 			}
 			surface.UnlockRectangle();
+			surface.Dispose();
 			if (HasOnlineData) {
 				Upload();
 			}

@@ -49,7 +49,7 @@ namespace Purple.Graphics.DirectX
 			Microsoft.DirectX.Direct3D.ImageInformation info = new Microsoft.DirectX.Direct3D.ImageInformation();
 			Microsoft.DirectX.Direct3D.Texture gpuTexture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(Device.DX, stream, width, height, mipLevels,
 				Microsoft.DirectX.Direct3D.Usage.None, DirectXUtil.Convert(format), CalculatePool(usage), dxResizeFilter,
-				Microsoft.DirectX.Direct3D.Filter.None, 0, ref info);
+				DirectXUtil.Convert(mipFilter), 0, ref info);
 			// The description keeps the image's size as loaded and the requested format.
 			SurfaceDescription description = new SurfaceDescription(info.Width, info.Height, format);
 			Texture texture = new Texture(gpuTexture, null, description, mipLevels, usage, idProvider.MoveNext());

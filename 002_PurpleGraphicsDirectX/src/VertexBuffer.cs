@@ -43,7 +43,7 @@ namespace Purple.Graphics.DirectX
 			}
 			catch (Microsoft.DirectX.Direct3D.OutOfVideoMemoryException) {
 				Purple.Log.Spam("VertexBuffer: OutOfVideoMemory!");
-				vertexBuffer = new DXVertexBuffer(vertexType, size, dxDevice, Microsoft.DirectX.Direct3D.Usage.WriteOnly, Microsoft.DirectX.Direct3D.VertexFormats.None, Microsoft.DirectX.Direct3D.Pool.Managed);
+				vertexBuffer = new DXVertexBuffer(vertexType, size, dxDevice, Microsoft.DirectX.Direct3D.Usage.WriteOnly, Microsoft.DirectX.Direct3D.VertexFormats.None, Microsoft.DirectX.Direct3D.Pool.SystemMemory);
 			}
 			changeCounter++;
 		}

@@ -99,6 +99,7 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		public void Recreate()
 		{
+			Dispose();
 			dxDeclaration = new DXVertexDeclaration(Device.DX, DirectXElements);
 		}
 

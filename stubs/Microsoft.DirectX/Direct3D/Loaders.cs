@@ -1,7 +1,7 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available: texture
 // loading and surface saving. Images are read and written with System.Drawing; textures take
-// the image's pixels (32-bit formats) and sizes. Surfaces are saved as PNG, the one format the
-// plug-in asks for.
+// the image's pixels (32-bit formats) and sizes, in the smaller mip levels only when a mip filter
+// is given. Surfaces are saved as PNG, the one format the plug-in asks for.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -47,7 +47,8 @@ namespace Microsoft.DirectX.Direct3D
 			{
 				srcInformation = Information(bitmap);
 				Texture texture = new Texture(device, width == 0 ? bitmap.Width : width, height == 0 ? bitmap.Height : height, mipLevels, usage, format, pool);
-				Fill(texture.GetSurfaceLevel(0), bitmap);
+				for (int i = 0; i < (mipFilter == Filter.None ? 1 : texture.LevelCount); i++)
+					Fill(texture.GetSurfaceLevel(i), bitmap);
 				return texture;
 			}
 		}
