@@ -58,6 +58,9 @@ namespace Tests
 			Assert.Equal(new Size(320, 200), device.PlugIn.Resolution);
 			Assert.Equal(320, device.PlugIn.BackBuffer.Description.Width);
 			Assert.Equal(200, device.PlugIn.BackBuffer.Description.Height);
+			Call(device.PlugIn, "SetViewport", new Viewport { Left = 10, Top = 20, Width = 100, Height = 50 });
+			D3D.Viewport vp = Managed(device).Viewport;
+			Assert.Equal(new[] { 10, 20, 100, 50 }, new[] { vp.X, vp.Y, vp.Width, vp.Height });
 		}
 
 		[Fact]
@@ -132,6 +135,13 @@ namespace Tests
 			Assert.Equal(Blend.InverseSourceAlpha, device.RenderStates.SourceBlend);
 			Assert.Equal(1f, device.RenderStates.DepthBias);
 			Assert.Equal(TextureFilter.Linear, device.PlugIn.SamplerStates[2].MagFilter);
+			// Changes held back reach the device with the next draw, indexed or not.
+			device.StateManager.Changes = new StateChanges();
+			device.RenderStates.SourceBlend = Blend.One;
+			Assert.Equal((int)D3D.Blend.InvSourceAlpha, dx.GetRenderStateInt32(D3D.RenderStates.SourceBlend));
+			Call(device.PlugIn, "Draw", 0, 1);
+			device.StateManager.Changes = null;
+			Assert.Equal((int)D3D.Blend.One, dx.GetRenderStateInt32(D3D.RenderStates.SourceBlend));
 		}
 
 		[Fact]
@@ -217,6 +227,9 @@ technique Minimum { pass Q0 { } }";
 			// The state an effect changed is set back when it ends.
 			Assert.Equal(Blend.One, device.RenderStates.SourceBlend);
 			Assert.Equal((int)D3D.Blend.One, Managed(device).GetRenderStateInt32(D3D.RenderStates.SourceBlend));
+			// A disposed effect is left alone when the device is reset.
+			((IDisposable)effect).Dispose();
+			Assert.True(device.Reset());
 		}
 
 		[Fact]
@@ -238,8 +251,10 @@ technique Minimum { pass Q0 { } }";
 			IPixelShader ps = hlsl.CompilePixelShader(Text("float4 tint : register(c3);\nfloat4 main() : COLOR { return tint; }"));
 			ShaderConstantWrapper tint = (ShaderConstantWrapper)ps.Constants[0];
 			Assert.Equal(3, tint.MappingObject);
+			tint.Set(new float[] { 1, 2, 3, 4 });
 			ps.Apply();
 			Assert.NotNull(Managed(device).PixelShader);
+			Assert.Equal(new float[] { 1, 2, 3, 4 }, Managed(device).LastPixelShaderConstants);
 			Assert.NotNull(hlsl.CompileVertexShader(Text("float4 main(float4 p : POSITION) : POSITION { return p; }")));
 		}
 

@@ -261,6 +261,7 @@ namespace Purple.Graphics.DirectX {
 			vp.Y = viewport.Top;
 			vp.Width = viewport.Width;
 			vp.Height = viewport.Height;
+			dxDevice.Viewport = vp;
 		}
 		public void BeginScene() {
 			if (dxDevice != null) {
@@ -381,6 +382,8 @@ namespace Purple.Graphics.DirectX {
 			// A zero primitive count is filtered out because Direct3D treats a draw of zero
 			// primitives as an invalid call.
 			if (primitiveCount != 0) {
+				if (StateManager.Changes != null)
+				StateManager.FlushChanges();
 				dxDevice.DrawPrimitives(Microsoft.DirectX.Direct3D.PrimitiveType.TriangleList, startVertex, primitiveCount);
 			}
 		}

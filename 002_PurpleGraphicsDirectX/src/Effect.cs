@@ -227,12 +227,14 @@ namespace Purple.Graphics.DirectX
 		#region IRecoverable Implementation
 		public void Release()
 		{
-			dxEffect.OnLostDevice();
+			if (dxEffect != null)
+				dxEffect.OnLostDevice();
 		}
 
 		public void Recover()
 		{
-			dxEffect.OnResetDevice();
+			if (dxEffect != null)
+				dxEffect.OnResetDevice();
 		}
 
 		/// <summary>
@@ -244,6 +246,9 @@ namespace Purple.Graphics.DirectX
 		public void Recreate()
 		{
 			Log.Spam("Recreate effect!");
+			// A disposed effect stays disposed.
+			if (dxEffect == null)
+				return;
 			if (recreateStream == null)
 				throw new Exception("Can't recreate the stream since there is no recreation data!");
 

@@ -28,7 +28,7 @@ namespace Purple.Graphics.DirectX
 			// it.
 			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(floats, System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, floats.Length);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, floats.Length * sizeof(float));
 			// The count passed is the number of array elements, not registers or bytes.
 			this.stateManager.SetPixelShaderConstantSingle(startRegister, stream, floats.Length);
 			// The handle is freed only after the upload call returns, because the pointer is used
@@ -41,7 +41,7 @@ namespace Purple.Graphics.DirectX
 		{
 			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(ints, System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, ints.Length);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, ints.Length * sizeof(int));
 			this.stateManager.SetPixelShaderConstantInt32(startRegister, stream, ints.Length);
 			handle.Free();
 			stream.Dispose();
@@ -49,9 +49,9 @@ namespace Purple.Graphics.DirectX
 
 		public void Set(int startRegister, bool[] bools)
 		{
-			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(bools, System.Runtime.InteropServices.GCHandleType.Pinned);
+			System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(Array.ConvertAll(bools, b => b ? 1 : 0), System.Runtime.InteropServices.GCHandleType.Pinned);
 			IntPtr ptr = handle.AddrOfPinnedObject();
-			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, bools.Length);
+			Dx.GraphicsStream stream = new Dx.GraphicsStream(ptr, bools.Length * sizeof(int));
 			this.stateManager.SetPixelShaderConstantBoolean(startRegister, stream, bools.Length);
 			handle.Free();
 			stream.Dispose();

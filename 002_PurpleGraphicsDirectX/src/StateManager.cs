@@ -208,10 +208,10 @@ namespace Purple.Graphics.DirectX
 
 		static bool[] Bools(DX.GraphicsStream constantData, int count)
 		{
-			byte[] bytes = (byte[])constantData.Read(typeof(byte), count);
-			bool[] bools = new bool[bytes.Length];
-			for (int i = 0; i < bytes.Length; i++)
-				bools[i] = bytes[i] != 0;
+			int[] ints = (int[])constantData.Read(typeof(int), count);
+			bool[] bools = new bool[ints.Length];
+			for (int i = 0; i < ints.Length; i++)
+				bools[i] = ints[i] != 0;
 			return bools;
 		}
 

@@ -14,15 +14,15 @@ namespace Purple.Graphics.DirectX
 		}
 
 		/// <summary>
-		/// The array is pinned only while Direct3D reads it; the length passed is in elements, not
-		/// bytes.
+		/// The array is pinned only while Direct3D reads it; the stream's length is in bytes, the
+		/// count passed in elements.
 		/// </summary>
 		public void Set(int startRegister, float[] floats)
 		{
 			GCHandle handle = GCHandle.Alloc(floats, GCHandleType.Pinned);
 			IntPtr data = handle.AddrOfPinnedObject();
 
-			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, floats.Length);
+			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, floats.Length * sizeof(float));
 			stateManager.SetVertexShaderConstantSingle(startRegister, stream, floats.Length);
 			handle.Free();
 			stream.Dispose();
@@ -34,7 +34,7 @@ namespace Purple.Graphics.DirectX
 			GCHandle handle = GCHandle.Alloc(ints, GCHandleType.Pinned);
 			IntPtr data = handle.AddrOfPinnedObject();
 
-			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, ints.Length);
+			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, ints.Length * sizeof(int));
 			stateManager.SetVertexShaderConstantInt32(startRegister, stream, ints.Length);
 			handle.Free();
 			stream.Dispose();
@@ -43,10 +43,11 @@ namespace Purple.Graphics.DirectX
 		// Ditto
 		public void Set(int startRegister, bool[] bools)
 		{
-			GCHandle handle = GCHandle.Alloc(bools, GCHandleType.Pinned);
+			// A bool array cannot be pinned: the values go as Direct3D BOOLs (ints).
+			GCHandle handle = GCHandle.Alloc(Array.ConvertAll(bools, b => b ? 1 : 0), GCHandleType.Pinned);
 			IntPtr data = handle.AddrOfPinnedObject();
 
-			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, bools.Length);
+			Microsoft.DirectX.GraphicsStream stream = new Microsoft.DirectX.GraphicsStream(data, bools.Length * sizeof(int));
 			stateManager.SetVertexShaderConstantBoolean(startRegister, stream, bools.Length);
 			handle.Free();
 			stream.Dispose();

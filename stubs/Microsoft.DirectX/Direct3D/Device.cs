@@ -1,6 +1,7 @@
 // Stand-in for Managed DirectX 9 (Microsoft.DirectX.Direct3D), which is not available: the
-// Direct3D device. It accepts its calls, keeps the render and sampler states, shaders and
-// buffers set on it, the last clear and the last indexed draw's primitive count, and draws nothing.
+// Direct3D device. It accepts its calls, keeps the render and sampler states, shaders,
+// buffers and viewport set on it, the last clear, the last float pixel shader constants and
+// the last indexed draw's primitive count, and draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -47,10 +48,14 @@ namespace Microsoft.DirectX.Direct3D
 		public VertexFormats VertexFormat { get; set; }
 		public PixelShader PixelShader { get; set; }
 		public VertexShader VertexShader { get; set; }
+		public Viewport Viewport { get; set; }
 		public int AvailableTextureMemory { get { return 256 * 1024 * 1024; } }
 
 		/// <summary>The flags of the last Clear call.</summary>
 		public ClearFlags LastClearFlags { get; private set; }
+
+		/// <summary>The values of the last SetPixelShaderConstant call with floats.</summary>
+		public float[] LastPixelShaderConstants { get; private set; }
 
 		/// <summary>The primitive count of the last DrawIndexedPrimitives call.</summary>
 		public int LastIndexedPrimitiveCount { get; private set; }
@@ -141,7 +146,10 @@ namespace Microsoft.DirectX.Direct3D
 		public void SetTexture(int stage, BaseTexture texture) { }
 		public void SetTextureStageState(int stage, TextureStageStates state, int value) { }
 		public void SetTransform(TransformType state, Matrix matrix) { }
-		public void SetPixelShaderConstant(int startRegister, float[] constantData) { }
+		public void SetPixelShaderConstant(int startRegister, float[] constantData)
+		{
+			LastPixelShaderConstants = constantData;
+		}
 		public void SetPixelShaderConstant(int startRegister, int[] constantData) { }
 		public void SetPixelShaderConstant(int startRegister, bool[] constantData) { }
 		public void SetVertexShaderConstant(int startRegister, float[] constantData) { }
