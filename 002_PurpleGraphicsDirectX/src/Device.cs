@@ -420,7 +420,7 @@ namespace Purple.Graphics.DirectX {
 			DisplayMode dm;
 			if (settings.FullScreen) {
 				dm = DisplayModes.Find(settings.Width, settings.Height, settings.BitsPerPixel, settings.RefreshRate);
-				if (dm == DisplayMode.None) {
+				if (dm == DisplayMode.None && DisplayModes.Count != 0) {
 					dm = DisplayModes[0];
 				}
 				presentParams.FullScreenRefreshRateInHz = dm.RefreshRate;

@@ -34,7 +34,9 @@ namespace Purple.Graphics.DirectX
 			// CompilationError.
 			if(compiler == null)
 				return null;
-			return compiler.CompileEffect();
+			Stream effect = compiler.CompileEffect();
+			compiler.Dispose();
+			return effect;
 		}
 
 		public IEffect Load(Stream stream)

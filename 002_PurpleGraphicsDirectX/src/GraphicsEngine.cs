@@ -51,8 +51,8 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		private bool IsSmaller(string a, string b)
 		{
-			if(a.Length < b.Length)
-				return true;
+			if(a.Length != b.Length)
+				return a.Length < b.Length;
 			for(int i = 0; i < b.Length; i++)
 			{
 				if(a[i] < b[i])

@@ -372,5 +372,7 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			return GraphicsStream.FromBytes(Encoding.UTF8.GetBytes(source));
 		}
+
+		public void Dispose() { }
 	}
 }
