@@ -14,6 +14,14 @@ public class MapModelTests
 
 	static Stream Text(string s) { return new MemoryStream(Encoding.ASCII.GetBytes(s)); }
 
+	// A 10 x 10 square from (x, y) as one polygon of a new area, added to the map when there is one.
+	static MapArea Square(Map map, int number, int x, int y = 0) {
+		MapArea area = new MapArea(number, map);
+		new MapPolygon(area, new System.Collections.ArrayList { new MapVertex(x, y), new MapVertex(x + 10, y), new MapVertex(x + 10, y + 10), new MapVertex(x, y + 10) });
+		if (map != null) map.AddArea(area);
+		return area;
+	}
+
 	static Map ReadGeo(string gen) {
 		ReadMapFromTextFile reader = new ReadMapFromTextFile();
 		reader.ReadGeo(Text(gen));
@@ -32,6 +40,60 @@ public class MapModelTests
 		Assert.Equal(1030, map.Maximum.X);
 		Assert.Equal(10, map.Maximum.Y);
 		Assert.Equal(300, map.Expanse);
+		// The figures follow areas added and removed after they were read.
+		Assert.Equal(150, map.AverageAreaExpanse);
+		Square(map, 3, 1100);
+		Assert.Equal(400, map.Expanse);
+		Assert.Equal(400f / 3, map.AverageAreaExpanse, 4);
+		map.RemoveArea(2);
+		Assert.Equal(200, map.Expanse);
+		Assert.Equal(100, map.AverageAreaExpanse);
+		Square(map, 4, 1200);
+		Assert.Equal(1000, map.Minimum.X);
+		Assert.Equal(1210, map.Maximum.X);
+		foreach (int area in new[] { 1, 3, 4 })
+			map.RemoveArea(area);
+		Square(map, 5, 1300);
+		Assert.Equal(100, map.Expanse);
+		Assert.Equal(100, map.AverageAreaExpanse);
+		map.AddArea(new MapArea(6, map));
+		Assert.Equal(50, map.AverageAreaExpanse);
+		map.AddPolygon(new MapPolygon(map.GetArea(5), new System.Collections.ArrayList { new MapVertex(1400, 0), new MapVertex(1410, 0), new MapVertex(1410, 10) }));
+		Assert.Equal(150, map.Expanse);
+	}
+
+	[Fact]
+	public void AreasAndPolygonsFollowTheirChanges() {
+		// An area's expanse and its polygons by position.
+		MapArea area = Square(null, 1, 5000);
+		MapPolygon second = new MapPolygon(area, new System.Collections.ArrayList { new MapVertex(5020, 0), new MapVertex(5040, 0), new MapVertex(5040, 10) });
+		Assert.Equal(200, area.Expanse);
+		MapPolygon first = (MapPolygon)area[0];
+		Assert.Same(second, area[1]);
+		area[1] = second;
+		Assert.Equal(2, area.Count);
+		area.RemovePolygon(second);
+		Assert.Equal(100, area.Expanse);
+		area.RemoveAt(0);
+		Assert.Equal(0, area.Expanse);
+		// A polygon's bounds after a vertex is removed and another added.
+		Assert.Equal(5010, first.Maximum.X);
+		first.RemoveVertex(first[3]);
+		first.AddVertex(5005, 10);
+		Assert.Equal(5000, first.Minimum.X);
+		Assert.Equal(75, first.Expanse);
+		// A vertex set by position counts like an added one.
+		first[3] = new MapVertex(5000, 20);
+		Assert.Equal(20, first.Maximum.Y);
+		Assert.Equal(150, first.Expanse);
+		Assert.Same(first[3], MapVertexPool.Instance.Get(5000, 20));
+		Assert.Contains(first.PolygonNumber, first[3].BelongsTo.Keys.Cast<int>());
+		// A read-only polygon takes no vertices.
+		ReadonlyMapPolygon empty = new ReadonlyMapPolygon((MapArea)null);
+		empty.AddVertex(new MapVertex(5100, 0));
+		empty.AddVertex(5100, 10);
+		empty.AddVertices(new[] { new MapVertex(5110, 0) });
+		Assert.Empty(((MapPolygon)empty).Vertices);
 	}
 
 	[Fact]
@@ -45,6 +107,11 @@ public class MapModelTests
 		MapVertex shared = MapVertexPool.Instance.Get(2010, 0);
 		Assert.Contains(shared.InTriangles.Keys.Cast<MapTriangle>(), t => t.Parent.Area.AreaNumber == 1);
 		Assert.Contains(shared.InTriangles.Keys.Cast<MapTriangle>(), t => t.Parent.Area.AreaNumber == 2);
+		// A changed outline is tesselated again.
+		MapPolygon square = (MapPolygon)map.GetArea(1)[0];
+		square.AddVertex(1995, 5);
+		Assert.Equal(3, square.Triangles.Count);
+		Assert.Equal(9, square.Vertices.Cast<MapVertex>().Sum(v => v.InTriangles.Keys.Cast<MapTriangle>().Count(t => t.Parent == square)));
 	}
 
 	[Fact]
@@ -63,6 +130,8 @@ public class MapModelTests
 		// 100) lies below what its size expects, area 2 (200, 900) above.
 		Assert.Equal(7f / 12, map.GetArea(1).WeightedInfluenceValue, 4);
 		Assert.Equal(-7f / 12, map.GetArea(2).WeightedInfluenceValue, 4);
+		map.GetArea(1).InfluenceValues = new System.Collections.ArrayList { 300 };
+		Assert.Equal(300, map.GetArea(1).InfluenceValue);
 	}
 
 	[Theory]

@@ -124,15 +124,17 @@ namespace ICApplication {
             if(!areas.Contains(area.AreaNumber))
                 areas.Add(area.AreaNumber, area);
             AddPolygons(area);
+            expanse = averageExpanse = maxAreaExpanse = averageAreaInfluence = maxAreaInfluence = -1;
         }
         /// <summary>
         /// Remove an area.
         /// </summary>
         /// <param name="area">The area to remove.</param>
         public void RemoveArea(MapArea area) {
-            // The total expanse is captured before the polygons go, because removing them resets
-            // the caches through OnMapChanged.
+            // The total and the area's expanse are captured before the polygons go, because
+            // removing them resets the caches through OnMapChanged and the area's own.
             float oldExpanse = -1;
+            float areaExpanse = area.Expanse;
             if(expanse > 0)
                 oldExpanse = Expanse;
             RemovePolygons(area);
@@ -145,11 +147,11 @@ namespace ICApplication {
             if(oldExpanse > 0) {
                 // The remaining total is the old total minus this area. For example 100 minus 30
                 // leaves 70, and with 7 areas left the average becomes 10.
-                expanse = oldExpanse - area.Expanse;
+                expanse = oldExpanse - areaExpanse;
                 averageExpanse = expanse / areas.Count;
                 // If the removed area held the maximum, the cached maximum is reset so the next
                 // read scans the areas again.
-                if(maxAreaExpanse == area.Expanse)//we deleted max; need to recalc
+                if(maxAreaExpanse == areaExpanse)//we deleted max; need to recalc
                     maxAreaExpanse = -1;
             }
         }
@@ -186,12 +188,13 @@ namespace ICApplication {
         /// </summary>
         /// <param name="polygon">The polygon to add.</param>
         public void AddPolygon(MapPolygon polygon) {
-            // The first polygon sets the extents. Later polygons only widen them.
-            if(minimum == MapVertex.Empty) {
+            // The first polygon sets the extents. Later polygons only widen them; extents reset by a
+            // change are left to be recalculated from all polygons.
+            if(minimum == MapVertex.Empty && polygons.Count == 0) {
                 minimum = new MapVertex(polygon.Minimum);
                 maximum = new MapVertex(polygon.Maximum);
             }
-            else {
+            else if(minimum != MapVertex.Empty) {
                 if(polygon.Minimum.X < minimum.X) minimum.X = polygon.Minimum.X;
                 if(polygon.Minimum.Y < minimum.Y) minimum.Y = polygon.Minimum.Y;
                 if(polygon.Maximum.X > maximum.X) maximum.X = polygon.Maximum.X;
@@ -203,6 +206,7 @@ namespace ICApplication {
                 polygons.Add(polygon.PolygonNumber, polygon);
                 if(!polygon.BelongsTo.Contains(this))
                     polygon.BelongsTo.Add(this, this);
+                expanse = averageExpanse = maxAreaExpanse = -1;
             }
         }
         /// <summary>

@@ -69,11 +69,11 @@ namespace ICApplication {
         /// </summary>
         /// <param name="polygon">The polygon to remove</param>
         public void RemovePolygon(MapPolygon polygon) {
-            // Only detaches the polygon from this area when its number is found; the cached
-            // expanse is kept.
+            // Only detaches the polygon from this area when its number is found.
             if(polygons.Contains(polygon.PolygonNumber)) {
                 polygons.Remove(polygon.PolygonNumber);
                 polygon.Area = null;
+                expanse = -1;
             }
         }
 
@@ -98,7 +98,7 @@ namespace ICApplication {
         /// </summary>
         public IList InfluenceValues {
             get { return influenceValues; }
-            set { influenceValues = new ArrayList(value); }
+            set { influenceValues = new ArrayList(value); influenceValue = -1; weightedInfluenceValue = float.NaN; }
         }
         /// <summary>
         /// The expanse of this area.
@@ -197,18 +197,18 @@ namespace ICApplication {
         #region Ilist
         public bool IsReadOnly { get { return this.polygons.IsReadOnly; } }
         public Object this[Int32 index] {
-            get { return this.polygons[index]; }
-            set { this.polygons[index] = value; }
+            get { return this.polygons.GetByIndex(index); }
+            set { this.polygons.SetByIndex(index, value); }
         }
-        public void RemoveAt(Int32 index) { this.polygons.RemoveAt(index); }
+        public void RemoveAt(Int32 index) { this.polygons.RemoveAt(index); expanse = -1; }
         /// <summary>
         /// Insert replaces the value at the index rather than inserting, because the list is sorted
         /// by key.
         /// </summary>
         public void Insert(Int32 index, Object value) { this.polygons.SetByIndex(index, value); }
-        public void Remove(Object value) { this.polygons.Remove(value); }
+        public void Remove(Object value) { this.polygons.Remove(value); expanse = -1; }
         public bool Contains(Object value) { return this.polygons.Contains(value); }
-        public void Clear() { this.polygons.Clear(); }
+        public void Clear() { this.polygons.Clear(); expanse = -1; }
         public Int32 IndexOf(Object value) { return this.polygons.IndexOfKey(value); }
         /// <summary>
         /// The object itself serves as the key, so it must be comparable with the other keys in the

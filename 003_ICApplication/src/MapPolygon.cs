@@ -143,15 +143,18 @@ namespace ICApplication {
             vertex = MapVertexPool.Instance.Get(vertex);
             vertices.Add(vertex);
             expanse = -1;
+            ClearTriangles();
+            triangles = null;
             // The extents are widened in place. The first vertex copies into new instances so that
-            // later widening never moves a pooled vertex.
+            // later widening never moves a pooled vertex; extents reset by a change are left to be
+            // recalculated from all vertices.
             if(minimum != MapVertex.Empty) {
                 if(vertex.X < minimum.X) minimum.X = vertex.X;
                 if(vertex.Y < minimum.Y) minimum.Y = vertex.Y;
                 if(vertex.X > maximum.X) maximum.X = vertex.X;
                 if(vertex.Y > maximum.Y) maximum.Y = vertex.Y;
             }
-            else {
+            else if(vertices.Count == 1) {
                 minimum = new MapVertex(vertex);
                 maximum = new MapVertex(vertex);
             }
@@ -221,7 +224,7 @@ namespace ICApplication {
             ArrayList contours = new ArrayList();
             contours.Add(this);
             // The triangle list is reused in place, so references to Triangles stay valid across
-            // tesselation.
+            // tesselation until a change of shape drops the list.
             if(triangles != null) triangles.Clear(); else triangles = new ArrayList();
             tria.FromContoursToTriangles(contours, triangles);
             for(int counter = 0; counter < triangles.Count; counter++) {
@@ -251,7 +254,21 @@ namespace ICApplication {
         }
         public MapVertex this[int index] {
             get { return (MapVertex)vertices[index]; }
-            set { vertices[index] = value; }
+            set {
+                // The old vertex is released as in RemoveVertex and the new one registered as in
+                // AddVertex.
+                MapVertex vertex = (MapVertex)vertices[index];
+                if(vertex.BelongsTo.Contains(PolygonNumber))
+                    vertex.BelongsTo.Remove(PolygonNumber);
+                vertex.VertexChanged -= new EventHandler(DoVertexChanged);
+                MapVertexPool.Instance.Remove(vertex);
+                vertex = MapVertexPool.Instance.Get(value);
+                vertices[index] = vertex;
+                if(!vertex.BelongsTo.Contains(PolygonNumber))
+                    vertex.BelongsTo.Add(PolygonNumber, this);
+                vertex.VertexChanged += new EventHandler(DoVertexChanged);
+                OnPolygonChanged();
+            }
         }
         #endregion
 
@@ -326,8 +343,8 @@ namespace ICApplication {
         #endregion
         #region IComparable
         /// <summary>
-        /// Ordering and equality use only the polygon number. A non-polygon argument throws
-        /// NullReferenceException.
+        /// Ordering and equality use only the polygon number. A non-polygon argument to CompareTo
+        /// throws NullReferenceException.
         /// </summary>
         public int CompareTo(Object obj) {
             if(this.PolygonNumber == (obj as MapPolygon).PolygonNumber)
@@ -339,12 +356,14 @@ namespace ICApplication {
         }
         #endregion
         public override bool Equals(object obj) {
-            return CompareTo(obj) == 0;
+            return obj is MapPolygon && CompareTo(obj) == 0;
         }
         protected virtual void OnPolygonChanged() {
             expanse = -1;
             minimum = MapVertex.Empty;
             maximum = MapVertex.Empty;
+            ClearTriangles();
+            triangles = null;
             if(PolygonChanged != null)
                 PolygonChanged(this, EventArgs.Empty);
         }

@@ -98,7 +98,7 @@ namespace ICApplication
 		}
 
 		public override bool Equals(object obj) {
-			return (this.CompareTo(obj) == 0);
+			return (obj is MapVertex && this.CompareTo(obj) == 0);
 		}
 
 		/// <summary>

@@ -15,16 +15,19 @@ namespace ICApplication {
 			base(setMapArea, setPolygonNumber) {
 		}
 
-		void AddVertices(IList vertices) {
+		public new void AddVertices(IList vertices) {
 		}
 
-		void AddVertex(MapVertex vertex) {
+		public new void AddVertex(MapVertex vertex) {
 		}
 
-		void RemoveVertices(IList vertices) {
+		public new void AddVertex(float x, float y) {
 		}
 
-		void RemoveVertex(MapVertex vertex) {
+		public new void RemoveVertices(IList vertices) {
+		}
+
+		public new void RemoveVertex(MapVertex vertex) {
 		}
 
 		MapVertex this[int index] {
