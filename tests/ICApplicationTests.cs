@@ -176,6 +176,10 @@ namespace Tests
 				((TrackBar)Get(app, "zoomTrackBar")).Value = 10;
 				Call(app, "zoomTrackBar_Scroll", app, EventArgs.Empty);
 				Assert.Equal(2 * before, Device.Instance.Transformations.Projection.A1, 4);
+				// The lowest notch zooms out as far as the one above it, the map still in view.
+				((TrackBar)Get(app, "zoomTrackBar")).Value = -10;
+				Call(app, "zoomTrackBar_Scroll", app, EventArgs.Empty);
+				Assert.Equal(before, 10 * Device.Instance.Transformations.Projection.A1, 4);
 			});
 		}
 

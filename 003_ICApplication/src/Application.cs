@@ -511,6 +511,7 @@ namespace ICApplication
         Stream stream = openFileDialog.OpenFile();
         if (stream != null) {
           LoadGisTextStream(stream);
+          stream.Close();
         }
       }
     }
@@ -528,6 +529,7 @@ namespace ICApplication
         Stream stream = openFileDialog.OpenFile();
         if (stream != null) {
           LoadDataTextStream(stream);
+          stream.Close();
         }
       }
     }
@@ -597,6 +599,8 @@ namespace ICApplication
       bytes = new byte[streamData.Length];
       streamData.Read(bytes, 0, (int) streamData.Length);
       MemoryStream memStreamData = new MemoryStream(bytes);
+      streamGeo.Close();
+      streamData.Close();
 
       // Reads geometry and data in one call; isChangingGeo stays false, so the mesh is built as
       // soon as reading finishes.
@@ -899,8 +903,7 @@ namespace ICApplication
           }
         }
 
-        // zoomFactor runs from 0 to 1; a smaller value widens the view box and zooms out. At 0 the
-        // division yields infinity.
+        // zoomFactor runs from 0.05 to 1; a smaller value widens the view box and zooms out.
         tmpWidth /= zoomFactor;
         tmpHeight /= zoomFactor;
 
@@ -911,8 +914,9 @@ namespace ICApplication
 
     private void zoomTrackBar_Scroll(object sender, System.EventArgs e)
     {
-      // Maps the slider range -10..10 to 0..1, e.g. -10 gives 0 and 0 gives 0.5.
-      zoomFactor = (zoomTrackBar.Value + 10) / 20.0f;
+      // Maps the slider range -10..10 to 0.05..1, e.g. -10 and -9 give 0.05 and 0 gives 0.5; a
+      // factor of 0 would make the view box infinite.
+      zoomFactor = Math.Max(zoomTrackBar.Value + 10, 1) / 20.0f;
       Application_Resize(this, EventArgs.Empty);
     }
 
