@@ -64,6 +64,7 @@ namespace ICApplication
 		/// </summary>
 		public void ReadGeo(Stream geoStream) {
 			isFinished = false;
+			isAbort = false;
 			isReading = true;
 			try {
 				readGeo(geoStream);
@@ -75,6 +76,7 @@ namespace ICApplication
 	
 		public void ReadData(Stream dataStream) {
 			isFinished = false;
+			isAbort = false;
 			isReading = true;
 			try {
 				readData(dataStream);
@@ -90,6 +92,7 @@ namespace ICApplication
 		/// </summary>
 		public void Read(Stream geoStream, Stream dataStream) {
 			isFinished = false;
+			isAbort = false;
 			isReading = true;
 			try {
 				readGeo(geoStream);
@@ -162,9 +165,9 @@ namespace ICApplication
 							// Consecutive separators give empty tokens, for example "1,  2" splits
 							// to "1", "", "", "2"; only non-empty tokens are kept.
 							foreach (string v in lineData) {
-								if (!v.Equals("") && v.IndexOfAny(separatorChars) == -1) {
+								if (!v.Equals("") && v.IndexOfAny(separatorChars) == -1 && valuesRead < coord.Length) {
 									// en-US culture so "12.5" parses with a dot whatever the
-									// machine locale; more than four values overflow coord.
+									// machine locale; values after the fourth are skipped.
 									coord[valuesRead] = float.Parse(v, usCulture);
 									valuesRead++;
 								}

@@ -49,6 +49,10 @@ namespace ICApplication
 			GLU.gluTessCallback(tesselator, GLU_TESS_VERTEX, tessVertexProc);
 		}
 
+		~Triangulator() {
+			GLU.gluDeleteTess(tesselator);
+		}
+
 		public void FromContoursToTriangles(IList contours, IList resultTriangles) {
 			resultTriangles.Clear();
 			directVertexAccess.Clear();

@@ -38,6 +38,8 @@ namespace CsGL.OpenGL
 		[DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
 		public static extern GLUtesselator gluNewTess();
 		[DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+		public static extern void gluDeleteTess(GLUtesselator tess);
+		[DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
 		public static extern void gluTessEndPolygon(GLUtesselator tess);
 		[DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
 		public static extern void gluTessCallback(GLUtesselator tess, uint which, GLUtessBeginProc callback);
