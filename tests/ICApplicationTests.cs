@@ -134,6 +134,14 @@ namespace Tests
 				Load(app, true);
 				Map map = (Map)Get(app, "map");
 				Assert.Equal(100, map.GetArea(1).InfluenceValue);
+				// Data opened while a map is still being read waits for the whole map.
+				Call(app, "LoadGisTextStream", BigGen(6000));
+				Pump(() => Get(app, "progressDialog") != null);
+				object mesh = Get(app, "mesh");
+				Call(app, "LoadDataTextStream", Text(Dat));
+				Pump(() => Get(app, "mesh") != mesh);
+				Assert.Equal(6000, map.Areas.Count);
+				Assert.Equal(100, map.GetArea(1).InfluenceValues[0]);
 			});
 		}
 
@@ -293,6 +301,14 @@ namespace Tests
 				GC.WaitForPendingFinalizers();
 				Pump(() => Get(app, "mesh") != mesh);
 				Assert.Equal(6000, ((Map)Get(app, "map")).Polygons.Count);
+				// A map opened while another is still being read replaces it whole.
+				Call(app, "LoadGisTextStream", BigGen(6000));
+				reader = (IMapReader)Get(app, "mapReader");
+				Pump(() => Get(app, "progressDialog") != null);
+				mesh = Get(app, "mesh");
+				Call(app, "LoadGisTextStream", Text(Gen));
+				Pump(() => Get(app, "mesh") != mesh && reader.IsFinished);
+				Assert.Equal(2, ((Map)Get(app, "map")).Polygons.Count);
 			});
 		}
 	}

@@ -540,6 +540,13 @@ namespace ICApplication
      */
     private void LoadGisTextStream(Stream input)
     {
+      // A reader still running fills the same map, so it is stopped first, as on closing.
+      if (mapReader != null && mapReader.IsReading) {
+        mapReader.Abort();
+        while (mapReader.IsReading) {
+          Thread.Sleep(1);
+        }
+      }
       // The map is cleared rather than replaced, so the reader fills the same object; when it is
       // still null the reader gets null as its map.
       if (map == null) {
@@ -566,7 +573,10 @@ namespace ICApplication
     private void LoadDataTextStream(Stream input)
     {
       // Data is read into the existing map without clearing it, so geometry must already be loaded
-      // for the values to attach.
+      // for the values to attach; a reader still reading into the map is waited for.
+      while (mapReader != null && mapReader.IsReading) {
+        Thread.Sleep(1);
+      }
       mapReader = new ReadMapFromTextFile();
       mapReader.Map = this.map;
       byte[] bytes = new byte[input.Length];
@@ -661,9 +671,10 @@ namespace ICApplication
         }
       }
 
-      if (isReadingMap && progressDialog != null) {
-        // Progress in percent, e.g. 250 of 1000 bytes read gives 25. A BytesToRead of zero would
-        // give NaN before the int cast.
+      // A reader not yet started (or an empty file) has a BytesToRead of zero, which would give
+      // NaN before the int cast.
+      if (isReadingMap && progressDialog != null && mapReader.BytesToRead > 0) {
+        // Progress in percent, e.g. 250 of 1000 bytes read gives 25.
         progressDialog.UpdateProgressPercentage((int) ((float) mapReader.BytesRead / (float) mapReader.BytesToRead * 100));
       }
 
