@@ -511,6 +511,7 @@ namespace ICApplication
         Stream stream = openFileDialog.OpenFile();
         if (stream != null) {
           LoadGisTextStream(stream);
+          stream.Close();
         }
       }
     }
@@ -528,6 +529,7 @@ namespace ICApplication
         Stream stream = openFileDialog.OpenFile();
         if (stream != null) {
           LoadDataTextStream(stream);
+          stream.Close();
         }
       }
     }
@@ -538,6 +540,13 @@ namespace ICApplication
      */
     private void LoadGisTextStream(Stream input)
     {
+      // A reader still running fills the same map, so it is stopped first, as on closing.
+      if (mapReader != null && mapReader.IsReading) {
+        mapReader.Abort();
+        while (mapReader.IsReading) {
+          Thread.Sleep(1);
+        }
+      }
       // The map is cleared rather than replaced, so the reader fills the same object; when it is
       // still null the reader gets null as its map.
       if (map == null) {
@@ -564,7 +573,10 @@ namespace ICApplication
     private void LoadDataTextStream(Stream input)
     {
       // Data is read into the existing map without clearing it, so geometry must already be loaded
-      // for the values to attach.
+      // for the values to attach; a reader still reading into the map is waited for.
+      while (mapReader != null && mapReader.IsReading) {
+        Thread.Sleep(1);
+      }
       mapReader = new ReadMapFromTextFile();
       mapReader.Map = this.map;
       byte[] bytes = new byte[input.Length];
@@ -597,6 +609,8 @@ namespace ICApplication
       bytes = new byte[streamData.Length];
       streamData.Read(bytes, 0, (int) streamData.Length);
       MemoryStream memStreamData = new MemoryStream(bytes);
+      streamGeo.Close();
+      streamData.Close();
 
       // Reads geometry and data in one call; isChangingGeo stays false, so the mesh is built as
       // soon as reading finishes.
@@ -657,9 +671,10 @@ namespace ICApplication
         }
       }
 
-      if (isReadingMap && progressDialog != null) {
-        // Progress in percent, e.g. 250 of 1000 bytes read gives 25. A BytesToRead of zero would
-        // give NaN before the int cast.
+      // A reader not yet started (or an empty file) has a BytesToRead of zero, which would give
+      // NaN before the int cast.
+      if (isReadingMap && progressDialog != null && mapReader.BytesToRead > 0) {
+        // Progress in percent, e.g. 250 of 1000 bytes read gives 25.
         progressDialog.UpdateProgressPercentage((int) ((float) mapReader.BytesRead / (float) mapReader.BytesToRead * 100));
       }
 
@@ -899,8 +914,7 @@ namespace ICApplication
           }
         }
 
-        // zoomFactor runs from 0 to 1; a smaller value widens the view box and zooms out. At 0 the
-        // division yields infinity.
+        // zoomFactor runs from 0.05 to 1; a smaller value widens the view box and zooms out.
         tmpWidth /= zoomFactor;
         tmpHeight /= zoomFactor;
 
@@ -911,8 +925,9 @@ namespace ICApplication
 
     private void zoomTrackBar_Scroll(object sender, System.EventArgs e)
     {
-      // Maps the slider range -10..10 to 0..1, e.g. -10 gives 0 and 0 gives 0.5.
-      zoomFactor = (zoomTrackBar.Value + 10) / 20.0f;
+      // Maps the slider range -10..10 to 0.05..1, e.g. -10 and -9 give 0.05 and 0 gives 0.5; a
+      // factor of 0 would make the view box infinite.
+      zoomFactor = Math.Max(zoomTrackBar.Value + 10, 1) / 20.0f;
       Application_Resize(this, EventArgs.Empty);
     }
 
