@@ -98,10 +98,12 @@ namespace Tests
 		{
 			// A count left by an earlier draw on the shared device must not pass for this one.
 			typeof(D3D.Device).GetProperty("LastIndexedPrimitiveCount").SetValue(Managed(), 0, null);
+			// A mesh drawn before must not pass for this one either.
+			object mesh = Get(app, "mesh");
 			Call(app, "LoadGisTextStream", Text(Gen));
-			Pump(() => Get(app, "mesh") != null && Managed().LastIndexedPrimitiveCount > 0);
+			Pump(() => Get(app, "mesh") != mesh && Managed().LastIndexedPrimitiveCount > 0);
 			if (data) {
-				object mesh = Get(app, "mesh");
+				mesh = Get(app, "mesh");
 				Call(app, "LoadDataTextStream", Text(Dat));
 				Pump(() => Get(app, "mesh") != mesh);
 			}
