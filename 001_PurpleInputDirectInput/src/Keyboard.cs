@@ -120,13 +120,23 @@ namespace Purple.Input.DirectInput
 				if (data != null)
 				{
 					// Events come out in buffer order, each reporting its key and true for a press
-					// or false for a release; a key offset missing from Convert makes it throw.
+					// or false for a release; a key offset missing from Convert is skipped.
 					for (int i = 0; i < data.Count; i++)
 					{
 						// make sure someone is listening
 						if (OnKey != null)
-							OnKey(Convert((Microsoft.DirectX.DirectInput.Key)data[i].Offset),
-								data[i].ButtonPressedData == 1 ? true : false);
+						{
+							Key key;
+							try
+							{
+								key = Convert((Microsoft.DirectX.DirectInput.Key)data[i].Offset);
+							}
+							catch (NotSupportedException)
+							{
+								continue;
+							}
+							OnKey(key, data[i].ButtonPressedData == 1 ? true : false);
+						}
 					}
 				}
 			}
