@@ -432,7 +432,7 @@ namespace Purple.Graphics.DirectX {
 				presentParams.BackBufferWidth = settings.Width;
 				presentParams.BackBufferHeight = settings.Height;
 				presentParams.DeviceWindowHandle = control.Handle;
-				presentParams.FullScreenRefreshRateInHz = (int)(0);
+				presentParams.FullScreenRefreshRateInHz = 0;
 			}
 			// This is only reached when no usable display mode exists, for example when the mode
 			// list is empty.

@@ -123,7 +123,7 @@ namespace Purple.Graphics.DirectX {
 		/// The stage index is not range checked here; SamplerStates only creates stages 0 to 7.
 		/// </summary>
 		internal DirectXSampler(int stage) {
-			stateManager = (IStateManager)Device.DXStateManager;
+			stateManager = Device.DXStateManager;
 			this.stage = stage;
 			Init();
 		}

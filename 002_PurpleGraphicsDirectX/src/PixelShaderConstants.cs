@@ -19,7 +19,7 @@ namespace Purple.Graphics.DirectX
 		
 		internal PixelShaderConstants()
 		{
-			this.stateManager = Device.DXStateManager as IStateManager;
+			this.stateManager = Device.DXStateManager;
 		}
 
 		public void Set(int startRegister, float[] floats)

@@ -8,7 +8,7 @@ namespace Purple.Graphics.DirectX {
 		internal RenderStates() {
 			// The state manager is fetched once at construction, so a Device.DXStateManager
 			// replaced later is not picked up by this instance.
-			stateManager = (IStateManager)Device.DXStateManager;
+			stateManager = Device.DXStateManager;
 		}
 		public Core.Blend SourceBlend {
 			get {

@@ -69,7 +69,7 @@ namespace Purple.Graphics.DirectX
 		public Array Download(int size, int offset)
 		{
 			int typeSize = Marshal.SizeOf(vertexType);
-			Array vertices = (Array)vertexBuffer.Lock(offset * typeSize, vertexType, Microsoft.DirectX.Direct3D.LockFlags.ReadOnly, size);
+			Array vertices = vertexBuffer.Lock(offset * typeSize, vertexType, Microsoft.DirectX.Direct3D.LockFlags.ReadOnly, size);
 			// Cloned because the locked array is only valid until Unlock.
 			Array clone = (Array)vertices.Clone();
 			vertexBuffer.Unlock();

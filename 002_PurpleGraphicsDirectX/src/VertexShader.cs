@@ -99,15 +99,15 @@ namespace Purple.Graphics.DirectX
 			int register = (int)constant.MappingObject;
 			if(constant.ConstantType == ShaderConstantType.Float4)
 			{
-				((IShaderConstants)Purple.Graphics.Device.Instance.VertexShaderConstants).Set(register, (float[])constant.Values);
+				Purple.Graphics.Device.Instance.VertexShaderConstants.Set(register, (float[])constant.Values);
 			}
 			else if(constant.ConstantType == ShaderConstantType.Integer4)
 			{
-				((IShaderConstants)Purple.Graphics.Device.Instance.VertexShaderConstants).Set(register, (int[])constant.Values);
+				Purple.Graphics.Device.Instance.VertexShaderConstants.Set(register, (int[])constant.Values);
 			}
 			else if(constant.ConstantType == ShaderConstantType.Boolean)
 			{
-				((IShaderConstants)Purple.Graphics.Device.Instance.VertexShaderConstants).Set(register, (bool[])constant.Values);
+				Purple.Graphics.Device.Instance.VertexShaderConstants.Set(register, (bool[])constant.Values);
 			}
 			else
 			{
