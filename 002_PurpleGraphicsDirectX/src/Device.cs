@@ -474,8 +474,7 @@ namespace Purple.Graphics.DirectX {
 			}
 			// This records whether the chosen depth format has stencil bits, which Clear relies
 			// on.
-			int sbits = DirectXUtil.StencilBits(presentParams.AutoDepthStencilFormat);
-			stencilFormat = sbits != 0;
+			stencilFormat = DirectXUtil.StencilBits(presentParams.AutoDepthStencilFormat) != 0;
 			return presentParams;
 		}
 		#endregion

@@ -147,8 +147,7 @@ namespace Purple.Graphics.DirectX
 			rollback.Reset();
 			Device.Self.StateManager.Rollback = rollback;
 
-			int res = dxEffect.Begin(DirectX.FX.DoNotSaveState); // cause we handle state stuff ;)
-			return res;
+			return dxEffect.Begin(DirectX.FX.DoNotSaveState); // cause we handle state stuff ;)
 		}
 
 		public void BeginPass(int pass)
@@ -195,14 +194,13 @@ namespace Purple.Graphics.DirectX
 		/// <returns></returns>
 		public bool IsTechniqueValid(int techniqueIndex)
 		{
-            bool res = true;
 			// A technique the hardware rejects still counts as valid when its annotations contain
 			// "isMinimum" set to true. This lets a fallback technique be chosen on weaker
 			// hardware.
 			if (dxEffect.IsTechniqueValid(techniqueHandles[techniqueIndex]))
 				return true;
 			else
-				 return Techniques[techniqueIndex].Annotations.Contains("isMinimum") && (bool) Techniques[techniqueIndex].Annotations["isMinimum"] == res;
+				 return Techniques[techniqueIndex].Annotations.Contains("isMinimum") && (bool) Techniques[techniqueIndex].Annotations["isMinimum"] == true;
         }
         #endregion
 

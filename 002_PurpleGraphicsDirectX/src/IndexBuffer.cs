@@ -54,10 +54,9 @@ namespace Purple.Graphics.DirectX
 
 		public void Upload(Array indices, int offset, int start, int size)
 		{
-			Microsoft.DirectX.GraphicsStream stream = null;
 			// Offsets are counted in elements and converted to bytes; e.g. 16-bit indices with
 			// offset 10 and start 2 lock from byte 24.
-			stream = this.indexBuffer.Lock((offset+start)*this.sizeOfType, this.sizeOfType*size, DX_D3D.LockFlags.NoSystemLock);
+			Microsoft.DirectX.GraphicsStream stream = this.indexBuffer.Lock((offset+start)*this.sizeOfType, this.sizeOfType*size, DX_D3D.LockFlags.NoSystemLock);
 			Memory.BlockCopy(indices, start, stream.InternalData, 0, size);
 			stream.Dispose();
 			this.indexBuffer.Unlock();

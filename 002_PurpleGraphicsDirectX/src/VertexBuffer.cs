@@ -59,8 +59,7 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		public void Upload(Array vertices, int offset, int start, int size)
 		{
-			Microsoft.DirectX.GraphicsStream stream = null;
-			stream = vertexBuffer.Lock((offset + start) * sizeOfType, sizeOfType * size, Microsoft.DirectX.Direct3D.LockFlags.NoSystemLock);
+			Microsoft.DirectX.GraphicsStream stream = vertexBuffer.Lock((offset + start) * sizeOfType, sizeOfType * size, Microsoft.DirectX.Direct3D.LockFlags.NoSystemLock);
 			Memory.BlockCopy(vertices, start, stream.InternalData, 0, size);
 			stream.Dispose();
 			vertexBuffer.Unlock();
