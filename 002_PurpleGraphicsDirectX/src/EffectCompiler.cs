@@ -99,17 +99,17 @@ namespace Purple.Graphics.DirectX
 			effect.TechniqueHandles = new DX_D3D.EffectHandle[techniqueCount];
 			for(int i = 0; i < techniqueCount; i++) 
 			{
-				DX_D3D.EffectHandle technqiueHandle = ec.GetTechnique(i);
-				DX_D3D.TechniqueDescription technique = ec.GetTechniqueDescription(technqiueHandle);
-				Technique newTechnique = this.FillTechnique(ec, technqiueHandle);
+				DX_D3D.EffectHandle techniqueHandle = ec.GetTechnique(i);
+				DX_D3D.TechniqueDescription technique = ec.GetTechniqueDescription(techniqueHandle);
+				Technique newTechnique = this.FillTechnique(ec, techniqueHandle);
 				for(int j = 0; j < technique.Passes; j++)
 				{
-					DX_D3D.EffectHandle passHandle = ec.GetPass(technqiueHandle, j);
+					DX_D3D.EffectHandle passHandle = ec.GetPass(techniqueHandle, j);
 					DX_D3D.PassDescription pass = ec.GetPassDescription(passHandle);
 					newTechnique.Passes.Add(this.FillPass(ec, passHandle));
 				}
 				effect.Techniques.Add(newTechnique);
-				effect.TechniqueHandles[i] = technqiueHandle;
+				effect.TechniqueHandles[i] = techniqueHandle;
 			}
 			
 			// Starts the search at technique 0, so the first valid technique in file order becomes

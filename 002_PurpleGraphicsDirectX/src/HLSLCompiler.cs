@@ -28,20 +28,20 @@ namespace Purple.Graphics.DirectX
 			// Reset first so errors from an earlier compile are not reported for this one.
 			this.compilationErrors = "";
 			DX_D3D.ShaderFlags flags = DX_D3D.ShaderFlags.None;
-			DX_D3D.ConstantTable texturePool;
+			DX_D3D.ConstantTable constantTable;
 			
 			IVertexShader shader = null;
 			// Compiles entry point "main" for the vs_1_1 profile; the bytecode stream is disposed
 			// once the shader object is made from it.
-			using (DX.GraphicsStream vs_const = Microsoft.DirectX.Direct3D.ShaderLoader.CompileShaderFromStream(stream, "main",
-					   null, null, "vs_1_1", flags, out compilationErrors, out texturePool)) {
+			using (DX.GraphicsStream bytecode = Microsoft.DirectX.Direct3D.ShaderLoader.CompileShaderFromStream(stream, "main",
+					   null, null, "vs_1_1", flags, out compilationErrors, out constantTable)) {
 				
-				if (vs_const != null)
-					shader = new VertexShader(vs_const);
+				if (bytecode != null)
+					shader = new VertexShader(bytecode);
 			}
 			
 			if(shader != null)
-				FillConstants(shader, texturePool);
+				FillConstants(shader, constantTable);
 			
 			return shader;
 		}
@@ -109,18 +109,18 @@ namespace Purple.Graphics.DirectX
 		{
 			this.compilationErrors = "";
 			DX_D3D.ShaderFlags flags = DX_D3D.ShaderFlags.None;
-			DX_D3D.ConstantTable texturePool;
+			DX_D3D.ConstantTable constantTable;
 			
 			IPixelShader shader = null;
 			// Pixel shaders use the same entry point but the ps_1_1 profile.
-			using (DX.GraphicsStream ps_const = Microsoft.DirectX.Direct3D.ShaderLoader.CompileShaderFromStream(stream, "main", 
-					   null, null, "ps_1_1", flags, out compilationErrors, out texturePool)) {
+			using (DX.GraphicsStream bytecode = Microsoft.DirectX.Direct3D.ShaderLoader.CompileShaderFromStream(stream, "main", 
+					   null, null, "ps_1_1", flags, out compilationErrors, out constantTable)) {
 				
-				if (ps_const != null)
-					shader = new PixelShader(ps_const);
+				if (bytecode != null)
+					shader = new PixelShader(bytecode);
 			}
 			if(shader != null)
-				FillConstants(shader, texturePool);
+				FillConstants(shader, constantTable);
 			
 			return shader;
 		}
