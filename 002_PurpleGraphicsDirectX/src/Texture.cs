@@ -139,20 +139,20 @@ namespace Purple.Graphics.DirectX
 			Microsoft.DirectX.GraphicsStream gsStream = targetSurface.LockRectangle(Microsoft.DirectX.Direct3D.LockFlags.None, out texturePitch);
 
 			// Bytes per pixel rounded up, e.g. 32 bits gives (32 + 7) / 8 = 4.
-			int pitch = (Purple.Graphics.GraphicsEngine.BitsPerPixel(Description.Format) + 7) / 8;
-			int textureOffset = target.X * pitch + (target.Y * texturePitch);
+			int bytesPerPixel = (Purple.Graphics.GraphicsEngine.BitsPerPixel(Description.Format) + 7) / 8;
+			int textureOffset = target.X * bytesPerPixel + (target.Y * texturePitch);
 			// We won't use bitmap.SetPixel because it's too slow.
 			unsafe {
 				int bitmapOffset = 0;
 				byte* pBitmap = (byte*)data.Scan0;
 				// Whole rows of equal pitch are copied in one call; otherwise row by row, each row
-				// source.Width * pitch bytes.
-				if (texturePitch == data.Stride && source.Width * pitch == texturePitch) {
+				// source.Width * bytesPerPixel bytes.
+				if (texturePitch == data.Stride && source.Width * bytesPerPixel == texturePitch) {
 					Memory.BlockCopy((IntPtr)pBitmap, 0, gsStream.InternalData, textureOffset, texturePitch * data.Height);
 				}
 				else {
 					for (int j = 0; j < source.Height; ++j) {
-						Memory.BlockCopy((IntPtr)pBitmap, bitmapOffset, gsStream.InternalData, textureOffset, source.Width * pitch);
+						Memory.BlockCopy((IntPtr)pBitmap, bitmapOffset, gsStream.InternalData, textureOffset, source.Width * bytesPerPixel);
 						textureOffset += texturePitch;
 						bitmapOffset += data.Stride;
 					}

@@ -47,12 +47,12 @@ namespace Purple.Graphics.DirectX
 			CalcTextureSize(width, height, out width, out height);
 
 			Microsoft.DirectX.Direct3D.ImageInformation info = new Microsoft.DirectX.Direct3D.ImageInformation();
-			Microsoft.DirectX.Direct3D.Texture gpuTexture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(Device.DX, stream, width, height, mipLevels,
+			Microsoft.DirectX.Direct3D.Texture dxTexture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(Device.DX, stream, width, height, mipLevels,
 				Microsoft.DirectX.Direct3D.Usage.None, DirectXUtil.Convert(format), CalculatePool(usage), dxResizeFilter,
 				DirectXUtil.Convert(mipFilter), 0, ref info);
 			// The description keeps the image's size as loaded and the requested format.
 			SurfaceDescription description = new SurfaceDescription(info.Width, info.Height, format);
-			Texture texture = new Texture(gpuTexture, null, description, mipLevels, usage, idProvider.MoveNext());
+			Texture texture = new Texture(dxTexture, null, description, mipLevels, usage, idProvider.MoveNext());
 
 			return texture;
 		}
@@ -106,21 +106,21 @@ namespace Purple.Graphics.DirectX
 			CalcTextureSize(width, height, out texWidth, out texHeight);
 			Texture texture;
 			if (IsUsage(usage, TextureUsage.RenderTarget)) {
-				Microsoft.DirectX.Direct3D.Texture systemTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
+				Microsoft.DirectX.Direct3D.Texture dxTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
 					mipLevels, DirectXUtil.Convert(usage), DirectXUtil.Convert(format), CalculatePool(usage));
 				// Render targets and depth stencils pass their texture as the device copy and no
 				// system copy; the description keeps the unrounded size.
-				texture = new Texture(null, systemTexture, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
+				texture = new Texture(null, dxTexture, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
 			}
 			else if (IsUsage(usage, TextureUsage.DepthStencil)) {
-				Microsoft.DirectX.Direct3D.Texture systemTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
+				Microsoft.DirectX.Direct3D.Texture dxTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
 					mipLevels, DirectXUtil.Convert(usage), DirectXUtil.Convert(format), CalculatePool(usage));
-				texture = new Texture(null, systemTexture, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
+				texture = new Texture(null, dxTexture, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
 			}
 			else {
-				Microsoft.DirectX.Direct3D.Texture systemTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
+				Microsoft.DirectX.Direct3D.Texture dxTexture = new Microsoft.DirectX.Direct3D.Texture(Device.DX, texWidth, texHeight,
 					mipLevels, Microsoft.DirectX.Direct3D.Usage.None, DirectXUtil.Convert(format), CalculatePool(usage));
-				texture = new Texture(systemTexture, null, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
+				texture = new Texture(dxTexture, null, new SurfaceDescription(width, height, format), mipLevels, usage, idProvider.MoveNext());
 			}
 
 			return texture;
