@@ -59,8 +59,7 @@ namespace Purple.Graphics.DirectX
 		/// </summary>
 		public void Upload(Array vertices, int offset, int start, int size)
 		{
-			Microsoft.DirectX.GraphicsStream stream = null;
-			stream = vertexBuffer.Lock((offset + start) * sizeOfType, sizeOfType * size, Microsoft.DirectX.Direct3D.LockFlags.NoSystemLock);
+			Microsoft.DirectX.GraphicsStream stream = vertexBuffer.Lock((offset + start) * sizeOfType, sizeOfType * size, Microsoft.DirectX.Direct3D.LockFlags.NoSystemLock);
 			Memory.BlockCopy(vertices, start, stream.InternalData, 0, size);
 			stream.Dispose();
 			vertexBuffer.Unlock();
@@ -69,7 +68,7 @@ namespace Purple.Graphics.DirectX
 		public Array Download(int size, int offset)
 		{
 			int typeSize = Marshal.SizeOf(vertexType);
-			Array vertices = (Array)vertexBuffer.Lock(offset * typeSize, vertexType, Microsoft.DirectX.Direct3D.LockFlags.ReadOnly, size);
+			Array vertices = vertexBuffer.Lock(offset * typeSize, vertexType, Microsoft.DirectX.Direct3D.LockFlags.ReadOnly, size);
 			// Cloned because the locked array is only valid until Unlock.
 			Array clone = (Array)vertices.Clone();
 			vertexBuffer.Unlock();
