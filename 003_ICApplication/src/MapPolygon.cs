@@ -17,7 +17,7 @@ namespace ICApplication {
         public static ReadonlyMapPolygon Empty {
             get { return empty; }
         }
-        static readonly ReadonlyMapPolygon empty = new ReadonlyMapPolygon((MapArea)null);
+        static readonly ReadonlyMapPolygon empty = new ReadonlyMapPolygon(null);
 
         #region constructors
         /// <summary>

@@ -89,9 +89,9 @@ namespace ICApplication
 				this.nextEdgeIndex = this.nextVertexIndex = 0;
 			}
 			// Relies on every three vertex callbacks forming exactly one triangle.
-			triangle.Vertices[(int)this.nextVertexIndex] = (IVertex)this.directVertexAccess[vertexIndex]; // save directly same vertex to every triangle
+			triangle.Vertices[this.nextVertexIndex] = (IVertex)this.directVertexAccess[vertexIndex]; // save directly same vertex to every triangle
 			// The flag marks whether the edge starting at this vertex lies on the polygon outline.
-			triangle.BoundingEdges[(int)nextEdgeIndex] = this.boundingEdge;
+			triangle.BoundingEdges[nextEdgeIndex] = this.boundingEdge;
 			this.nextVertexIndex++;
 			this.nextEdgeIndex++;
 			if (this.nextVertexIndex > 2) { // done, just save and make a new one for next time
