@@ -11,7 +11,7 @@ namespace ICApplication
 	public class ReadMapFromTextFile : IMapReader
 	{
 		/// <summary>
-		/// Not used by the shown code; each read opens its own StreamReader.
+		/// Not used; each read opens its own StreamReader.
 		/// </summary>
 		private StreamReader inputStream = null;
 		/// <summary>
