@@ -549,8 +549,7 @@ namespace ICApplication
       }
       // The map is cleared rather than replaced, so the reader fills the same object; when it is
       // still null the reader gets null as its map.
-      if (map == null) {
-      } else {
+      if (map != null) {
         map.Clear();
       }
       mapReader = new ReadMapFromTextFile();
@@ -593,8 +592,7 @@ namespace ICApplication
      */
     private void LoadDefaultTextFiles()
     {
-      if (map == null) {
-      } else {
+      if (map != null) {
         map.Clear();
       }
       mapReader = new ReadMapFromTextFile();
