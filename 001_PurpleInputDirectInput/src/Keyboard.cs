@@ -312,7 +312,7 @@ namespace Purple.Input.DirectInput
 
 		/// <summary>
 		/// Used on buffered event offsets; any DirectInput key not listed here
-		/// makes Update throw while replaying events.
+		/// makes it throw, and Update skips that event while replaying events.
 		/// </summary>
 		Key Convert(Microsoft.DirectX.DirectInput.Key key)
 		{
