@@ -164,7 +164,7 @@ namespace Purple.Sound.OggVorbis
 
 		private unsafe SoundEngine()
 		{
-			this.directSound = (IntPtr)0;
+			this.directSound = IntPtr.Zero;
 			this.fileSystem = RefFileSystem.Instance;
 			this.soundObjects = new ArrayList();
 			this.InitExtensionTable();
@@ -185,7 +185,7 @@ namespace Purple.Sound.OggVorbis
 			// calling ov_open.
 			if (num == 0) 
 			{
-				return (IntPtr)0;
+				return IntPtr.Zero;
 			}
 			byte[] buffer = new byte[num];
 			buffer.Initialize();
@@ -201,7 +201,7 @@ namespace Purple.Sound.OggVorbis
 			IntPtr ptr = this.ReadNativeStream(stream);
 			if (ptr == IntPtr.Zero) 
 			{
-				return (IntPtr)0;
+				return IntPtr.Zero;
 			}
 			// A negative result means the data is not an Ogg bitstream.
 			if (Module.ov_open(null, ogg_file, (sbyte *)((void *)ptr), (int)stream.Length) < 0) 
