@@ -191,8 +191,7 @@ namespace Purple.Sound.OggVorbis
 			buffer.Initialize();
 			stream.Read(buffer, 0, num);
 			IntPtr ptr = (IntPtr)Module.@new((uint)num);
-			IntPtr ptr2 = new IntPtr((void *)ptr);
- 			Marshal.Copy(buffer, 0, ptr2, num);
+ 			Marshal.Copy(buffer, 0, ptr, num);
 			return ptr;
 		}
 
