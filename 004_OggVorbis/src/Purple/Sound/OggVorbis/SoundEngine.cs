@@ -180,18 +180,18 @@ namespace Purple.Sound.OggVorbis
 
 		private unsafe IntPtr ReadNativeStream(System.IO.Stream stream)
 		{
-			int num = (int)stream.Length;
+			int length = (int)stream.Length;
 			// An empty stream yields a zero pointer, and ReadCompressedFile returns zero without
 			// calling ov_open.
-			if (num == 0) 
+			if (length == 0) 
 			{
 				return IntPtr.Zero;
 			}
-			byte[] buffer = new byte[num];
+			byte[] buffer = new byte[length];
 			buffer.Initialize();
-			stream.Read(buffer, 0, num);
-			IntPtr ptr = (IntPtr)Module.@new((uint)num);
- 			Marshal.Copy(buffer, 0, ptr, num);
+			stream.Read(buffer, 0, length);
+			IntPtr ptr = (IntPtr)Module.@new((uint)length);
+ 			Marshal.Copy(buffer, 0, ptr, length);
 			return ptr;
 		}
 
