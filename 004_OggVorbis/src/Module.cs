@@ -106,7 +106,7 @@ unsafe class Module
     /// <summary>
     /// Seeks a C stream, returning -1 instead of calling fseek when the stream pointer is null.
     /// </summary>
-    public static int r(_iobuf* f, long off, int whence)
+    public static int fseek_wrap(_iobuf* f, long off, int whence)
     {
         // The offset is narrowed to int, so offsets beyond about 2 GB wrap; for example 2^31
         // becomes -2^31.
