@@ -164,7 +164,7 @@ namespace Purple.Sound.OggVorbis
 
 		private unsafe SoundEngine()
 		{
-			this.directSound = (IntPtr)0;
+			this.directSound = IntPtr.Zero;
 			this.fileSystem = RefFileSystem.Instance;
 			this.soundObjects = new ArrayList();
 			this.InitExtensionTable();
@@ -180,19 +180,18 @@ namespace Purple.Sound.OggVorbis
 
 		private unsafe IntPtr ReadNativeStream(System.IO.Stream stream)
 		{
-			int num = (int)stream.Length;
+			int length = (int)stream.Length;
 			// An empty stream yields a zero pointer, and ReadCompressedFile returns zero without
 			// calling ov_open.
-			if (num == 0) 
+			if (length == 0) 
 			{
-				return (IntPtr)0;
+				return IntPtr.Zero;
 			}
-			byte[] buffer = new byte[num];
+			byte[] buffer = new byte[length];
 			buffer.Initialize();
-			stream.Read(buffer, 0, num);
-			IntPtr ptr = (IntPtr)Module.@new((uint)num);
-			IntPtr ptr2 = new IntPtr((void *)ptr);
- 			Marshal.Copy(buffer, 0, ptr2, num);
+			stream.Read(buffer, 0, length);
+			IntPtr ptr = (IntPtr)Module.@new((uint)length);
+ 			Marshal.Copy(buffer, 0, ptr, length);
 			return ptr;
 		}
 
@@ -201,7 +200,7 @@ namespace Purple.Sound.OggVorbis
 			IntPtr ptr = this.ReadNativeStream(stream);
 			if (ptr == IntPtr.Zero) 
 			{
-				return (IntPtr)0;
+				return IntPtr.Zero;
 			}
 			// A negative result means the data is not an Ogg bitstream.
 			if (Module.ov_open(null, ogg_file, (sbyte *)((void *)ptr), (int)stream.Length) < 0) 
