@@ -182,7 +182,7 @@ namespace PunchNCrunch.GameStates
 				new SimpleActionHandler(countDown_SimpleFinished));
 			this.countdownEnemy = new Countdown(10, scene.ActionManager,
 				new SimpleActionUpdateHandler(countDown_OnSimpleUpdate),
-				new SimpleActionHandler(countDown_SimpleFinished2));
+				new SimpleActionHandler(countDownEnemy_SimpleFinished));
 			
 			scene.CameraBase = views[0];
 		    Log.Spam("Difficulty:" + GameData.GetDifficultyFactor());
@@ -407,8 +407,8 @@ namespace PunchNCrunch.GameStates
 			scene.ActionManager.Add(action);
 
 			scene.Reset();
-			scene.Player.Recovered += RecoverElement_Recovered;
-			scene.Enemy.Recovered += RecoverElement_Recovered;
+			scene.Player.Recovered += boxer_Recovered;
+			scene.Enemy.Recovered += boxer_Recovered;
 			
 			gameGui.Reset();
 			
@@ -750,7 +750,7 @@ namespace PunchNCrunch.GameStates
 			}
 		}
 		
-		private void countDown_SimpleFinished2() 
+		private void countDownEnemy_SimpleFinished() 
 		{
 			lastCountdownNumber = -1;
 			Sounds.GetArray("Numbers")[8].Stop();
@@ -799,7 +799,7 @@ namespace PunchNCrunch.GameStates
 			}
 		}
 		
-		private void RecoverElement_Recovered(Boxer boxer)
+		private void boxer_Recovered(Boxer boxer)
 		{
 			Log.Spam("Recovered!");
 			boxer.StandUp();
