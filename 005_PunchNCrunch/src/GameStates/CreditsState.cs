@@ -107,20 +107,20 @@ namespace PunchNCrunch.GameStates
 			{
 				// The chain runs fadeIn to the end first and then starts scroll, so the credits
 				// only move once they are fully visible.
-				ActionChain scrollingChaing = new ActionChain("scrollingChaing");
+				ActionChain scrollingChain = new ActionChain("scrollingChaing");
 
 				{
 					Action fadeIn = new Action("fadeIn", scrollingGroup.FadeInTime);
 					fadeIn.OnSimpleUpdate += new SimpleActionUpdateHandler(fadeIn_OnSimpleUpdate);
-					scrollingChaing.Add(fadeIn);
+					scrollingChain.Add(fadeIn);
 				}
 
 				{
 					Action scroll = new Action("scroll", scrollingGroup.ScrollTime);
 					scroll.OnSimpleUpdate += new SimpleActionUpdateHandler(scroll_OnSimpleUpdate);
-					scrollingChaing.Add(scroll);
+					scrollingChain.Add(scroll);
 
-					actionManager.Add(scrollingChaing);
+					actionManager.Add(scrollingChain);
 
 					Sounds.FadeOut(GameData.CurrentMusic);
 					Sounds.FadeIn("CreditsMusic");
