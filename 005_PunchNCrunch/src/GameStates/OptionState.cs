@@ -47,7 +47,7 @@ namespace PunchNCrunch.GameStates
 			System.Collections.ArrayList modes = new System.Collections.ArrayList();
 
 			// Only these widths are offered, and only when the height is at least 600.
-			System.Collections.ArrayList ws = new System.Collections.ArrayList(new int[]{ 800, 1024, 1152, 1280, 1440, 1680 });
+			System.Collections.ArrayList widths = new System.Collections.ArrayList(new int[]{ 800, 1024, 1152, 1280, 1440, 1680 });
 
 			// Each mode gets one dot per check it passes and "Ok!" when accepted, so the exception
 			// text shows where every mode was rejected.
@@ -57,7 +57,7 @@ namespace PunchNCrunch.GameStates
 				sb.Append(Environment.NewLine + mode.ToString());
 				if ((mode.Width >= 800) && (mode.Height >= 600)) {
 					sb.Append(".");
-					if (ws.Contains(mode.Width)) {
+					if (widths.Contains(mode.Width)) {
 						sb.Append(".");
 						if (mode.BitsPerPixel >= 16 && mode.BitsPerPixel <= 32) {
 							sb.Append(".");
