@@ -103,7 +103,7 @@ namespace PunchNCrunch.GameStates
 
 			scrollList.InitImages(
 				(String [])strings.ToArray(typeof(String)),
-				(int)(256), (int)(32),
+				256, 32,
 				new System.Drawing.Font("Arial", 20.0f, System.Drawing.FontStyle.Bold),
 				Purple.Graphics.Color.From(255, 255, 187, 28),
 				Purple.Graphics.Color.Black
