@@ -1,9 +1,3 @@
-using Purple.Math;
-using Purple.Actions;
-
-using Logic = PunchNCrunch.Server.Logic;
-using Command = PunchNCrunch.Server.Command;
-
 namespace PunchNCrunch
 {
     public enum ExtraType
