@@ -1389,7 +1389,7 @@ namespace PunchNCrunch
 			this.stateMachine.Set("Idle");
 
 			// Create the states for Bored.
-			AnimationClip[] clips = (AnimationClip[])this.animationPlayer.Clips;
+			AnimationClip[] clips = this.animationPlayer.Clips;
 			// Each clip named "Bored.X" becomes a Bored child named X; Remove(0, 6) drops the
 			// "Bored." prefix.
 			for (var i = 0; i < clips.Length; i++)

@@ -86,7 +86,7 @@ namespace PunchNCrunch {
       if (GameMode == GameMode.Single)
         return diff;
       else
-        return diff - 0.1f + (0.55f - 0.1f) * Round / (float)ChallengeEnemies;
+        return diff - 0.1f + (0.55f - 0.1f) * Round / ChallengeEnemies;
     }
 
     public static IFileSystem FileSystem {

@@ -46,9 +46,9 @@ namespace PunchNCrunch
         {
             // Counter punches and inverted exhaustion or hectic counts are each normalized to
             // 0..1, so 30 counters or 0 hectic moments give a full score.
-            float cp         = Clamp((float)CounterPunches[index] / 30f, 0, 1);
+            float cp         = Clamp(CounterPunches[index] / 30f, 0, 1);
             // (index + 1) % 2 selects the opponent, so this only works with exactly two players.
-            float ecp        = Clamp((float)CounterPunches[(index + 1) % 2] / 30f, 0, 1);
+            float ecp        = Clamp(CounterPunches[(index + 1) % 2] / 30f, 0, 1);
             float exhausted  = Clamp((10 - ExhaustedCount[index]) / 10f, 0, 1);
             float hectic     = Clamp((20 - HecticCount[index]) / 20f, 0, 1);
             float diversity  = CalcDiversity(index);
@@ -186,7 +186,7 @@ namespace PunchNCrunch
         /// </summary>
         private static float PowerFunction(int count, float max, float optimal, float power)
         {
-            float x = (optimal - (float)count) / optimal;
+            float x = (optimal - count) / optimal;
             // Counts at or above the optimal clamp to 0 before Pow, so Pow never receives a
             // negative base.
             x = System.Math.Max(x * max, 0);
@@ -423,7 +423,7 @@ namespace PunchNCrunch
                 Start = End;
                     
             // A deltaTime of 0 would make the speed infinite or NaN.
-            speed = (float)(End - Start).Length() / deltaTime;
+            speed = (End - Start).Length() / deltaTime;
             base.Update (particleSystem, deltaTime);
         }
 
