@@ -1128,9 +1128,8 @@ namespace PunchNCrunch
 
 			XmlElement iconsXml = (XmlElement)playerXml.GetElementsByTagName("Icons")[0];
 			var iconsList = new System.Collections.ArrayList();
-			// length is int.MaxValue, so the loop runs over all child nodes; nodes that are not
-			// elements, such as comments, are skipped.
-			for (Int32 length = int.MaxValue, j = 0; j < Math.Min(iconsXml.ChildNodes.Count, length); j++)
+			// Nodes that are not elements, such as comments, are skipped.
+			for (Int32 j = 0; j < iconsXml.ChildNodes.Count; j++)
 			{
 				var element = iconsXml.ChildNodes[j] as XmlElement;
 				if (element != null)
@@ -1211,13 +1210,11 @@ namespace PunchNCrunch
 		/// </returns>
 		private Rectangle ParseRectangle(XmlElement element)
 		{
-			var rect = new Rectangle(
+			return new Rectangle(
 				Int32.Parse(element.GetAttribute("left")),
 				Int32.Parse(element.GetAttribute("top")),
 				Int32.Parse(element.GetAttribute("width")),
 				Int32.Parse(element.GetAttribute("height")));
-
-			return rect;
 		}
 
 		/// <summary>

@@ -315,7 +315,6 @@ namespace PunchNCrunch
         {
             Game game = new Game();
             game.Run();
-            ProfilingLogger log = game.ProfilingLogger;
         }
 
         /// <summary>
