@@ -24,7 +24,7 @@ namespace PunchNCrunch
 	/// The boxers, all the boxer are created through this class and it contains all the data
 	/// that belongs to a boxer, the hp, the power, the texture, ai and state of the boxer.
 	/// </summary>
-	public partial class Boxer
+	public class Boxer
 	{
 		/// <summary>
 		///       The max dodge time, after that the boxer automactically ducks down.
@@ -948,7 +948,7 @@ namespace PunchNCrunch
 		public void Lost()
 		{
 			// The whining sound only plays for the AI-controlled boxer.
-			if (this.ai != null && this.ai != null)
+			if (this.ai != null)
 				this.Play(this.whining);
 			this.gameOver = true;
 		}
@@ -1627,7 +1627,7 @@ namespace PunchNCrunch
 			IFileSystem fs = textureManager.FileSystem;
 			// The texture manager is switched to the boxer's folder and restored afterwards;
 			// AutoResize is set back to true, not to its earlier value.
-			textureManager.FileSystem = new Folder(@boxer);
+			textureManager.FileSystem = new Folder(boxer);
 
 			ITexture2d tmpTexture = null;
 			if (textureManager.FileSystem.Exists("HiscoreIcon.png"))
