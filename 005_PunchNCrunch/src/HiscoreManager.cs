@@ -56,14 +56,14 @@ namespace PunchNCrunch
 		/// </summary>
 		public int CompareTo(object obj)
 		{
-			HiscoreEntry invoker = (HiscoreEntry)obj;
-			if (this.Score > invoker.Score)
+			HiscoreEntry other = (HiscoreEntry)obj;
+			if (this.Score > other.Score)
 				return -1;
-			else if (this.Score < invoker.Score)
+			else if (this.Score < other.Score)
 				return 1;
 			else // They were equal and so are sorted by date then
 			{
-				return this.timeValue.CompareTo(invoker.timeValue);
+				return this.timeValue.CompareTo(other.timeValue);
 			}
 		}
 
