@@ -24,7 +24,7 @@ namespace PunchNCrunch
 	/// The boxers, all the boxer are created through this class and it contains all the data
 	/// that belongs to a boxer, the hp, the power, the texture, ai and state of the boxer.
 	/// </summary>
-	public partial class Boxer
+	public class Boxer
 	{
 		/// <summary>
 		///       The max dodge time, after that the boxer automactically ducks down.
@@ -948,7 +948,7 @@ namespace PunchNCrunch
 		public void Lost()
 		{
 			// The whining sound only plays for the AI-controlled boxer.
-			if (this.ai != null && this.ai != null)
+			if (this.ai != null)
 				this.Play(this.whining);
 			this.gameOver = true;
 		}
@@ -1128,9 +1128,8 @@ namespace PunchNCrunch
 
 			XmlElement iconsXml = (XmlElement)playerXml.GetElementsByTagName("Icons")[0];
 			var iconsList = new System.Collections.ArrayList();
-			// length is int.MaxValue, so the loop runs over all child nodes; nodes that are not
-			// elements, such as comments, are skipped.
-			for (Int32 length = int.MaxValue, j = 0; j < Math.Min(iconsXml.ChildNodes.Count, length); j++)
+			// Nodes that are not elements, such as comments, are skipped.
+			for (Int32 j = 0; j < iconsXml.ChildNodes.Count; j++)
 			{
 				var element = iconsXml.ChildNodes[j] as XmlElement;
 				if (element != null)
@@ -1211,13 +1210,11 @@ namespace PunchNCrunch
 		/// </returns>
 		private Rectangle ParseRectangle(XmlElement element)
 		{
-			var rect = new Rectangle(
+			return new Rectangle(
 				Int32.Parse(element.GetAttribute("left")),
 				Int32.Parse(element.GetAttribute("top")),
 				Int32.Parse(element.GetAttribute("width")),
 				Int32.Parse(element.GetAttribute("height")));
-
-			return rect;
 		}
 
 		/// <summary>
@@ -1389,7 +1386,7 @@ namespace PunchNCrunch
 			this.stateMachine.Set("Idle");
 
 			// Create the states for Bored.
-			AnimationClip[] clips = (AnimationClip[])this.animationPlayer.Clips;
+			AnimationClip[] clips = this.animationPlayer.Clips;
 			// Each clip named "Bored.X" becomes a Bored child named X; Remove(0, 6) drops the
 			// "Bored." prefix.
 			for (var i = 0; i < clips.Length; i++)
@@ -1630,7 +1627,7 @@ namespace PunchNCrunch
 			IFileSystem fs = textureManager.FileSystem;
 			// The texture manager is switched to the boxer's folder and restored afterwards;
 			// AutoResize is set back to true, not to its earlier value.
-			textureManager.FileSystem = new Folder(@boxer);
+			textureManager.FileSystem = new Folder(boxer);
 
 			ITexture2d tmpTexture = null;
 			if (textureManager.FileSystem.Exists("HiscoreIcon.png"))
