@@ -24,7 +24,7 @@ namespace PunchNCrunch
 	/// The boxers, all the boxer are created through this class and it contains all the data
 	/// that belongs to a boxer, the hp, the power, the texture, ai and state of the boxer.
 	/// </summary>
-	public class Boxer
+	public partial class Boxer
 	{
 		/// <summary>
 		///       The max dodge time, after that the boxer automactically ducks down.

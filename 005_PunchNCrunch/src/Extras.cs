@@ -8,7 +8,7 @@ using Action = Purple.Actions.Action;
 
 namespace PunchNCrunch
 {
-    public class Extras : GuiGroup
+    public partial class Extras : GuiGroup
     {
         /// <summary>
         /// Group of bonus extras with its own action manager, which is updated during rendering.
