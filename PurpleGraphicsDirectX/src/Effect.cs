@@ -200,7 +200,7 @@ namespace Purple.Graphics.DirectX
 			if (dxEffect.IsTechniqueValid(techniqueHandles[techniqueIndex]))
 				return true;
 			else
-				 return Techniques[techniqueIndex].Annotations.Contains("isMinimum") && (bool) Techniques[techniqueIndex].Annotations["isMinimum"] == true;
+				 return Techniques[techniqueIndex].Annotations.Contains("isMinimum") && (bool) Techniques[techniqueIndex].Annotations["isMinimum"];
         }
         #endregion
 
